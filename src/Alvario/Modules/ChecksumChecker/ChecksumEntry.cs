@@ -1,0 +1,39 @@
+using System;
+using UnityEngine;
+
+namespace Alvario.Modules.ChecksumChecker
+{
+    [Serializable]
+    class ChecksumEntry
+    {
+#pragma warning disable 0649
+        [SerializeField] public string Identifier;
+        [SerializeField] public string Checksum;
+        [SerializeField] public string FileUrl;
+        [SerializeField] public string Algorithm;
+#pragma warning restore 0649
+
+        public ChecksumEntry(string identifier, string checksum, string algorithm)
+        {
+            Identifier = identifier;
+            Checksum = checksum;
+            Algorithm = algorithm;
+            FileUrl = string.Empty;
+        }
+
+        public ChecksumEntry(string identifier, string fileUrl, string checksum, string algorithm)
+        {
+            Identifier = identifier;
+            Checksum = checksum;
+            Algorithm = algorithm;
+            FileUrl = fileUrl;
+        }
+
+        public override bool Equals(object obj)
+        {
+            if (obj != null && obj is ChecksumEntry) return ((ChecksumEntry)obj).Identifier.Equals(Identifier);
+            if (obj != null && obj is string) return ((string)obj).Equals(Identifier);
+            return base.Equals(obj);
+        }
+    }
+}

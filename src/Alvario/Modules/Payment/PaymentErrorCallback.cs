@@ -1,0 +1,7 @@
+namespace Alvario.Modules.Payment
+{
+    /// <summary>
+    /// Callback of the payment module with an error message.
+    /// </summary>
+    public delegate void PaymentErrorCallback(string msg);
+}

@@ -1,0 +1,5 @@
+using System;
+
+public class AnimationException : Exception {
+    public AnimationException(string message) : base(message) { }
+}

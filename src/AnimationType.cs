@@ -1,0 +1,10 @@
+namespace 
+    Alvario.Packages.MaterialAnimations
+{
+    public enum AnimationType
+    {
+        Loop,
+        Ping,
+        Once
+    }
+}

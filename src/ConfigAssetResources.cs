@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+public class ConfigAssetResources
+{
+    private const string path = "Config/Assets/";
+    public static readonly Dictionary<string, string> TextAssets = new Dictionary<string, string>();
+    private static ConfigAssetResources unique;
+
+    private ConfigAssetResources()
+    {
+    }
+
+    public static ConfigAssetResources Instance
+    {
+        get
+        {
+            if (unique == null)
+                unique = new ConfigAssetResources();
+
+            return unique;
+        }
+    }
+
+    public string Get(string name)
+    {
+        string obj;
+        if (!TextAssets.TryGetValue(name, out obj))
+        {
+            var configPath = Application.persistentDataPath + "/ConfigAssets/";
+            var dataConfigPath = configPath + name + ".json";
+
+            if (Directory.Exists(configPath))
+            {
+                if (File.Exists(dataConfigPath))
+                {
+                    obj = "{\"Data\":" + File.ReadAllText(dataConfigPath) + "}";
+                }
+                else
+                {
+                    obj = "{\"Data\":" + Resources.Load<TextAsset>(path + name).text + "}";
+                }
+            }
+            else
+            {
+                obj = "{\"Data\":" + Resources.Load<TextAsset>(path + name).text + "}";
+            }
+
+            TextAssets.Add(name, obj);
+        }
+
+        return obj;
+    }
+
+    public string Get(Tables table)
+    {
+        return Get(table.ToString());
+    }
+}

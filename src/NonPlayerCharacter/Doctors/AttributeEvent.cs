@@ -1,0 +1,9 @@
+using System;
+
+namespace NonPlayerCharacter.Doctors
+{
+    /// <summary>
+    /// Attribute event.
+    /// </summary>
+    public delegate void AttributeEvent(Attribute sender);
+}

@@ -1,0 +1,19 @@
+/*
+ * Both InitializeEvents and OnEvent have empty bodies, so calling them does nothing.
+ */
+using PelnoLor.Analytics.Trackables;
+
+namespace Offers
+{
+    internal static class OfferEventManager
+    {
+        public static void InitializeEvents()
+        {
+
+        }
+
+        private static void OnEvent(string identifier)
+        {
+        }
+    }
+}

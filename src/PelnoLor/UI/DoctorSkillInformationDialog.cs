@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace PelnoLor.UI
+{
+    public class DoctorSkillInformationDialog
+        :Dialog
+    {
+        protected override void InitializeCustom()
+        {
+            
+        }
+    }
+}

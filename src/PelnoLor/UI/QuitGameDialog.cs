@@ -1,0 +1,24 @@
+using PelnoLor.GoogleAnalytics;
+using UnityEngine;
+using UnityEngine.UI;
+
+using SMarket = PelnoLor.GoogleAnalytics.HitBuilder.ScreenViewHitBuilder.SMarket;
+
+namespace PelnoLor.UI
+{
+    public class QuitGameDialog : Dialog
+    {
+        protected override void InitializeCustom()
+        {
+            this.GetComponentInAnchestorsByName<Button>("btn_Yes").onClick.AddListener(OnQuit);
+            this.GetComponentInAnchestorsByName<Button>("btn_No").onClick.AddListener(Close);
+        }
+
+        private void OnQuit()
+        {
+
+            SaveHandler.Module.Save();
+            Application.Quit();
+        }
+    }
+}

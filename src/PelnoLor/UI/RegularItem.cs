@@ -1,0 +1,7 @@
+namespace PelnoLor.UI
+{
+    public class RegularItem : UIItem
+    {
+        
+    }
+}

@@ -1,0 +1,99 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace PelnoLor.UI
+{
+    public abstract class UIItem : MonoBehaviour
+    {
+        public RectTransform Transform
+        {
+            get { return transform as RectTransform; }
+        }
+
+        public float Height
+        {
+            get
+            {
+                var height = Transform.rect.height;
+
+                if (height == 0f)
+                {
+                    var fitter = GetComponent<AspectRatioFitter>();
+
+                    if (fitter != null)
+                    {
+                        var aspect = fitter.aspectRatio;
+
+                        if (fitter.aspectMode == AspectRatioFitter.AspectMode.WidthControlsHeight)
+                            height = Width/aspect;
+                        else
+                            if (fitter.aspectMode == AspectRatioFitter.AspectMode.HeightControlsWidth)
+                                height = Width*aspect;
+                    }
+                }
+
+                return height;
+            }
+        }
+
+        public float Width
+        {
+            get
+            {
+                var width = Transform.rect.width;
+
+                if (width == 0f)
+                {
+                    var fitter = GetComponent<AspectRatioFitter>();
+
+                    if (fitter != null)
+                    {
+                        var aspect = fitter.aspectRatio;
+
+                        if (fitter.aspectMode == AspectRatioFitter.AspectMode.WidthControlsHeight)
+                            width = Height/aspect;
+                        else
+                            if (fitter.aspectMode == AspectRatioFitter.AspectMode.HeightControlsWidth)
+                                width = Height*aspect;
+                    }
+                }
+
+                return width;
+            }
+        }
+
+        public Vector2 Position
+        {
+            get { return Transform.anchoredPosition; }
+            set { Transform.anchoredPosition = value; }
+        }
+
+        public Vector3 Scale
+        {
+            get { return transform.localScale; }
+            set { transform.localScale = value; }
+        }
+
+        public bool IsFocused
+        {
+            get { return isFocused; }
+            set { isFocused = value; }
+        }
+
+        private bool isFocused;
+
+        protected virtual void Awake()
+        {
+        }
+
+        protected void RefreshMaterials()
+        {
+            var l = GetComponent<UIOverlay>();
+
+            if (!l)
+                l = gameObject.AddComponent<UIOverlay>();
+
+            l.SetMaterialsForGraphics();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Tutorial
+{
+    class TutorialException : Exception
+    {
+        public TutorialException(string message) : base(message) { }
+    }
+}
