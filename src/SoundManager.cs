@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PelnoLor;
 using PelnoLor.Core;
-using PelnoLor.Core.Components;
 using UnityEngine;
 
 public class SoundManager : MonoBehaviour
@@ -484,7 +483,7 @@ public class SoundManager : MonoBehaviour
         }
 
         if (sound != null)
-            PlayNPCSound(npc, string.Format("{0}{1}{2}", npc.Data.Age == NonPlayerCharacter.NPCAges.Adult ? "Adult" : "Child", sound, npc.Data.Age == NonPlayerCharacter.NPCAges.Adult ? (npc.Data.Gender == NonPlayerCharacter.NPCGenders.Female ? "Female" : "Male") : string.Empty));
+            PlayNPCSound(npc, string.Format("{0}{1}{2}", npc.Data.Age == NonPlayerCharacter.NPCAge.Adult ? "Adult" : "Child", sound, npc.Data.Age == NonPlayerCharacter.NPCAge.Adult ? (npc.Data.Gender == NonPlayerCharacter.NPCGenders.Female ? "Female" : "Male") : string.Empty));
     }
 
     public void TurnVolumeOff()

@@ -12,7 +12,6 @@ using PelnoLor.Prototype;
 using Alvario.Modules.Processes;
 using UnityEngine;
 using Spine.Unity;
-using PelnoLor.Inventory;
 
 namespace NonPlayerCharacter
 {

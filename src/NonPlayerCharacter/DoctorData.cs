@@ -671,7 +671,7 @@ namespace NonPlayerCharacter
                     return 1f + ((tempBaseValue + this.GetCurrentSpecificationLevel()) * DoctorData.SkillPrototype.BonusValue);
                 case Doctors.Attributes.Stamina:
                     // Set permanent basic stamina for doctor
-                    if (GameController.Instance.Mode == GameMode.Hospital)
+                    if (GameController.Instance.Mode == GameController.Modes.Balancing)
                     {
                         tempBaseValue = Constants.Instance.Get("DoctorBaseStamina") + tempAttribute.Level;
                     }

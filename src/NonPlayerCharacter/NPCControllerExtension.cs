@@ -5,7 +5,6 @@ using PelnoLor;
 using PelnoLor.Base;
 using PelnoLor.Core;
 using PelnoLor.Events;
-using PelnoLor.Game.Sound;
 using PelnoLor.Hospital;
 using PelnoLor.Processes;
 using UnityEngine;

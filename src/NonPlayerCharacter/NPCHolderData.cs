@@ -5,11 +5,8 @@ using System.Linq;
 using PelnoLor.Animation;
 using PelnoLor.Hospital;
 using PelnoLor.Hospital.Data;
-using PelnoLor.Hospital.Rooms;
 using PelnoLor.Hospital.Slots;
 using PelnoLor.Processes;
-using PelnoLor.Serialization;
-using PelnoLor.UI.Popups;
 using UnityEngine;
 
 namespace NonPlayerCharacter {

@@ -1,10 +1,8 @@
-using Assets.Scripts.Pharmacists;
 using PelnoLor;
 using PelnoLor.Animation;
 using PelnoLor.Core;
 using PelnoLor.Hospital;
 using PelnoLor.Prototype;
-using PelnoLor.Npc;
 using PelnoLor.Processes;
 using Offers;
 using System;

@@ -1,9 +1,5 @@
 using System;
 using PelnoLor;
-using PelnoLor.Options.Config;
-using PelnoLor.Serialization;
-using PelnoLor.UI.Popups;
-using PelnoLor.UI.Utility;
 using UnityEngine;
 using UnityEngine.UI;
 

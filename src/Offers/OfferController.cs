@@ -9,15 +9,15 @@
  */
 using PelnoLor;
 using PelnoLor.Core;
-using PelnoLor.NonPlayerCharacter;
-using PelnoLor.NonPlayerCharacter.Doctors;
+using NonPlayerCharacter;
+using NonPlayerCharacter.Doctors;
 using PelnoLor.Prototype;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
-using NPC = PelnoLor.NonPlayerCharacter;
+using NPC = NonPlayerCharacter;
 
 namespace Offers
 {

@@ -1,7 +1,6 @@
 /*
  * Both InitializeEvents and OnEvent have empty bodies, so calling them does nothing.
  */
-using PelnoLor.Analytics.Trackables;
 
 namespace Offers
 {

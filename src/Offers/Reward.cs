@@ -7,7 +7,7 @@ using Json;
 using PelnoLor;
 using System;
 using UnityEngine;
-using NPC = PelnoLor.NonPlayerCharacter;
+using NPC = NonPlayerCharacter;
 
 namespace Offers
 {

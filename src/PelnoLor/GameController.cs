@@ -8,7 +8,6 @@ using PelnoLor.Language;
 using PelnoLor.Payment;
 using PelnoLor.Prototype;
 using PelnoLor.UI;
-using PelnoLor.UI.Menu;
 using NonPlayerCharacter;
 using Quests;
 using System;
@@ -29,8 +28,6 @@ using PelnoLor.Medicine;
 using PelnoLor.Boosters;
 using PelnoLor.Processes;
 using UnityEngine.Advertisements;
-using PelnoLor.Albions.Social;
-using Tutorial.Steps;
 using PelnoLor.Events;
 
 namespace PelnoLor

@@ -1,8 +1,6 @@
 using UnityEngine;
-using PelnoLor.DebugCore;
 using PelnoLor.Prototype;
 using PelnoLor.Hospital.Data;
-using PelnoLor.Status;
 
 namespace PelnoLor
 {

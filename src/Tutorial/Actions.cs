@@ -2,18 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PelnoLor;
-using PelnoLor.GameConditions;
 using PelnoLor.Hospital;
 using PelnoLor.Hospital.UI;
 using PelnoLor.Processes;
 using PelnoLor.UI;
-using PelnoLor.UI.DoctorOverView;
 using NonPlayerCharacter;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using AlvarioLibrary.DataManagement.Serialization;
-using AlvarioLibrary.Extensions;
 using Controller = Tutorial.Controller;
 using Random = UnityEngine.Random;
 

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using PelnoLor.Serialization;
 using UnityEngine;
-using AlvarioLibrary.DataManagement.Serialization;
 
 namespace Tutorial
 {

@@ -3,7 +3,6 @@ using PelnoLor.Events;
 using PelnoLor.Hospital;
 using PelnoLor.Hospital.UI;
 using PelnoLor.Processes;
-using PelnoLor.Settings;
 using PelnoLor.UI;
 using NonPlayerCharacter;
 using System;

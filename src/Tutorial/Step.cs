@@ -4,10 +4,8 @@ using UnityEngine;
 using PelnoLor.Events;
 using PelnoLor.UI;
 using PelnoLor;
-using PelnoLor.Settings;
 
 namespace Tutorial {
-    internal delegate void TutorialStepEvent(Step step);
     [Serializable]
     public class Requirement {
         [SerializeField]

@@ -1,5 +1,5 @@
 using PelnoLor;
-using PelnoLor.Hospital.UI;
+using Room = PelnoLor.Prototype.Room;
 using PelnoLor.Prototype;
 using PelnoLor.UI;
 using NonPlayerCharacter;

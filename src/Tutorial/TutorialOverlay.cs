@@ -1,6 +1,5 @@
 using Tutorial.Hands;
 using PelnoLor.Hospital.UI;
-using PelnoLor.Sync;
 using System;
 using System.Collections;
 using System.Collections.Generic;

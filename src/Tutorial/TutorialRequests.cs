@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using PelnoLor.Core;
-using PelnoLor.Sync;
 
 namespace Tutorial
 {

@@ -1,5 +1,4 @@
 using PelnoLor;
-using UI.Scene;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -117,7 +117,7 @@ namespace PelnoLor.Boosters
                 var match = copy.Where(c => c.Name == item.Data.Name).FirstOrDefault();
                 if (match != null)
                 {
-                    if (match.Type == BoosterType.Time)
+                    if (match.Type == BoosterData.BoostType.byTime)
                     {
                         item.Setup(match, match.EndTime);
                     }
@@ -141,7 +141,7 @@ namespace PelnoLor.Boosters
                 var instance = GameObject.Instantiate(prefab);
                 instance.name = instance.name.Replace("(Clone)", string.Empty);
                 instance.transform.SetParent(HUD.Instance.BoosterPanel, false);
-                if (booster.Type == BoosterType.Time)
+                if (booster.Type == BoosterData.BoostType.byTime)
                 {
                     instance.GetComponent<BoosterItem>().Setup(booster, booster.EndTime);
                 }

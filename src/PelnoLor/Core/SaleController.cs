@@ -1,6 +1,6 @@
 using PelnoLor.Exception;
 using PelnoLor.Hospital;
-using PelnoLor.NonPlayerCharacter;
+using NonPlayerCharacter;
 using PelnoLor.Prototype;
 using UnityEngine;
 using System;

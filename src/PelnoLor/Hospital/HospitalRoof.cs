@@ -1,6 +1,6 @@
 using PelnoLor.Hospital.Data;
 using PelnoLor.Hospital.UI;
-using PelnoLor.NonPlayerCharacter;
+using NonPlayerCharacter;
 using PelnoLor.UI;
 using Tutorial;
 using UnityEngine;

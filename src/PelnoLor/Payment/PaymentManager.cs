@@ -6,8 +6,8 @@
  * first successful purchase that is not a restore also grants a free upgraded doctor.
  */
 using PelnoLor.Core;
-using PelnoLor.NonPlayerCharacter;
-using PelnoLor.NonPlayerCharacter.Doctors;
+using NonPlayerCharacter;
+using NonPlayerCharacter.Doctors;
 using PelnoLor.Prototype;
 using PelnoLor.UI;
 using System;

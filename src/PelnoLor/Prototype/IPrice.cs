@@ -1,7 +1,6 @@
 /*
  * Lets any prototype expose its price through one shared read-only property.
  */
-using PelnoLor.Hospital.Doctor;
 
 namespace PelnoLor.Prototype
 {

@@ -1,8 +1,6 @@
 using System;
 using PelnoLor.Processes;
 using PelnoLor.Medicine;
-using PelnoLor.Hospital.Personal;
-using PelnoLor.Prototype.Decoration;
 
 namespace PelnoLor.Prototype
 {

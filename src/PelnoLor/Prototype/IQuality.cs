@@ -1,4 +1,3 @@
-using PelnoLor.Hospital.Doctor;
 
 namespace PelnoLor.Prototype
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using PelnoLor.Core;
 using UnityEngine;
 using System.Linq;
-using PelnoLor.Game;
 
 namespace PelnoLor.Prototype
 {

@@ -1,5 +1,4 @@
 using System.Linq;
-using PelnoLor.Tutorial.Conditions;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;

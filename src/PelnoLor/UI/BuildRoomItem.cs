@@ -123,7 +123,7 @@ namespace PelnoLor.UI {
 			foreach(Image i in GetComponentsInChildren<Image>().Where(g => g.transform.parent.name == "panel_Sicknesses")) i.gameObject.SetActive(false);
 
 			int counter = 0;
-			foreach(Medicine medicine in Prototypes.Instance.GetMedicinesByProductionRoom(data.Id)) {
+			foreach(Prototype.Medicine medicine in Prototypes.Instance.GetMedicinesByProductionRoom(data.Id)) {
 				Image i = panelIcons[counter];
 
 				Image bg = i.GetComponentInPredecessors<Image>();

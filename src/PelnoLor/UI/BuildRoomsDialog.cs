@@ -10,6 +10,7 @@ using PelnoLor.Hospital;
 using PelnoLor.Hospital.Data;
 using PelnoLor.Hospital.UI;
 using PelnoLor.Prototype;
+using Room = PelnoLor.Prototype.Room;
 
 using Tutorial;
 

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using PelnoLor.Prototype;
 using PelnoLor.Medicine;
-using PelnoLor.Quests;
+using Quests;
 
 namespace PelnoLor.UI
 {

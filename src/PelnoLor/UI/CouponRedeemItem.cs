@@ -3,13 +3,13 @@
 using System.Collections.Generic;
 using System.Linq;
 using PelnoLor.Medicine;
-using PelnoLor.NonPlayerCharacter;
-using PelnoLor.NonPlayerCharacter.Doctors;
+using NonPlayerCharacter;
+using NonPlayerCharacter.Doctors;
 using PelnoLor.Hospital;
 using PelnoLor.Prototype;
 using UnityEngine.UI;
 using Alvario.Modules.Coupons;
-using Attribute = PelnoLor.NonPlayerCharacter.Doctors.Attribute;
+using Attribute = NonPlayerCharacter.Doctors.Attribute;
 
 #endregion
 

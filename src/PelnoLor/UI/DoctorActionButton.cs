@@ -6,10 +6,9 @@
  * listed once in a static table keyed by state and loaded from resources on first use; ParentItem
  * supplies the doctor data and offer every action works on and must be set before a click.
  */
-using PelnoLor.Assets;
 using PelnoLor.Exception;
 using PelnoLor.Hospital;
-using PelnoLor.NonPlayerCharacter;
+using NonPlayerCharacter;
 using PelnoLor.Processes;
 using PelnoLor.Prototype;
 using System;

@@ -64,8 +64,8 @@ namespace PelnoLor.UI
                     return;
                 }
 
-                if (PelnoLor.Tutorial.Controller.Instance.IsActive && PelnoLor.Tutorial.Controller.Instance.Current ==
-                    PelnoLor.Tutorial.Tutorials.Training)
+                if (Tutorial.Controller.Instance.IsActive && Tutorial.Controller.Instance.Current ==
+                    Tutorial.Tutorials.Training)
                 {
                     SetActiveTab(DoctorTabTypes.Training);
                 }
@@ -227,9 +227,9 @@ namespace PelnoLor.UI
                     }   
                     else if (PlayerPrefs.GetInt("TutorialsEnabled") == 1)
                     {
-                        if (!PelnoLor.Tutorial.Controller.Instance.HasPlayed(PelnoLor.Tutorial.Tutorials.Training) && !PelnoLor.Tutorial.Controller.Instance.IsActive)
+                        if (!Tutorial.Controller.Instance.HasPlayed(Tutorial.Tutorials.Training) && !Tutorial.Controller.Instance.IsActive)
                         {
-                            if (PelnoLor.Tutorial.Controller.Instance.Current.Equals(PelnoLor.Tutorial.Tutorials.Training) == false)
+                            if (Tutorial.Controller.Instance.Current.Equals(Tutorial.Tutorials.Training) == false)
                             {
                                 visible = false;
                                 key = "txt_UnlockedByTutorial";
@@ -241,7 +241,7 @@ namespace PelnoLor.UI
                     GetComponentInAnchestorsByName<Text>(this, "txt_TrainingLocked").gameObject.SetActive(!visible);
                     GetComponentInAnchestorsByName<Text>(this, "txt_TrainingLocked").text = LanguageLoader.Instance.GetTranslation(key);
 
-                    if (visible || (PelnoLor.Tutorial.Controller.Instance.IsActive && PelnoLor.Tutorial.Controller.Instance.Current == PelnoLor.Tutorial.Tutorials.Training))
+                    if (visible || (Tutorial.Controller.Instance.IsActive && Tutorial.Controller.Instance.Current == Tutorial.Tutorials.Training))
                     {
                         if (doctors.Where(d => d.Processor.Count != 0 || d.Processor.Current != null).FirstOrDefault() != null)
                         {
@@ -316,7 +316,7 @@ namespace PelnoLor.UI
                 items.SnapToItem(focusedItem);
             }
 
-            if (PelnoLor.Tutorial.Controller.Instance.IsActive && PelnoLor.Tutorial.Controller.Instance.Current == PelnoLor.Tutorial.Tutorials.Training)
+            if (Tutorial.Controller.Instance.IsActive && Tutorial.Controller.Instance.Current == Tutorial.Tutorials.Training)
             {
                 this.UnfoldAll();
             }

@@ -2,7 +2,6 @@ using PelnoLor.Language;
 using NonPlayerCharacter;
 using NonPlayerCharacter.Doctors;
 using UnityEngine;
-using UnityEngine.RectTransformExtensions;
 using UnityEngine.UI;
 
 namespace PelnoLor.UI

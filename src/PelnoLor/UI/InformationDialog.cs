@@ -1,6 +1,5 @@
 using System;
 using PelnoLor.Language;
-using PelnoLor.Util;
 using UnityEngine;
 using UnityEngine.UI;
 

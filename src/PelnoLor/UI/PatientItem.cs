@@ -3,6 +3,7 @@ using System.Linq;
 using PelnoLor.Hospital;
 using PelnoLor.Prototype;
 using NonPlayerCharacter;
+using Doctors = NonPlayerCharacter.Doctors;
 using UnityEngine;
 using UnityEngine.UI;
 

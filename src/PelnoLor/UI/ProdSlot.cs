@@ -3,7 +3,7 @@ using PelnoLor.Hospital.Pharmacy;
 using PelnoLor.Medicine;
 using PelnoLor.Processes;
 using PelnoLor.Prototype;
-using PelnoLor.Tutorial;
+using Tutorial;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -225,8 +225,7 @@ namespace PelnoLor.UI
 
         private void OnSubmitRent()
         {
-            // the price has already been checked.
-            DialogContainer.Instance.Get<PharmacyDialog>().CurrentRoom.Data.FirstProductionSlot.Price.Buy("Undefined");
+            // the price has already been checked; RentProductionSlot buys it.
             DialogContainer.Instance.Get<PharmacyDialog>().CurrentRoom.Data.RentProductionSlot();
 
             EffectFactory.Create(EffectFactory.Types.Star, Transform);

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using PelnoLor.Language;
-using PelnoLor.Quests;
+using Quests;
 using System;
 using PelnoLor.Entries;
 

@@ -3,7 +3,7 @@ using System.Linq;
 using PelnoLor.Language;
 using UnityEngine;
 using UnityEngine.UI;
-using Progress = PelnoLor.Quests;
+using Progress = Quests;
 
 namespace PelnoLor.UI
 {

@@ -2,10 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
-using PelnoLor.Quests;
-using PelnoLor.GoogleAnalytics;
+using Quests;
 
-using SMarket = PelnoLor.GoogleAnalytics.HitBuilder.ScreenViewHitBuilder.SMarket;
 
 namespace PelnoLor.UI
 {

@@ -1,8 +1,6 @@
-using PelnoLor.GoogleAnalytics;
 using UnityEngine;
 using UnityEngine.UI;
 
-using SMarket = PelnoLor.GoogleAnalytics.HitBuilder.ScreenViewHitBuilder.SMarket;
 
 namespace PelnoLor.UI
 {

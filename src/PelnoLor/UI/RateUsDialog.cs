@@ -5,10 +5,8 @@ using System.Linq;
 using PelnoLor.Medicine;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using PelnoLor.Network;
 using PelnoLor.Core;
 using PelnoLor.Hospital.UI;
-using SmartLocalization;
 using PelnoLor.Prototype;
 using PelnoLor.Hospital;
 

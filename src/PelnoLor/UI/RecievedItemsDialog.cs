@@ -3,11 +3,8 @@ using System;
 using System.Linq;
 using PelnoLor.Medicine;
 using PelnoLor.Core;
-using PelnoLor.Network;
-using PelnoLor.Losses;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SmartLocalization;
 
 namespace PelnoLor.UI
 {

@@ -82,7 +82,7 @@ namespace PelnoLor.UI
         {
             Medicines.Instance.RemoveWithoutUsage(currentItem.MedicineData, currentAmountToRemove);
 
-            Price price = new Price(Currencies.SoftCurrency, (int)currentExchange);
+            Price price = new Price(Currencies.SoftCurrency, (int)currentExchange, true);
             price.Collect();
 
             EffectLayer.Instance.Generate((int)price.Value, price.Currency.ToString(), transform.GetComponentInAnchestorsByName<RectTransform>("btn_RemoveFromInventory"));

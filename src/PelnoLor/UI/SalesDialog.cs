@@ -1,8 +1,5 @@
 using UnityEngine;
 using PelnoLor.Core;
-using SmartLocalization;
-using PelnoLor.Network;
-using PelnoLor.Time;
 using PelnoLor.Payment;
 
 namespace PelnoLor.UI

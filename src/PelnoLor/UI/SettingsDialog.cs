@@ -1,14 +1,11 @@
 using System;
 using System.Linq;
-using PelnoLor.Network;
 using PelnoLor.Payment;
-using PelnoLor.Time;
 using PelnoLor.Prototype;
 using PelnoLor.Core;
 using PelnoLor.Hospital;
 using UnityEngine.UI;
 using UnityEngine;
-using SmartLocalization;
 using Newtonsoft.Json.Linq;
 using PelnoLor.Hospital.UI;
 

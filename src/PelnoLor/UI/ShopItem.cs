@@ -1,19 +1,14 @@
 using UnityEngine;
 using UnityEngine.UI;
-using PelnoLor.Blueprint;
 using System.Collections.Generic;
 using PelnoLor.Core;
-using PelnoLor.Shop;
-using PelnoLor.Design;
 using PelnoLor.Prototype;
 using System.Linq;
-using PelnoLor.Pool;
 using PelnoLor.Boosters;
 using PelnoLor.Language;
 using PelnoLor.Payment;
 using UnityEngine.Purchasing;
-using PelnoLor.Effect;
-using PelnoLor.Tutorial;
+using Tutorial;
 
 namespace PelnoLor.UI
 {

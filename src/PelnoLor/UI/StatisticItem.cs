@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using PelnoLor.Entries;
 using PelnoLor.Language;
-using PelnoLor.Pool;
 using PelnoLor.Prototype;
 
 namespace PelnoLor.UI

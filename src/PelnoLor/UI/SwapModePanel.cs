@@ -10,7 +10,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using PelnoLor.Core;
-using PelnoLor.Hospital.HospitalRoom;
+using static PelnoLor.Hospital.HospitalRoom;
 
 namespace PelnoLor.UI
 {

@@ -2,7 +2,6 @@ using System;
 
 using PelnoLor.Language;
 
-using PelnoLor.Sound;
 
 using System.Collections.Generic;
 
@@ -108,6 +107,7 @@ namespace PelnoLor.UI
             {
 
                 DialogContainer.Instance.Get<InformationDialog>().SetNotEnough(price);
+                return;
             }
 
             else

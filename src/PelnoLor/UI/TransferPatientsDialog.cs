@@ -1,6 +1,6 @@
 using PelnoLor.Language;
 
-using PelnoLor.NonPlayerCharacter;
+using NonPlayerCharacter;
 
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using PelnoLor.Core;
 
 using PelnoLor.Language;
 
-using PelnoLor.Sound;
 using UnityEngine.UI;
 
 namespace PelnoLor.UI

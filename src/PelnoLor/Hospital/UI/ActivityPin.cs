@@ -5,7 +5,7 @@
  * listener can observe.
  */
 using PelnoLor.Core;
-using PelnoLor.NonPlayerCharacter;
+using NonPlayerCharacter;
 using PelnoLor.Prototype;
 using PelnoLor.UI;
 using System;

@@ -2,7 +2,7 @@
  * Shows a break pin. Customize only plays its sound, and the pin does not listen to any process.
  */
 using UnityEngine;
-using PelnoLor.NonPlayerCharacter;
+using NonPlayerCharacter;
 using UnityEngine.UI;
 using Alvario.Modules.Processes;
 

@@ -33,7 +33,7 @@ namespace PelnoLor.Hospital.UI
                     department = room.Data.RoomId;
                 }
 
-                Medicine medicine = Prototypes.Instance.GetMedicinesByTreatmentRoom(department).FirstOrDefault();
+                Prototype.Medicine medicine = Prototypes.Instance.GetMedicinesByTreatmentRoom(department).FirstOrDefault();
                 this.icon.sprite = SpriteResources.Instance.GetMedicine(medicine.Id);
                 this.icon.GetComponent<RectTransform>().sizeDelta = new Vector2(this.icon.sprite.rect.width, this.icon.sprite.rect.height);
 

@@ -3,7 +3,7 @@
  * from the disease id, so the sprite paths must follow those names.
  */
 using PelnoLor.Core;
-using PelnoLor.NonPlayerCharacter;
+using NonPlayerCharacter;
 using PelnoLor.Prototype;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,7 +3,7 @@
  * process, so only the base Pin behaviour applies.
  */
 using PelnoLor.Core;
-using PelnoLor.NonPlayerCharacter;
+using NonPlayerCharacter;
 using PelnoLor.Prototype;
 using PelnoLor.UI;
 using UnityEngine;

@@ -8,7 +8,6 @@ using PelnoLor.Prototype;
 using PelnoLor.Boosters;
 using Tutorial;
 using PelnoLor.UI;
-using PelnoLor.Skilling;
 
 namespace PelnoLor.Hospital.UI
 {

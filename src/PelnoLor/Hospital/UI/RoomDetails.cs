@@ -79,8 +79,8 @@ namespace PelnoLor.Hospital.UI
                 switch (room.Entry.Type)
                 {
                     case "pharmacy":
-                        Medicine[] _medicines = Prototypes.Instance.GetMedicinesByProductionRoom(parent.Entry.Id);
-                        foreach (Medicine medicine in _medicines)
+                        Prototype.Medicine[] _medicines = Prototypes.Instance.GetMedicinesByProductionRoom(parent.Entry.Id);
+                        foreach (Prototype.Medicine medicine in _medicines)
                         {
                             returns.Add(SpriteResources.Instance.GetFromPath("Art/Medicines/icon_" + medicine.Room));
                         }

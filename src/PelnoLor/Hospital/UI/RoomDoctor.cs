@@ -241,7 +241,7 @@ namespace PelnoLor.Hospital.UI
 
         public void CheckUnlockedDoctorFeatures()
         {
-            this.IsUnlocked = SaveHandler.Module.Get<bool>("UnlockedDoctorFeatures", defaultValue: false);
+            this.IsUnlocked = SaveHandler.Module.Get<bool>("UnlockedDoctorFeatures", fallback: false);
 
             if (!this.IsUnlocked && !this.IsListeningToPlayer)
             {

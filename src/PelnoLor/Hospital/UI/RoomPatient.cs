@@ -1,4 +1,3 @@
-using Evvolor;
 using PelnoLor.Hospital.Data;
 using PelnoLor.UI;
 using NonPlayerCharacter;

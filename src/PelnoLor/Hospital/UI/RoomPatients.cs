@@ -1,4 +1,3 @@
-using Evvolor;
 using UnityEngine;
 using UnityEngine.UI;
 

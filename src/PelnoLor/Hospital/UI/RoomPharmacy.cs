@@ -1,5 +1,4 @@
 using System;
-using Evvolor;
 using NonPlayerCharacter;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using Evvolor;
 using NonPlayerCharacter;
 using PelnoLor.Prototype;
 using PelnoLor.Hospital.Data;

@@ -1,4 +1,3 @@
-using Prototype;
 using System;
 using System.Linq;
 using UnityEngine;

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 
 namespace PelnoLor.Hospital.UI
 {
-    using Logic;
     using NonPlayerCharacter;
     using Processes;
     using System.Linq;

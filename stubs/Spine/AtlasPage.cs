@@ -1,0 +1,8 @@
+// Stand-in for the Spine runtime: AtlasPage, one texture page of an atlas (only the type that TextureLoader names).
+namespace Spine
+{
+    public class AtlasPage
+    {
+        public string name;
+    }
+}

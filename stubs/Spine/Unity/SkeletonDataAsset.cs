@@ -1,0 +1,20 @@
+// Stand-in for the Spine-Unity runtime: SkeletonDataAsset, the asset holding a skeleton's data. Without exported
+// Spine files its SkeletonData starts empty; scene set-up (or a test) adds the animations and skins it needs.
+using UnityEngine;
+
+namespace Spine.Unity
+{
+    public class SkeletonDataAsset : ScriptableObject
+    {
+        private SkeletonData skeletonData;
+
+        public SkeletonData GetSkeletonData(bool quiet)
+        {
+            if (skeletonData == null)
+            {
+                skeletonData = new SkeletonData();
+            }
+            return skeletonData;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+// Stand-in for the Unity engine: UIBehaviour (base of the UI components, with overridable messages).
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void Awake()
+        {
+        }
+
+        protected virtual void OnEnable()
+        {
+        }
+
+        protected virtual void OnDisable()
+        {
+        }
+
+        public virtual bool IsActive()
+        {
+            return this.isActiveAndEnabled;
+        }
+    }
+}

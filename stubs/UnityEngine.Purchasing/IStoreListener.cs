@@ -1,0 +1,14 @@
+// Stand-in for Unity IAP: IStoreListener (implemented by the game).
+namespace UnityEngine.Purchasing
+{
+    public interface IStoreListener
+    {
+        void OnInitializeFailed(InitializationFailureReason error);
+
+        PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
+
+        void OnPurchaseFailed(Product i, PurchaseFailureReason p);
+
+        void OnInitialized(IStoreController controller, IExtensionProvider extensions);
+    }
+}

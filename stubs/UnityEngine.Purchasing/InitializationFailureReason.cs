@@ -1,0 +1,10 @@
+// Stand-in for Unity IAP: InitializationFailureReason.
+namespace UnityEngine.Purchasing
+{
+    public enum InitializationFailureReason
+    {
+        PurchasingUnavailable,
+        NoProductsAvailable,
+        AppNotKnown
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for Unity IAP: ProductType.
+namespace UnityEngine.Purchasing
+{
+    public enum ProductType
+    {
+        Consumable,
+        NonConsumable,
+        Subscription
+    }
+}
