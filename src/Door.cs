@@ -48,14 +48,14 @@ public class Door : MonoBehaviour {
         animator = GetComponent<Animator>();
         animator.SetTrigger(triggerName);
 
-        SoundManager.Instance.InvokeSound(triggerName == "MainOpen" ? SoundManager.Sounds.DoorOpenLobby : SoundManager.Sounds.DoorOpen);
+        SoundManager.Instance.InvokeSound(triggerName == "MainOpen" ? SoundManager.Sounds.LobbyDoorOpen : SoundManager.Sounds.DoorOpen);
     }
 
     private void Close(string triggerName) {
         animator = GetComponent<Animator>();
         animator.SetTrigger(triggerName);
 
-        SoundManager.Instance.InvokeSound(triggerName == "MainClose" ? SoundManager.Sounds.DoorCloseLobby : SoundManager.Sounds.DoorClose);
+        SoundManager.Instance.InvokeSound(triggerName == "MainClose" ? SoundManager.Sounds.LobbyDoorClose : SoundManager.Sounds.DoorClose);
     }
 
     private void OnArrivedRoom(NonPlayerCharacter.NPC npc) {

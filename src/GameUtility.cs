@@ -25,7 +25,7 @@ public static class GameUtility {
     private static readonly ObscuredFloat timeBase = 1f;
     private static readonly ObscuredFloat timePower = 0.4f;
 
-    public static Mesh FindWidest(params Mesh[] meshes) {
+    public static Mesh FindWidest(this Mesh[] meshes) {
         Mesh result = null;
         foreach (Mesh mesh in meshes) {
             if (mesh != null) {

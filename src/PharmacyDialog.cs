@@ -122,7 +122,7 @@ public class PharmacyDialog : Dialog
     {
         foreach (var slot in slots)
         {
-            if (slot.State == ProdSlot.States.Empty || slot.State == ProdSlot.States.Ready)
+            if (slot.State == ProdSlot.States.Empty || slot.State == ProdSlot.States.CanBeCollected)
                 continue;
 
             var shelf = slot.gameObject.transform.parent.GetComponent<MedShelf>();
@@ -144,7 +144,7 @@ public class PharmacyDialog : Dialog
                         shelf.ShowMachine(slot.gameObject, slot.Index);
                 }
             }
-            else if (slot.State == ProdSlot.States.Ready)
+            else if (slot.State == ProdSlot.States.CanBeCollected)
             {
                 if (shelf.Machine != null)
                 {
@@ -161,7 +161,7 @@ public class PharmacyDialog : Dialog
                     var nextSlot = slots[slot.Index + 1];
                     if (nextSlot == null)
                         continue;
-                    if (slot.State == ProdSlot.States.Empty || slot.State == ProdSlot.States.Ready)
+                    if (slot.State == ProdSlot.States.Empty || slot.State == ProdSlot.States.CanBeCollected)
                         shelf.HideMachine();
                     else
                     {
@@ -270,7 +270,7 @@ public class PharmacyDialog : Dialog
                 }
                 else
                 {
-                    productionSlot.Setup(currentSlotIndex, slot);
+                    productionSlot.Setup(currentSlotIndex, slot, null);
                 }
 
                 productionSlot.SetUpgradeCount(room.Data.ProductionAmount);
@@ -403,7 +403,7 @@ public class PharmacyDialog : Dialog
             if (slot.IsAnimating)
                 isAnimating = true;
 
-            if (slot.State == ProdSlot.States.Empty || slot.State == ProdSlot.States.Ready)
+            if (slot.State == ProdSlot.States.Empty || slot.State == ProdSlot.States.CanBeCollected)
                 continue;
 
             MedShelf shelf = slot.GetComponentInPredecessors<MedShelf>();

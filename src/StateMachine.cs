@@ -90,6 +90,19 @@ public class StateMachine<T1, T2>
         }
     }
 
+    public void Perform(T2 key)
+    {
+        Transition<T1, T2> transition = this.transitions.Where(t => t.From.Equals(CurrentState) && t.Key.Equals(key)).FirstOrDefault();
+        if (transition == null)
+        {
+            Debug.LogError("There is no transition from '" + CurrentState + "' with key '" + key + "'!");
+            return;
+        }
+
+        this.CurrentState = transition.To;
+        transition.Trigger();
+    }
+
     public StateMachine<T1, T2> Copy()
     {
         StateMachine<T1, T2> copy = new StateMachine<T1, T2>();

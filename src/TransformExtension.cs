@@ -47,4 +47,8 @@ public static class TransformExtension {
 
         return result;
     }
+
+    public static RectTransform AsRectTransform(this Transform t) {
+        return t as RectTransform;
+    }
 }

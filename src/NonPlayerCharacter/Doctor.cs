@@ -10,6 +10,7 @@ using PelnoLor.Hospital.UI;
 using PelnoLor.Processes;
 using PelnoLor.Prototype;
 using Alvario.Modules.Processes;
+using Process = Alvario.Modules.Processes.Process;
 using UnityEngine;
 using Spine.Unity;
 

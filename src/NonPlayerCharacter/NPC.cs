@@ -594,7 +594,7 @@ namespace NonPlayerCharacter
 
         protected abstract bool FitsToSpecificRoom(HospitalRoom room);
 
-        protected void CreateThoughtbubble(NPCData data, NPCThoughtbubble.Types type)
+        protected static void CreateThoughtbubble(NPCData data, NPCThoughtbubble.Types type)
         {
             var go =
                 Instantiate(PrefabResources.Instance.Get("Prefabs/IngameUI/NPC/panel_Thoughtbubble"))

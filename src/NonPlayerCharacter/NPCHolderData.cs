@@ -141,7 +141,7 @@ namespace NonPlayerCharacter {
         public bool Contains(AnimationPath path) {
             return Paths.SelectMany((KeyValuePair<string, List<AnimationPath>> kvp) => { return kvp.Value; }).Contains(path);
         }
-        public bool HasFreeSpot(NPCData npc) {
+        public bool HasFreeSpot(NPCData npc = null) {
             if (Paths.Count == 0) {
                 return false;
             } else if (Slots.Contains(npc)) {

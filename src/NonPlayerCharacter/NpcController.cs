@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Alvario.Modules.Processes;
+using Process = Alvario.Modules.Processes.Process;
 
 namespace NonPlayerCharacter
 {

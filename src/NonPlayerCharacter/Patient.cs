@@ -17,6 +17,7 @@ using Spine.Unity;
 using Tutorial;
 using UnityEngine;
 using Alvario.Modules.Processes;
+using Process = Alvario.Modules.Processes.Process;
 using Prototypes = PelnoLor.Prototype.Prototypes;
 namespace NonPlayerCharacter
 {
@@ -140,7 +141,7 @@ namespace NonPlayerCharacter
 				if (holderData.IsLobby)
 				{
 					string roomKey = Data.Holder.GetPath(Data).Identifier;
-					roomLeavePath = AnimationContainer.Instance.Get(roomKey + "_leave");
+					roomLeavePath = AnimationContainer.Instance.Get(roomKey + "_leave", "center");
 				}
 				else
 				{
@@ -184,7 +185,7 @@ namespace NonPlayerCharacter
 				if (holderData.IsLobby)
 				{
 					string roomKey = Data.Holder.GetPath(Data).Identifier;
-					roomLeavePath = AnimationContainer.Instance.Get(roomKey + "_leave");
+					roomLeavePath = AnimationContainer.Instance.Get(roomKey + "_leave", "center");
 				}
 				else
 				{
@@ -717,7 +718,7 @@ namespace NonPlayerCharacter
 								if (holderData.IsLobby)
 								{
 									string roomKey = Data.Holder.GetPath(Data).Identifier;
-									roomLeavePath = AnimationContainer.Instance.Get(roomKey + "_leave");
+									roomLeavePath = AnimationContainer.Instance.Get(roomKey + "_leave", "center");
 								}
 								else
 								{
@@ -951,7 +952,7 @@ namespace NonPlayerCharacter
 		{
 			yield return new WaitForSeconds(UnityEngine.Random.Range(0.25f, 1.5f));
 			string lobbyEnterKey = Data.Holder.GetPath(Data).Identifier;
-			Driver.Play(AnimationContainer.Instance.Get(lobbyEnterKey + "_leave"));
+			Driver.Play(AnimationContainer.Instance.Get(lobbyEnterKey + "_leave", "center"));
 			Data.Holder.Remove(Data);
 			GetPinHandler<PatientPinHandler>().SetActive(false);
 			FireLeaveRoom();

@@ -551,7 +551,7 @@ namespace PelnoLor
                     }
                     Fire(Initialized);
                 }
-                catch (Exception e)
+                catch (System.Exception e)
                 {
                     IsInitialized = false;
                     Debug.LogError(e);

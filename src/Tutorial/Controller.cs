@@ -441,7 +441,7 @@ namespace Tutorial
         
             if (this.current.ExpectsInteraction(args.Interaction))
             {
-                this.current.PerformAction(string.Empty + args.Interaction, args.Path);
+                this.current.PerformAction(string.Empty + args.Interaction, args.Path, 1);
             }
         }
         #endregion
@@ -639,7 +639,7 @@ namespace Tutorial
 
         public void CleanUpRequierements()
         {
-            var doctor = NPCController.Instance.All.OfType<Doctor>().Where(d => d.Data.NeedsRecovery).FirstOrDefault();
+            var doctor = NPCController.Instance.All.OfType<Doctor>().Where(d => (d.Data as DoctorData).NeedsRecovery).FirstOrDefault();
             if (doctor != null)
             {
                 Requirement recovering = null;

@@ -18,7 +18,19 @@ namespace UnityEngine
         private static readonly Dictionary<KeyCode, Presses> keys = new Dictionary<KeyCode, Presses>();
         private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
+        private static readonly List<Touch> touches = new List<Touch>();
+
         public static Vector3 mousePosition { get; private set; }
+
+        public static int touchCount
+        {
+            get { return touches.Count; }
+        }
+
+        public static Touch GetTouch(int index)
+        {
+            return touches[index];
+        }
 
         public static bool GetMouseButton(int button)
         {
@@ -50,6 +62,13 @@ namespace UnityEngine
         }
 
         // --- Feeding (the stand-in's own API, for tests) ---
+
+        /// <summary>Sets the fingers on the screen; they hold until set again.</summary>
+        public static void SetTouches(params Touch[] current)
+        {
+            touches.Clear();
+            touches.AddRange(current);
+        }
 
         public static void SetMousePosition(Vector3 position)
         {
@@ -88,6 +107,7 @@ namespace UnityEngine
             mouseButtons.Clear();
             keys.Clear();
             axes.Clear();
+            touches.Clear();
             mousePosition = Vector3.zero;
         }
 

@@ -4,7 +4,6 @@
  * object can be initialised and until it has succeeded: a run that returns marks the object as
  * initialised, a run that throws is logged and leaves it uninitialised, so a later call tries again.
  */
-using System;
 using UnityEngine;
 
 namespace PelnoLor.Core
@@ -40,7 +39,7 @@ namespace PelnoLor.Core
                 TryToInitialize();
                 IsInitialized = true;
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
                 IsInitialized = false;
                 Debug.LogError("Unable to initialize " + this + "! " + e);

@@ -2,7 +2,7 @@ using System;
 
 namespace PelnoLor.Language {
 
-	public class LanguageException : Exception {
+	public class LanguageException : System.Exception {
 
 		public LanguageException(string message) : base(message) {
 		}

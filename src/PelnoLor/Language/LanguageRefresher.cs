@@ -71,7 +71,7 @@ namespace PelnoLor.Language {
                     this.attachedText.text = loaded;
                 }
             }
-            catch (Exception exception) {
+            catch (System.Exception exception) {
                 Debug.LogError(
                     "Exception for: "
                     + base.gameObject

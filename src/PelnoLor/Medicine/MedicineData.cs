@@ -117,6 +117,8 @@ namespace PelnoLor.Medicine
 
         private Price price = null;
 
+        public int Count { get { return this.processes == null ? 0 : this.processes.Count; } }
+
         public bool IsUnlocked { get { return GameController.Instance.Player.Level >= Prototypes.Instance.Get<Room>(Prototype.ProductionRoom).UnlockLevel; } }
         #endregion
 

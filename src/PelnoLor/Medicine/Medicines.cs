@@ -17,6 +17,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Alvario.Modules.Processes;
+using Process = Alvario.Modules.Processes.Process;
 using UnityEngine;
 
 namespace PelnoLor.Medicine
@@ -25,6 +26,14 @@ namespace PelnoLor.Medicine
     [Serializable]
     public class Medicines : RawDataContainer, ISaveable, ILoadable, IProcessListener
     {
+        /// <summary>
+        /// Quality steps of a disease, as the disease backgrounds are numbered (disease_bg_quality_n).
+        /// </summary>
+        public enum Qualities
+        {
+            Mediocrity = 1
+        }
+
         /// <summary>
         /// Lazily created shared instance, reached only through Instance.
         /// </summary>
@@ -197,7 +206,7 @@ namespace PelnoLor.Medicine
         {
             if (medicineData == null)
             {
-                throw new Exception("No collected Medicine found!");
+                throw new System.Exception("No collected Medicine found!");
             }
 
             if (medicineData.Current != null)
@@ -242,7 +251,7 @@ namespace PelnoLor.Medicine
         {
             if (medicineData == null)
             {
-                throw new Exception("No collected Medicine found!");
+                throw new System.Exception("No collected Medicine found!");
             }
 
             if (medicineData.Current != null)

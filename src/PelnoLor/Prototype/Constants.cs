@@ -133,7 +133,7 @@ namespace PelnoLor.Prototype
 		/// <summary>
 		/// Constants exceptions.
 		/// </summary>
-		private class ConstantsException: Exception
+		private class ConstantsException: System.Exception
 		{
 
 			/// <summary>

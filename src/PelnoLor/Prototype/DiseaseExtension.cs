@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PelnoLor.Core;
+using NonPlayerCharacter;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
@@ -43,7 +44,7 @@ namespace PelnoLor.Prototype
 			foreach (var age in disease_room.PatientAge) {
                 try {
 				    possible_ages.Add(FindAge(age, false));
-                } catch(Exception) {
+                } catch(System.Exception) {
                 }
 			}
 			return possible_ages [Random.Range (0, possible_ages.Count)];
@@ -77,7 +78,7 @@ namespace PelnoLor.Prototype
                 }
             }
 
-            throw new Exception("Unable to find an age for '" + name + "'!");
+            throw new System.Exception("Unable to find an age for '" + name + "'!");
         }
 	}
 }

@@ -493,7 +493,7 @@ namespace PelnoLor.Prototype
 
 		}
 
-		public static Room GetCurrentlyBuildableRoom(this Prototypes prototypes, string identifier, int builtTimes) {
+		public static Room GetCurrentlyBuildableRoom(this Prototypes prototypes, string identifier, int builtTimes = 0) {
 			InitializeGroups (prototypes);
 			List<Room> list;			
 			if (!grouped.TryGetValue (identifier, out list)) {

@@ -66,7 +66,7 @@ namespace PelnoLor.UI
                     IsOpen                              = false;
                     IsInitialized                       = true;
                 }
-                catch(Exception) {}
+                catch(System.Exception) {}
             }
         }
 
@@ -254,7 +254,7 @@ namespace PelnoLor.UI
             }
 
             items.Add(item);
-            SoundManager.Instance.InvokeSound(hasFreeSpot ? SoundManager.Sounds.NPCHandle : SoundManager.Sounds.NPCRoomFull, 0f, false);
+            SoundManager.Instance.InvokeSound(hasFreeSpot ? SoundManager.Sounds.PatientFit : SoundManager.Sounds.PatientDoesntFit, 0f, false);
 
             return foundRoom;
         }

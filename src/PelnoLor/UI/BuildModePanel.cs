@@ -29,7 +29,7 @@ namespace PelnoLor.UI
                     IsOpen = false;
                     IsInitialized = true;
                 }
-                catch(Exception) {}
+                catch(System.Exception) {}
             }
         }
 

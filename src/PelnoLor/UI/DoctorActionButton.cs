@@ -136,7 +136,7 @@ namespace PelnoLor.UI
                     Alvario.Modules.Processes.Process current = this.ParentItem.Data.Processor.Current;
                     // The skip price scales with the current process's remaining time, using the
                     // training modifier for training and the doctor modifier otherwise.
-                    Price priceForRemainingTime = GameUtility.GetPriceForRemainingTime(current.Remaining, current is Training ? GameUtility.SkipTimeModifier.Training : GameUtility.SkipTimeModifier.Doctor);
+                    Price priceForRemainingTime = GameUtility.GetPriceForRemainingTime(current.Remaining, current is Training ? GameUtility.SkipTimeModifier.SkipTimeDocTrain : GameUtility.SkipTimeModifier.SkipTimeRecovery);
                     if (!priceForRemainingTime.CanBeBought)
                     {
                         DialogContainer.Instance.Get<InformationDialog>().SetNotEnough(priceForRemainingTime);

@@ -18,7 +18,7 @@ namespace PelnoLor.UI
 			{
 				if (this == pDialog)
 				{
-					SoundManager.Instance.InvokeSound(currentCommand == "btn_Shop" ? SoundManager.Sounds.MenuCurrencyShop : SoundManager.Sounds.InformationIn);
+					SoundManager.Instance.InvokeSound(currentCommand == "btn_Shop" ? SoundManager.Sounds.NotEnoughPopup : SoundManager.Sounds.InformationIn);
 				}
 			};
 			Closed += (pDialog) =>

@@ -183,7 +183,7 @@ namespace PelnoLor.UI
                 rectTransformClone.GetComponentInAnchestorsByName<RectTransform>("img_SingleIcon").gameObject.SetActive(false);
                 rectTransformClone.GetComponentInAnchestorsByName<RectTransform>("panel_DiseaseAndMedicine").gameObject.SetActive(true);
 
-                rectTransformClone.GetComponentInAnchestorsByName<Image>("img_Background").sprite = SpriteResources.Instance.GetDiseaseBackground((int)Prototype.Medicines.Qualities.Mediocrity);
+                rectTransformClone.GetComponentInAnchestorsByName<Image>("img_Background").sprite = SpriteResources.Instance.GetDiseaseBackground((int)Medicine.Medicines.Qualities.Mediocrity);
                 rectTransformClone.GetComponentInAnchestorsByName<Image>("img_ContentDisease").enabled = true;
                 rectTransformClone.GetComponentInAnchestorsByName<Image>("img_ContentMedicine").enabled = false;
                 rectTransformClone.GetComponentInAnchestorsByName<Image>("img_ContentDisease").sprite = SpriteResources.Instance.GetDisease(disease.Id);

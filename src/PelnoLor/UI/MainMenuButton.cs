@@ -34,7 +34,7 @@ namespace PelnoLor.UI
 
                     Dialog.Opened += (dialog) => Close();
                 }
-                catch (Exception) { }
+                catch (System.Exception) { }
             }
         }
         void OpenOrClose()

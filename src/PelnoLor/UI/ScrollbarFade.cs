@@ -40,7 +40,7 @@ namespace PelnoLor.UI
                             break;
                     }
             }
-            catch (Exception)
+            catch (System.Exception)
             {
                 return;
             }

@@ -253,7 +253,7 @@ namespace PelnoLor.UI
                 this.GetComponentInAnchestorsByName<Text>("txt_PriceValue").text = LanguageLoader.Instance.GetTranslation("btn_Free");
             }
             else{
-                if(this.GetComponentInAnchestorsByName<Button>("btn_Buy").name == "btn_ToBuy" && !Controller.Instance.IsActive && !GameController.Instance.Statistics.Contains("tutorial_finished"))this.GetComponentInAnchestorsByName<Text>("txt_PriceValue").text = LanguageLoader.Instance.GetTranslation("btn_Free");
+                if(this.GetComponentInAnchestorsByName<Button>("btn_Buy").name == "btn_ToBuy" && !Controller.Instance.IsActive && !Controller.Instance.HasPlayed(Tutorials.Booster))this.GetComponentInAnchestorsByName<Text>("txt_PriceValue").text = LanguageLoader.Instance.GetTranslation("btn_Free");
                 else this.GetComponentInAnchestorsByName<Text>("txt_PriceValue").text = data.Price.Value.ToString();
             }            
         }

@@ -42,10 +42,14 @@ namespace PelnoLor.UI
                 this.TurnedOn = false;
                 this.icon.enabled = this.TurnedOn;
             }
-            catch (Exception)
+            catch (System.Exception)
             {
             }
         }
+
+        partial void TurnOn();
+
+        partial void TurnOff();
 
         private void TurnOnOrOff()
         {

@@ -56,8 +56,8 @@ namespace PelnoLor.UI
                 return;
             
             SoundManager.Instance.InvokeSound(DialogContainer.Instance.Get<MedShopDialog>().IsOpen
-                ? SoundManager.Sounds.SelectTabShop
-                : SoundManager.Sounds.SelectTab);
+                ? SoundManager.Sounds.MovingTabPressed
+                : SoundManager.Sounds.SolidTabPressed);
 
             if (Tutorial.Controller.Instance.IsActive)
                 if (name.Equals("btn_TabBoosters"))

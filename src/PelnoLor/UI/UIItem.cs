@@ -95,5 +95,13 @@ namespace PelnoLor.UI
 
             l.SetMaterialsForGraphics();
         }
+
+        protected T GetComponentInAnchestorsByName<T>(string name) => ComponentExtensions.GetComponentInAnchestorsByName<T>(this, name);
+        protected T GetComponentInAnchestorsByName<T>(Component root, string name) => root.GetComponentInAnchestorsByName<T>(name);
+        protected T GetComponentInAnchestor<T>() => ComponentExtensions.GetComponentInAnchestor<T>(this);
+        protected T GetComponentInAnchestor<T>(Component root) => root.GetComponentInAnchestor<T>();
+        protected T[] GetComponentsInAnchestors<T>() => ComponentExtensions.GetComponentsInAnchestors<T>(this);
+        protected T[] GetComponentsInAnchestors<T>(Component root) => root.GetComponentsInAnchestors<T>();
+        protected T GetComponentInPredecessors<T>() => ComponentExtensions.GetComponentInPredecessors<T>(this);
     }
 }

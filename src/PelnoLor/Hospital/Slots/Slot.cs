@@ -33,7 +33,7 @@ namespace PelnoLor.Hospital.Slots {
 
 		public static explicit operator NPCData(Slot s) => s?.NPC;
 
-		private class SlotException : Exception{
+		private class SlotException : System.Exception{
 			public SlotException(string message) : base(message) { }
 		}
 	}

@@ -11,7 +11,7 @@ namespace PelnoLor.Hospital.Slots
 	[Serializable]
 	public class SlotList : ISlotList, ISerializationCallbackReceiver, IEnumerable<NPCData>
 	{
-		protected class SlotListException : Exception
+		protected class SlotListException : System.Exception
 		{
 			public SlotListException(string message) : base(message) { }
 		}

@@ -14,6 +14,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Alvario.Modules.Processes;
+using Process = Alvario.Modules.Processes.Process;
 
 namespace PelnoLor.Hospital.UI
 {

@@ -139,7 +139,7 @@ namespace PelnoLor.Hospital.UI
         private void SetReward(Price[] prices, NonPlayerCharacter.DoctorData d)
         {
             // Soft calculation
-            int rewardValueSoft = prices.Where(r => r.Currency == Currencies.SoftCurrency).FirstOrDefault().Value;
+            int rewardValueSoft = (int)prices.Where(r => r.Currency == Currencies.SoftCurrency).FirstOrDefault().Value;
             if (room.Data.IsSpecialTreatment)
             {
                 rewardValueSoft += (int)(rewardValueSoft * Constants.Instance.Get("ChiefDoctorBonusReward"));

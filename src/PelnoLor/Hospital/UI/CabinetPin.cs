@@ -2,6 +2,7 @@ using System.Linq;
 using UnityEngine;
 using PelnoLor.Hospital;
 using Alvario.Modules.Processes;
+using Process = Alvario.Modules.Processes.Process;
 using PelnoLor.Prototype;
 using UnityEngine.UI;
 

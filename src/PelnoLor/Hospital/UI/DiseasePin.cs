@@ -8,6 +8,7 @@ using PelnoLor.Prototype;
 using UnityEngine;
 using UnityEngine.UI;
 using Alvario.Modules.Processes;
+using Process = Alvario.Modules.Processes.Process;
 
 namespace PelnoLor.Hospital.UI
 {

@@ -9,6 +9,7 @@ using PelnoLor.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using Alvario.Modules.Processes;
+using Process = Alvario.Modules.Processes.Process;
 
 namespace PelnoLor.Hospital.UI
 {

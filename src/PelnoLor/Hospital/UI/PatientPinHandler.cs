@@ -164,7 +164,7 @@ namespace PelnoLor.Hospital.UI
 
                             if (collectable == null)
                             {
-                                throw new Exception("UNABLE TO FIND collectable PROCESS!");
+                                throw new System.Exception("UNABLE TO FIND collectable PROCESS!");
                             }
                         }
 
@@ -197,7 +197,7 @@ namespace PelnoLor.Hospital.UI
                         break;
                 }
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
                 Debug.LogWarning("PatientPinHandler.Click : exception(" + e.Message + ")");
             }
@@ -379,7 +379,7 @@ namespace PelnoLor.Hospital.UI
                         SpawnPin(PinTypes.Activity);
                     }
                 }
-                catch (Exception ex)
+                catch (System.Exception ex)
                 {
                     UnityEngine.Debug.LogWarning("[PatientPinHandler.OnActivityEnded unable to read PatientData.Holder (" + ex.Message + ")]");
                 }

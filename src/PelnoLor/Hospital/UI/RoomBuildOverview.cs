@@ -64,7 +64,7 @@ namespace PelnoLor.Hospital.UI
 
             if (HospitalRoom.Assign.Expected)
             {
-                HospitalRoom.Assign.Disable();
+                HospitalRoom.Assign.Disable(false);
                 return;
             }
 

@@ -114,7 +114,7 @@ namespace PelnoLor.Hospital.UI
                     }
                 }
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 Debug.LogWarning("[RoomDetails.Setup(" + ex.Message + ")]");
             }

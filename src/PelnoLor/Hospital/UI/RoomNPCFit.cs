@@ -128,7 +128,7 @@ namespace PelnoLor.Hospital.UI
 
                     hasChecked = true;
                 }
-                catch (Exception)
+                catch (System.Exception)
                 {
                 }
             }

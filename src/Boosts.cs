@@ -1,0 +1,7 @@
+public enum Boosts
+{
+    Time,
+    Money,
+    PowerPin,
+    AutoPin
+}

@@ -1,0 +1,14 @@
+public enum EasingTypes
+{
+    Linear,
+    Sine,
+    Quadratic,
+    Cubic,
+    Quart,
+    Quint,
+    Exponential,
+    Circular,
+    Back,
+    Elastic,
+    Bounce
+}

@@ -1,0 +1,189 @@
+/*
+ * Base of the components that show the pins of an NPC or a room. A handler has at most one pin at
+ * a time: SpawnPin replaces the current pin with a new one of the given kind, which the subclass
+ * customizes. A click on the pin (or PerformClick) is announced with the static Clicked event and
+ * handled by the subclass. While the handler is inactive (e.g. its NPC walks) its pin is hidden.
+ * The handler attaches to processes like the other process listeners.
+ */
+using System;
+using System.Collections.Generic;
+using PelnoLor.Processes;
+using UnityEngine;
+using Alvario.Modules.Processes;
+
+namespace PelnoLor.Hospital.UI
+{
+    public abstract class PinHandler : MonoBehaviour, IProcessListener
+    {
+        protected Pin currentPin;
+
+        private readonly List<Process> processes = new List<Process>();
+        private bool isActive;
+        private bool isListeningToNPCs;
+
+        /// <summary>
+        /// Raised when the pin of any handler is clicked.
+        /// </summary>
+        public static event PinEventHandler Clicked;
+
+        /// <summary>
+        /// Gets whether the handler shows its pin and takes clicks.
+        /// </summary>
+        public bool IsActive
+        {
+            get { return isActive; }
+        }
+
+        /// <summary>
+        /// Clicks the given pin for the player (auto collecting), if it is still the pin of its handler.
+        /// </summary>
+        public static void AutoCollect(Pin pin)
+        {
+            if (pin == null || pin.Handler == null || pin.Handler.currentPin != pin)
+            {
+                return;
+            }
+
+            pin.Handler.PerformClick();
+        }
+
+        protected virtual void Awake()
+        {
+            isActive = true;
+        }
+
+        protected virtual void OnDestroy()
+        {
+            foreach (Process process in processes.ToArray())
+            {
+                DetachFrom(process);
+            }
+        }
+
+        /// <summary>
+        /// Shows or hides the pin and lets the handler take clicks or not.
+        /// </summary>
+        public void SetActive(bool active)
+        {
+            isActive = active;
+
+            if (currentPin != null)
+            {
+                currentPin.gameObject.SetActive(active);
+            }
+        }
+
+        /// <summary>
+        /// Clicks the current pin.
+        /// </summary>
+        public void PerformClick()
+        {
+            if (currentPin == null)
+            {
+                return;
+            }
+
+            if (Clicked != null)
+            {
+                Clicked(this, new PinEventArgs(currentPin));
+            }
+
+            Click();
+        }
+
+        /// <summary>
+        /// Replaces the current pin with a new pin of the given kind.
+        /// </summary>
+        public Pin SpawnPin(PinTypes type)
+        {
+            DestroyCurrentPin();
+
+            currentPin = PinFactory.Create(type, transform);
+            currentPin.Handler = this;
+            currentPin.gameObject.SetActive(isActive);
+
+            CustomizeSpawnedPin(type);
+
+            return currentPin;
+        }
+
+        /// <summary>
+        /// Removes the current pin.
+        /// </summary>
+        public void DestroyCurrentPin()
+        {
+            if (currentPin == null)
+            {
+                return;
+            }
+
+            Destroy(currentPin.gameObject);
+            currentPin = null;
+        }
+
+        public bool IsAttachedTo(Process process)
+        {
+            return processes.Contains(process);
+        }
+
+        public void AttachTo(Process process)
+        {
+            if (process == null)
+            {
+                throw new ArgumentNullException("process");
+            }
+
+            if (IsAttachedTo(process))
+            {
+                return;
+            }
+
+            ListenTo(process, true);
+            processes.Add(process);
+        }
+
+        public void DetachFrom(Process process)
+        {
+            if (process == null)
+            {
+                throw new ArgumentNullException("process");
+            }
+
+            if (!IsAttachedTo(process))
+            {
+                return;
+            }
+
+            ListenTo(process, false);
+            processes.Remove(process);
+        }
+
+        /// <summary>
+        /// Gets whether the handler still has to start listening to the NPCs (true only once).
+        /// </summary>
+        protected bool ShallListenToNPCs()
+        {
+            if (isListeningToNPCs)
+            {
+                return false;
+            }
+
+            isListeningToNPCs = true;
+            return true;
+        }
+
+        /// <summary>
+        /// Handles a click on the current pin.
+        /// </summary>
+        protected abstract void Click();
+
+        /// <summary>
+        /// Customizes the pin that was just spawned (currentPin).
+        /// </summary>
+        protected abstract void CustomizeSpawnedPin(PinTypes type);
+
+        protected abstract void ListenTo(Process process, bool listen);
+
+        protected abstract void ListenToNPCs();
+    }
+}

@@ -1,0 +1,47 @@
+/// <summary>
+/// Sprites of the user interface; <see cref="SpriteResources"/> maps each to its path. Names that show the same picture
+/// share its value, so the entry of the picture serves them all.
+/// </summary>
+public enum Sprites
+{
+    Experience,
+    SoftCurrency,
+    Coin = SoftCurrency,
+    UiCurrencyGold = SoftCurrency,
+    HardCurrency,
+    Pill = HardCurrency,
+    UiCurrencyDiamond = HardCurrency,
+    Books,
+    Inventory,
+    PinActivity,
+    PinUnknownTreatment,
+    MedicineQuality1,
+    MedicineQualityOne = MedicineQuality1,
+    MedicineQualityBronze = MedicineQuality1,
+    MedicineUtility = MedicineQuality1,
+    MedicineQuality2,
+    MedicineQuality3,
+    MedicineProductionSlotBackgroundLocked,
+    MedicineProductionSlotBackgroundUnlocked,
+    MedicineProductionSlotBackgroundFinished,
+    TreatmentTime,
+    RecoveryTime,
+    UnknownRoomIcon,
+    MedShopPackage0,
+    MedShopPackage1,
+    MedShopPackage2,
+    MedShopPackage3,
+    MedShopPackage4,
+    MedShopPackage5,
+    MedicineBackgroundNotAvailable,
+    MedicineBackgroundAvailable,
+    MedicineBackgroundBest,
+    TrainingIcon,
+    AngryIcon,
+    Sparkle,
+    BtnStandardActive,
+    BtnStandardInactive,
+    StarWhite,
+    EyeCatcherYellow,
+    EyeCatcherBlue
+}

@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using Alvario.Modules.AdvancedEncryption;
+using Alvario.Modules.ChecksumChecker;
+using Alvario.Modules.Core;
+using Alvario.Modules.SaveLoad;
+using PelnoLor;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Engine")]
+    public class SaveLoadTests : IDisposable
+    {
+        private static string SaveFile => Application.persistentDataPath + "/saveGame.txt";
+        private static string BackupFile => Application.persistentDataPath + "/saveGame_backup.txt";
+
+        // Builds and registers the save module the way GameController.Awake does.
+        private static SaveLoadAndBackup Register()
+        {
+            ModuleManager.UnregisterModule<ISaveLoadModule>();
+            ModuleManager.UnregisterModule<IChecksumCheckerModule>();
+            ModuleManager.UnregisterModule<IAdvancedEncryptionModule>();
+
+            var saveLoadModule = new SaveLoadAndBackup("saveGame.txt", "saveGame_backup.txt", GlobalConstants.SecretKey);
+            ModuleManager.RegisterModule<ISaveLoadModule>(saveLoadModule);
+            IChecksumCheckerModule checksumCheckerModule = new ChecksumCheckerModule();
+            ModuleManager.RegisterModule<IChecksumCheckerModule>(checksumCheckerModule);
+            IAdvancedEncryptionModule encryption = new AdvancedEncryptionModule(GlobalConstants.SecretKey, AdvancedEncryptionModule.Cryptors.AES);
+            ModuleManager.RegisterModule<IAdvancedEncryptionModule>(encryption);
+            saveLoadModule.UseEncryption(encryption);
+            saveLoadModule.UseKeyHashing(checksumCheckerModule);
+            return saveLoadModule;
+        }
+
+        private static void StartFresh()
+        {
+            PlayerPrefs.DeleteAll();
+            File.Delete(SaveFile);
+            File.Delete(BackupFile);
+        }
+
+        // Leaves no registered save module and no save game behind for other tests.
+        public void Dispose()
+        {
+            ModuleManager.UnregisterModule<ISaveLoadModule>();
+            StartFresh();
+        }
+
+        [Fact]
+        public void SavesIntoAnEncryptedFileAndLoadsItAgain()
+        {
+            StartFresh();
+            var module = Register();
+            module.Set("Coins", 120);
+            module.Set("Hospital - 0", "{\"levels\":[1]}");
+            module.Save();
+
+            Assert.DoesNotContain("levels", File.ReadAllText(SaveFile));
+
+            // Without the copy in the PlayerPrefs, a new module reads the save game from the file.
+            PlayerPrefs.DeleteKey("SavedGameData");
+            var reloaded = Register();
+
+            Assert.Same(reloaded, SaveHandler.Module);
+            Assert.Equal(120, SaveHandler.Module.Get<int>("Coins"));
+            Assert.Equal("{\"levels\":[1]}", SaveHandler.Module.Get<string>("Hospital - 0"));
+        }
+
+        [Fact]
+        public void LoadBackupBringsBackTheSaveBeforeTheLastOne()
+        {
+            StartFresh();
+            var module = Register();
+            module.Set("Coins", 10);
+            module.Save();
+            module.Set("Coins", 20);
+            module.Save();
+
+            module.LoadBackup();
+
+            Assert.Equal(10, module.Get<int>("Coins"));
+        }
+    }
+}
