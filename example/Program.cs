@@ -1,14 +1,11 @@
-// The start: plays Unity's part. It creates the game scene's root objects that the code finds (by Instance,
-// GameObject.Find, FindObjectOfType, Camera.main) with the project's own components on them, runs the engine
-// stand-in's frame loop, quits as a Unity player does (OnApplicationQuit, so the game saves) and prints where the
-// game stands.
+// The start: plays Unity's part. It creates the game scene (Scene.cs), runs the engine stand-in's frame loop, quits
+// as a Unity player does (OnApplicationQuit, so the game saves) and prints where the game stands.
+// Usage: dotnet run --project example [frames]   (default 600 frames of 1/60 s)
 using System;
 using System.Threading;
 using PelnoLor;
 using PelnoLor.Core;
-using PelnoLor.Hospital;
 using UnityEngine;
-using UnityEngine.EventSystems;
 
 public static class Program
 {
@@ -17,33 +14,14 @@ public static class Program
 		int frames = args.Length > 0 ? int.Parse(args[0]) : 600;
 		Debug.Log("Data folder (save and PlayerPrefs): " + Application.persistentDataPath);
 
-		var camera = new GameObject("Main Camera");
-		camera.tag = "MainCamera";
-		camera.AddComponent<Camera>().orthographic = true;
-		camera.AddComponent<CameraControl>();
-
-		new GameObject("EventSystem").AddComponent<EventSystem>();
-
-		var hospital = new GameObject("HospitalController");
-		var environment = new GameObject("Environment");
-		environment.transform.SetParent(hospital.transform);
-		new GameObject("statue").transform.SetParent(environment.transform);
-		environment.AddComponent<PelnoLor.Hospital.Environment>();
-		hospital.AddComponent<HospitalController>();
-
-		new GameObject("PatientController");
-		new GameObject("StaffController");
-		new GameObject("UI").AddComponent<PrefabHolder>();
-
-		new GameObject("GameController").AddComponent<GameController>();
-
+		GameController game = Scene.Create();
 		for (int i = 0; i < frames && !FrameLoop.QuitRequested; i++)
 		{
 			FrameLoop.Step();
+			// Web requests (the time server) run on real time.
 			Thread.Sleep(2);
 		}
 
-		GameController game = GameController.Instance;
 		Application.Quit();
 		FrameLoop.Step();
 
@@ -54,6 +32,7 @@ public static class Program
 		{
 			Console.WriteLine(currency + ": " + player.Get(currency));
 		}
+		Console.WriteLine("started: " + SaveHandler.Module.Get("Started", 0));
 		Console.WriteLine("level " + (int)player.Level + ", xp " + (int)player.Xp + ", inventory level " + (int)player.InventoryLevel);
 		return 0;
 	}

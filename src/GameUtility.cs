@@ -43,8 +43,10 @@ public static class GameUtility {
         return result;
     }
 
+    // One generator for all calls: a new one per call, seeded by the millisecond, repeats its numbers within a millisecond.
+    private static readonly Random random = new Random();
+
     public static int Random(int min, int max) {
-        Random random = new Random(DateTime.UtcNow.Millisecond);
         return random.Next(min, max);
     }
 

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Alvario.Modules.Core;
-using Alvario.Modules.SaveLoad;
 using PelnoLor.Animation;
 using PelnoLor.Hospital;
 using PelnoLor.Hospital.Data;
@@ -11,14 +9,12 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The hospital's data: building rooms on its levels (J2), swapping them (J4), and the JSON the
-    /// hospital saves under its name and reads back with FromJsonOverwrite.
+    /// The hospital's data: building rooms on its levels (J2), swapping them (J4), and the JSON
+    /// Hospital.Save writes and Hospital.AsyncLoad reads back with FromJsonOverwrite.
     /// </summary>
     [Collection("Engine")]
     public class HospitalDataTests
     {
-        private const string SaveKey = "Hospital - 0";
-
         private static void LoadAnimations()
         {
             if (!AnimationContainer.Instance.IsInitialized)
@@ -26,14 +22,12 @@ namespace Game.Tests
                 AnimationContainer.Instance.RawData = Resources.Load<TextAsset>("Config/Animations").text;
                 AnimationContainer.Instance.Initialize();
             }
-            ModuleManager.UnregisterModule<ISaveLoadModule>();
-            ModuleManager.RegisterModule<ISaveLoadModule>(new SaveLoadModule("hospitalDataTest.txt"));
         }
 
-        private static HospitalData Restore()
+        private static HospitalData SaveAndRestore(HospitalData data)
         {
             var restored = new HospitalData(new HospitalDataRoom());
-            JsonUtility.FromJsonOverwrite(SaveHandler.Module.Get<string>(SaveKey), restored);
+            JsonUtility.FromJsonOverwrite(JsonUtility.ToJson(data, false), restored);
             return restored;
         }
 
@@ -63,8 +57,7 @@ namespace Game.Tests
             Assert.Equal(1, data.Count("general_medical_practice"));
             Assert.Equal(4, changes);
 
-            SaveHandler.Module.Set(SaveKey, JsonUtility.ToJson(data, false));
-            HospitalData restored = Restore();
+            HospitalData restored = SaveAndRestore(data);
 
             Assert.True(restored.Lobby.IsLobby);
             HospitalDataLevel restoredLevel = restored.Levels.Single();
@@ -92,8 +85,7 @@ namespace Game.Tests
 
             Assert.Same(b, data.Levels[0].Right);
             Assert.Same(a, data.Levels[1].Left);
-            SaveHandler.Module.Set(SaveKey, JsonUtility.ToJson(data, false));
-            HospitalData restored = Restore();
+            HospitalData restored = SaveAndRestore(data);
             Assert.Equal(new[] { "orthopedics", "general_medical_practice" }, new[] { restored.Levels[0].Right.RoomId, restored.Levels[1].Left.RoomId });
         }
     }

@@ -66,7 +66,7 @@ namespace Game.Tests
             Assert.Same(module, ModuleManager.RegisterModule<SceneCounterModule>());
             Assert.Equal(1, module.Registered);
             ModuleManager.UnregisterModule<SceneCounterModule>();
-            Object.DestroyImmediate(module.gameObject);
+            Object.DestroyImmediate(module);
         }
     }
 }

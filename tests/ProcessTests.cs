@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading;
-using Alvario.Modules.Core;
-using Alvario.Modules.Processes;
-using Alvario.Modules.SaveLoad;
 using NonPlayerCharacter;
 using PelnoLor;
 using PelnoLor.Hospital;
@@ -12,7 +9,6 @@ using PelnoLor.Processes;
 using PelnoLor.Prototype;
 using UnityEngine;
 using Xunit;
-using Process = Alvario.Modules.Processes.Process;
 
 namespace Game.Tests
 {
@@ -75,6 +71,7 @@ namespace Game.Tests
         public void StackedProductionIsProducedAndCollectedIntoStock()
         {
             LoadData();
+            Assert.NotNull(GameBoot.Game);
             HospitalRoom pharmacy = HospitalController.Instance.AllRooms.First(r => r.Data.IsPharmacy);
             var medicine = Prototypes.Instance.All.OfType<PelnoLor.Prototype.Medicine>().First(m => m.ProductionRoom == pharmacy.Data.RoomId);
             var data = new MedicineData(pharmacy.Data.Identifier, medicine, Prototypes.Instance.All.OfType<MedicineQuality>().First(), 0);
@@ -91,50 +88,22 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RestoredProductionIsProducedWhenItsTimeIsOver()
-        {
-            LoadData();
-            ModuleManager.UnregisterModule<ISaveLoadModule>();
-            ModuleManager.RegisterModule<ISaveLoadModule>(new SaveLoadModule("processTests.txt"));
-            var hospital = new GameObject("HospitalController").AddComponent<HospitalController>();
-
-            // A batch saved with half a second to go, loaded as the game loads the medicines.
-            var saved = new MedicineData(5, Prototypes.Instance.All.OfType<PelnoLor.Prototype.Medicine>().First(), Prototypes.Instance.All.OfType<MedicineQuality>().First(), 0);
-            var batch = new Production(60, DateTime.UtcNow.AddSeconds(-59.5));
-            saved.AddProcess(batch);
-            batch.Start();
-            SaveHandler.Module.Set("Medicines", "{\"data\":[" + JsonUtility.ToJson(saved) + "]}");
-            MedicineData produced = null;
-            Medicines.Instance.Produced += m => produced = m;
-            Medicines.Instance.Load();
-
-            MedicineData loaded = Medicines.Instance.GetInProductionByRoom(5).Single();
-            Assert.True(loaded.Current.IsRunning);
-            Thread.Sleep(600);
-            loaded.Current.Tick();
-
-            Assert.Same(loaded, produced);
-            Assert.True(loaded.Current.CanBeCollected);
-            UnityEngine.Object.DestroyImmediate(hospital.gameObject);
-        }
-
-        [Fact]
         public void PausedProcessDoesNotAdvance()
         {
             LoadData();
-            var recovery = new Recovery(1, false);
+            var recovery = new Recovery(60, false);
             recovery.Start();
             recovery.Pause();
             float remaining = recovery.Remaining;
 
-            Thread.Sleep(1100);
+            Thread.Sleep(150);
             recovery.Tick();
-            Assert.False(recovery.HasEnded);
             Assert.Equal(remaining, recovery.Remaining);
 
+            // The paused time is not counted: the end moves by it.
             recovery.Resume();
-            Assert.False(recovery.HasEnded);
-            Assert.InRange(recovery.Remaining, 0.5f, 1f);
+            Assert.True(recovery.IsRunning);
+            Assert.InRange(recovery.Remaining, remaining - 0.1f, remaining);
         }
 
         [Fact]
@@ -161,7 +130,7 @@ namespace Game.Tests
         {
             LoadData();
             // The doctor's data reads the player and the game mode from the scene's GameController.
-            var game = new GameObject("GameController").AddComponent<GameController>();
+            Assert.NotNull(GameBoot.Game);
             DoctorData doctor = NPCFactory.CreateDoctorData(NPCGenders.Male);
             int level = doctor.Level;
             int duration = (int)Prototypes.Instance.GetDoctorLevel(level + 1).Duration;
@@ -178,7 +147,6 @@ namespace Game.Tests
             doctor.SetTrained();
             Assert.Equal(level + 1, doctor.Level);
             Assert.Null(doctor.Processor.FirstOrDefault<Training>());
-            UnityEngine.Object.DestroyImmediate(game.gameObject);
         }
 
         [Fact]

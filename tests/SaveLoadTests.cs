@@ -34,18 +34,31 @@ namespace Game.Tests
             return saveLoadModule;
         }
 
+        // The game's own modules (the booted game shares the process), put back after each test.
+        private readonly ISaveLoadModule gameSaveLoad = ModuleManager.GetModule<ISaveLoadModule>();
+        private readonly IChecksumCheckerModule gameChecksums = ModuleManager.GetModule<IChecksumCheckerModule>();
+        private readonly IAdvancedEncryptionModule gameEncryption = ModuleManager.GetModule<IAdvancedEncryptionModule>();
+
         private static void StartFresh()
         {
-            PlayerPrefs.DeleteAll();
+            PlayerPrefs.DeleteKey("SavedGameData");
             File.Delete(SaveFile);
             File.Delete(BackupFile);
         }
 
-        // Leaves no registered save module and no save game behind for other tests.
+        // Leaves no save game of its own behind and gives the game its modules back.
         public void Dispose()
         {
-            ModuleManager.UnregisterModule<ISaveLoadModule>();
             StartFresh();
+            ModuleManager.UnregisterModule<ISaveLoadModule>();
+            ModuleManager.UnregisterModule<IChecksumCheckerModule>();
+            ModuleManager.UnregisterModule<IAdvancedEncryptionModule>();
+            if (gameSaveLoad != null)
+            {
+                ModuleManager.RegisterModule(gameSaveLoad);
+                ModuleManager.RegisterModule(gameChecksums);
+                ModuleManager.RegisterModule(gameEncryption);
+            }
         }
 
         [Fact]

@@ -4,6 +4,7 @@
  * through its OnConnection event, whose sender is the request.
  */
 using System;
+using System.Collections;
 using UnityEngine;
 
 namespace Connection
@@ -21,6 +22,58 @@ namespace Connection
             this.coroutineHolder = coroutineHolder;
             this.ip = ip;
             this.url = url;
+        }
+
+        /// <summary>
+        /// Asks the server on the holder's coroutines: first whether the server at the IP answers (Available or
+        /// NotAvailable, RefreshedCheck each frame while waiting), then the URL (Succeeded with the answer's text, or
+        /// Failed, RefreshedLoad each frame while waiting). A failure is logged and ends the request.
+        /// </summary>
+        public void Request()
+        {
+            coroutineHolder.StartCoroutine(Requesting());
+        }
+
+        private IEnumerator Requesting()
+        {
+            int time = 0;
+            WWW check = new WWW("http://" + ip + "/");
+            while (!check.isDone)
+            {
+                Fire(ConnectionTypes.RefreshedCheck, null, time++);
+                yield return null;
+            }
+
+            if (!string.IsNullOrEmpty(check.error))
+            {
+                Debug.LogWarning("Server " + ip + " is not available: " + check.error);
+                Fire(ConnectionTypes.NotAvailable, null, time);
+                yield break;
+            }
+            Fire(ConnectionTypes.Available, null, time);
+
+            WWW load = new WWW(url);
+            while (!load.isDone)
+            {
+                Fire(ConnectionTypes.RefreshedLoad, null, time++);
+                yield return null;
+            }
+
+            if (!string.IsNullOrEmpty(load.error))
+            {
+                Debug.LogWarning("Request " + url + " failed: " + load.error);
+                Fire(ConnectionTypes.Failed, null, time);
+                yield break;
+            }
+            Fire(ConnectionTypes.Succeeded, load.text, time);
+        }
+
+        private void Fire(ConnectionTypes message, string result, int time)
+        {
+            if (OnConnection != null)
+            {
+                OnConnection(this, new ConnectionEventArgs(message, result, time));
+            }
         }
     }
 }

@@ -17,6 +17,7 @@ using System.Linq;
 using Tutorial;
 using Alvario.Modules.AdvancedEncryption;
 using Alvario.Modules.ChecksumChecker;
+using Alvario.Modules.Coupons;
 using Alvario.Modules.Core;
 using Alvario.Modules.FileRequest;
 using Alvario.Modules.Processes;
@@ -182,6 +183,7 @@ namespace PelnoLor
 
             ModuleManager.RegisterModule<IFileRequestModule>(new FileRequestModule(this));
             ModuleManager.RegisterModule<IProcessModule>(new ProcessModule());
+            ModuleManager.RegisterModule<CouponModule>().SetCouponModule(Redeemer.CouponSalt, GlobalConstants.GameId, false);
 
             TimeRequest = new TimeRequest(this);
             connectionRequests.Add(TimeRequest);
@@ -238,6 +240,7 @@ namespace PelnoLor
             Initialized += SoundManager.Instance.Initialize;
             Initialized += TuneHandler.Instance.Initialize;
             Initialized += TrackingHandler.Instance.Initialize;
+            _ = Offers.OfferController.Instance;
 
             toInitialize.Add(NamesContainer.Instance);
             toInitialize.Add(AnimationContainer.Instance);
@@ -316,6 +319,7 @@ namespace PelnoLor
                     nextState = States.Loading;
                     break;
                 case States.Requesting:
+                    connectionRequests.ForEach(request => request.Request());
                     Fire(Requested);
                     currentState = nextState;
                     nextState = States.Decrypting;

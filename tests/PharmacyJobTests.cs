@@ -1,0 +1,82 @@
+using System.Linq;
+using PelnoLor;
+using PelnoLor.Core;
+using PelnoLor.Hospital.Data;
+using PelnoLor.Prototype;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The pharmacy and inventory jobs on the booted game: renting slots and upgrading a pharmacy (J12),
+	/// expanding the inventory (J13). Producing medicine (J11) needs the built hospital (MedicineData.ProductionTime
+	/// reads the pharmacy from HospitalController.Active): ProcessTests.StackedProductionIsProducedAndCollectedIntoStock. PharmacyDialog, ProdSlot and InventoryDialog
+	/// are laid out by their prefabs (not here), so the tests run the logic their handlers call on the data of
+	/// a pharmacy room.
+	/// </summary>
+	[Collection("Engine")]
+	public class PharmacyJobTests
+	{
+		private const string Pharmacy = "pharmacy_04";
+
+		private static HospitalDataRoom NewPharmacy(out Player player)
+		{
+			player = CareJobTests.Boot().Player;
+			var room = new HospitalDataRoom();
+			room.SetId(Pharmacy, "right", 2);
+			return room;
+		}
+
+		[Fact]
+		public void RentingASlotChargesItOnceAndUpgradingRaisesTheBatchSize()
+		{
+			HospitalDataRoom room = NewPharmacy(out Player player);
+			Price rent = room.FirstProductionSlot.Price;
+			player.Add(rent.Currency, (int)rent.Value);
+			int money = player.Get(rent.Currency);
+			int free = room.ProductionSlotsAvailable;
+
+			// ProdSlot.OnSubmitRent.
+			room.RentProductionSlot();
+			Assert.Equal(free + 1, room.ProductionSlotsAvailable);
+			Assert.Equal(money - (int)rent.Value, player.Get(rent.Currency));
+
+			// PharmacyDialog.OnUpgradeSubmit.
+			int amount = room.ProductionAmount;
+			Upgrade upgrade = Prototypes.Instance.GetSlotCapacityUpgrade(Pharmacy, room.ProductionLevel + 1);
+			player.Add(upgrade.Price.Currency, (int)upgrade.Price.Value);
+			money = player.Get(upgrade.Price.Currency);
+			room.ProductionLevel++;
+			Prototypes.Instance.GetSlotCapacityUpgrade(room.RoomId, room.ProductionLevel).Price.Buy("BoughtPharmacyUpgrade");
+
+			Assert.True(room.ProductionAmount > amount);
+			Assert.Equal(upgrade.Capacity, room.ProductionAmount);
+			Assert.Equal(money - (int)upgrade.Price.Value, player.Get(upgrade.Price.Currency));
+		}
+
+		[Fact]
+		public void ExpandingTheInventoryRaisesItsLevelAndCapacityForItsPrice()
+		{
+			Player player = CareJobTests.Boot().Player;
+			int level = player.InventoryLevel;
+			Upgrade next = Prototypes.Instance.GetInventoryUpgradeForLevel(level + 1);
+			player.Add(next.Price.Currency, (int)next.Price.Value);
+			int money = player.Get(next.Price.Currency);
+			try
+			{
+				// InventoryDialog.OnSubmit, the action of the expand confirmation.
+				player.InventoryLevel++;
+				next.Price.Buy("BoughtInventoryUpgrade(" + player.InventoryLevel + ")");
+
+				Assert.Equal(level + 1, (int)player.InventoryLevel);
+				Assert.Equal(next.Capacity, Prototypes.Instance.GetInventoryUpgradeForLevel(player.InventoryLevel).Capacity);
+				Assert.True(next.Capacity > Prototypes.Instance.GetInventoryUpgradeForLevel(level).Capacity);
+				Assert.Equal(money - (int)next.Price.Value, player.Get(next.Price.Currency));
+			}
+			finally
+			{
+				player.InventoryLevel = level;
+			}
+		}
+	}
+}

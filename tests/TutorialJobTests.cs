@@ -1,0 +1,46 @@
+using System.Linq;
+using PelnoLor;
+using PelnoLor.Processes;
+using Tutorial;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The tutorials (J25) on the booted game. The steps' own actions address the hospital and the guide overlay
+	/// (engine content that is not here), so the steps are driven with the interactions the Listener hands them.
+	/// </summary>
+	[Collection("Engine")]
+	public class TutorialJobTests
+	{
+		[Fact]
+		public void TheMainTutorialLoadsFromItsFileStepsOnItsEventsAndIsStoredAsPlayedAtItsEnd()
+		{
+			ServiceJobTests.Boot();
+			Controller tutorial = Controller.Instance;
+			// TutorialRequests.OnLoaded loaded it from Config/Tutorial/MainTutorial.json during the start.
+			Assert.Equal("MainTutorial", tutorial.Config.Name);
+			Step[] steps = tutorial.Config.Steps;
+
+			// The Listener names a process event "<NPC name>.<process type>"; the first patient's treatment
+			// announces its collectable activity with CanCollectActivity.
+			Step wait = steps.Single(s => s.Name == "WaitForTreatment");
+			Assert.True(wait.CanBeFinished(nameof(Interactions.CanCollectActivity), "FirstPatient." + nameof(Treatment), 1));
+
+			// A tab step turns its text pages on clicks.
+			Step first = steps[0];
+			first.PerformAction(nameof(Interactions.Click), string.Empty, 1);
+			Assert.Equal(1, first.TabIndex);
+
+			// The last step done ends the tutorial, which stores it as played.
+			tutorial.InitializeEventListening(); // as the game does when a tutorial starts
+			tutorial.SetToEnd();
+			Step last = steps.Last();
+			last.PerformAction(last.Requirements[0].Interaction.ToString(), last.Requirements[0].Trigger, 1);
+
+			Assert.False(tutorial.IsActive);
+			Assert.True(tutorial.HasPlayed(Tutorials.Main));
+			Assert.Contains("MainTutorial", SaveHandler.Module.Get<string>("PlayedTutorials").Split('|'));
+		}
+	}
+}
