@@ -1,10 +1,14 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using NonPlayerCharacter;
 using PelnoLor;
+using PelnoLor.Core;
 using PelnoLor.Hospital;
+using PelnoLor.Hospital.Data;
 using PelnoLor.Medicine;
+using PelnoLor.Medicine.Data;
 using PelnoLor.Processes;
 using PelnoLor.Prototype;
 using UnityEngine;
@@ -67,24 +71,66 @@ namespace Game.Tests
             Assert.Same(treatment, patient.Processor.Current);
         }
 
-        [Fact(Skip = "Medicines.Stack and collecting need a built hospital with the pharmacy room (HospitalController.Active), which the stand-in cannot build without the hospital prefabs")]
+        [Fact]
         public void StackedProductionIsProducedAndCollectedIntoStock()
         {
             LoadData();
-            Assert.NotNull(GameBoot.Game);
-            HospitalRoom pharmacy = HospitalController.Instance.AllRooms.First(r => r.Data.IsPharmacy);
-            var medicine = Prototypes.Instance.All.OfType<PelnoLor.Prototype.Medicine>().First(m => m.ProductionRoom == pharmacy.Data.RoomId);
-            var data = new MedicineData(pharmacy.Data.Identifier, medicine, Prototypes.Instance.All.OfType<MedicineQuality>().First(), 0);
+            Player player = GameBoot.Game.Player;
+            // The hospital the blank prefab would give: inactive objects (no Awake), wired as Hospital.OnGenerateLevel,
+            // HospitalLevel.OnAddRight/HospitalRoom.Setup and HospitalController.InitializeHospital would wire them.
+            var hospitalObject = new GameObject("Hospital - 0");
+            hospitalObject.SetActive(false);
+            Hospital hospital = hospitalObject.AddComponent<Hospital>();
+            HospitalLevel level = new GameObject("HospitalLevel-0").AddComponent<HospitalLevel>();
+            level.transform.SetParent(hospitalObject.transform, false);
+            HospitalRoom pharmacy = new GameObject("Pharmacy(right)").AddComponent<HospitalRoom>();
+            pharmacy.transform.SetParent(level.transform, false);
+            var room = new HospitalDataRoom();
+            room.SetId("pharmacy_04", "right", 2);
+            typeof(HospitalRoom).GetProperty("Data").SetValue(pharmacy, room);
+            typeof(HospitalLevel).GetProperty("Hospital").SetValue(level, hospital);
+            typeof(HospitalLevel).GetProperty("Right").SetValue(level, pharmacy);
+            hospital.Levels.Add(level);
+            var hospitals = (System.Collections.Generic.List<Hospital>)typeof(HospitalController).GetField("hospitals", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(HospitalController.Instance);
+            PropertyInfo active = typeof(HospitalController).GetProperty("Active");
+            hospitals.Add(hospital);
+            active.SetValue(HospitalController.Instance, hospital);
             MedicineData produced = null;
-            Medicines.Instance.Produced += m => produced = m;
+            MedicineDataCallback onProduced = m => produced = m;
+            Medicines.Instance.Produced += onProduced;
+            var data = new MedicineData(room.Identifier, Prototypes.Instance.All.OfType<PelnoLor.Prototype.Medicine>().First(m => m.ProductionRoom == room.RoomId), Prototypes.Instance.All.OfType<MedicineQuality>().First(), 0);
+            try
+            {
+                // MedicineItem.ProduceMedicine: the price can be bought and a slot is free.
+                player.Add(data.Price.Currency, (int)data.Price.Value);
+                int money = player.Get(data.Price.Currency);
+                Assert.True(data.Price.CanBeBought);
+                Assert.True(room.ProductionSlotsAvailable - Medicines.Instance.GetInProductionByRoom(room.Identifier).Length > 0);
+                Medicines.Instance.Stack(data);
+                Assert.True(data.Current.IsRunning);
+                Assert.Equal(money - (int)data.Price.Value, player.Get(data.Price.Currency));
+                Assert.Single(Medicines.Instance.GetInProductionByRoom(room.Identifier));
 
-            Medicines.Instance.Stack(data);
-            Assert.True(data.Current.IsRunning);
-            Medicines.Instance.SkipTime(data);
-            Assert.Same(data, produced);
-
-            data.Current.Collect();
-            Assert.Contains(data, Medicines.Instance.Collected);
+                // ProdSlot.OnSubmitFinish, then ProdSlot.OnClick collects within the inventory's capacity.
+                Medicines.Instance.SkipTime(data);
+                Assert.Same(data, produced);
+                Assert.True(data.Current.CanBeCollected);
+                int capacity = Prototypes.Instance.GetSlotCapacityUpgrade(room.RoomId, room.ProductionLevel).Capacity;
+                Assert.True(Prototypes.Instance.GetInventoryUpgradeForLevel(player.InventoryLevel).Capacity >= Medicines.Instance.CollectedCount + capacity);
+                data.Current.Collect();
+                Assert.Contains(data, Medicines.Instance.Collected);
+                Assert.Equal(capacity, data.Amount);
+            }
+            finally
+            {
+                Medicines.Instance.Produced -= onProduced;
+                Medicines.Instance.DetachFrom(data.Current);
+                ((System.Collections.Generic.List<MedicineData>)typeof(Medicines).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Medicines.Instance)).Remove(data);
+                Medicines.Instance.Save();
+                active.SetValue(HospitalController.Instance, null);
+                hospitals.Remove(hospital);
+                UnityEngine.Object.Destroy(hospitalObject);
+            }
         }
 
         [Fact]
