@@ -25,14 +25,6 @@ namespace Game.Tests
 	[Collection("Engine")]
 	public class CareJobTests
 	{
-		/// <summary>The booted game, run until its start states (loading, initializing) are through.</summary>
-		internal static GameController Boot()
-		{
-			GameController game = GameBoot.Game;
-			GameBoot.Frames(f => { Thread.Sleep(2); return game.IsBuilding || game.IsRunning; }, 3000);
-			Assert.True(game.IsBuilding || game.IsRunning);
-			return game;
-		}
 
 		/// <summary>A patient and a doctor in the data of a general practice, as a treatment room holds them.</summary>
 		private static PatientData PatientWithDoctor(out DoctorData doctor)
@@ -59,7 +51,7 @@ namespace Game.Tests
 		[Fact]
 		public void ACollectedTreatmentPaysItsRewardsWithQualityAndDoctorSkillAndTiresTheDoctor()
 		{
-			Player player = Boot().Player;
+			Player player = GameBoot.Game.Player;
 			PatientData patient = PatientWithDoctor(out DoctorData doctor);
 			var treatment = new Treatment(1, false);
 			patient.Processor.AddProcess(treatment);
@@ -93,7 +85,7 @@ namespace Game.Tests
 		[Fact]
 		public void GivingTheBestMedicineTakesOneFromStockRaisesUsedAndHealsAtOnce()
 		{
-			Boot();
+			_ = GameBoot.Game;
 			PatientData patient = PatientWithDoctor(out DoctorData doctor);
 			MedicineQuality best = Prototypes.Instance.All.OfType<MedicineQuality>().Single(q => q.IsBest);
 			var medicine = Prototypes.Instance.GetMedicinesByTreatmentRoom(patient.Disease.Room).First();
@@ -123,7 +115,7 @@ namespace Game.Tests
 		[Fact]
 		public void ASkippedObservationRaisesTheDiseaseQualityWhenCollected()
 		{
-			Boot();
+			_ = GameBoot.Game;
 			PatientData patient = PatientWithDoctor(out DoctorData doctor);
 			int quality = patient.DiseaseQualityValue;
 			Assert.True(quality < Prototypes.Instance.MaximumDiseaseQuality);
@@ -143,7 +135,7 @@ namespace Game.Tests
 		[Fact]
 		public void PinsClickedThroughThePatientPinHandlerTakeTimeOffAndPay()
 		{
-			Player player = Boot().Player;
+			Player player = GameBoot.Game.Player;
 			PatientData patient = PatientWithDoctor(out DoctorData doctor);
 			var handler = new GameObject("canvas_PatientUI").AddComponent<PatientPinHandler>();
 			try
@@ -185,7 +177,7 @@ namespace Game.Tests
 		[Fact]
 		public void ASkippedTrainingOffersTheLevelUpAndTheAppliedUpgradeRestoresStamina()
 		{
-			Player player = Boot().Player;
+			Player player = GameBoot.Game.Player;
 			PatientWithDoctor(out DoctorData doctor);
 			int level = doctor.Level;
 			DoctorLevel next = Prototypes.Instance.GetDoctorLevel(level + 1);
@@ -227,7 +219,7 @@ namespace Game.Tests
 		[Fact]
 		public void AnExhaustedDoctorGetsHisStaminaBackWhenTheRecoveryIsCollected()
 		{
-			Boot();
+			_ = GameBoot.Game;
 			PatientWithDoctor(out DoctorData doctor);
 			doctor.SetExhausted();
 			int recovered = 0;

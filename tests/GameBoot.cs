@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using PelnoLor;
 using UnityEngine;
 
@@ -28,7 +29,11 @@ namespace Game.Tests
 				if (game == null)
 				{
 					game = Scene.Create();
-					Frames(f => game.IsBuilding || game.IsRunning, 600);
+					// The time request answers in real time.
+					if (!Frames(f => { Thread.Sleep(2); return game.IsBuilding || game.IsRunning; }, 3000))
+					{
+						throw new InvalidOperationException("The start did not reach Building.");
+					}
 				}
 				return game;
 			}

@@ -21,20 +21,7 @@ namespace Game.Tests
 	[Collection("Engine")]
 	public class HospitalJobTests
 	{
-		private static Player Player
-		{
-			get
-			{
-				// The tables are loaded once the start has gone on from Initialized to Building.
-				GameController game = GameBoot.Game;
-				for (int i = 0; i < 200 && !GameBoot.Frames(f => game.IsBuilding || game.IsRunning, 60); i++)
-				{
-					System.Threading.Thread.Sleep(10); // the time and config requests answer in real time
-				}
-				Assert.True(game.IsBuilding || game.IsRunning);
-				return game.Player;
-			}
-		}
+		private static Player Player => GameBoot.Game.Player;
 
 		private static void Have(Currencies currency, int amount)
 		{

@@ -21,7 +21,7 @@ namespace Game.Tests
 
 		private static HospitalDataRoom NewPharmacy(out Player player)
 		{
-			player = CareJobTests.Boot().Player;
+			player = GameBoot.Game.Player;
 			var room = new HospitalDataRoom();
 			room.SetId(Pharmacy, "right", 2);
 			return room;
@@ -57,7 +57,7 @@ namespace Game.Tests
 		[Fact]
 		public void ExpandingTheInventoryRaisesItsLevelAndCapacityForItsPrice()
 		{
-			Player player = CareJobTests.Boot().Player;
+			Player player = GameBoot.Game.Player;
 			int level = player.InventoryLevel;
 			Upgrade next = Prototypes.Instance.GetInventoryUpgradeForLevel(level + 1);
 			player.Add(next.Price.Currency, (int)next.Price.Value);

@@ -16,7 +16,7 @@ namespace Game.Tests
 		[Fact]
 		public void QuestGoalAdvancesOnItsEventAndGoalAndQuestPayOnce()
 		{
-			Player player = ShopJobTests.Boot().Player;
+			Player player = GameBoot.Game.Player;
 			QuestData quest = QuestController.Instance.GetQuests().First(q => q.Prototype.Slot == 0);
 			QuestGoalData goal = quest.Current;
 			Assert.False(quest.IsCompleted);
@@ -55,7 +55,7 @@ namespace Game.Tests
 		[Fact]
 		public void CollectingAReachedAchievementTierPaysOnceAndMovesToTheNextTier()
 		{
-			Player player = ShopJobTests.Boot().Player;
+			Player player = GameBoot.Game.Player;
 			Achievement first = Prototypes.Instance.GetAchievementsForCondition("diseaseTreated").First(a => a.Tier == 1);
 			Assert.Contains(first, GameLogger.GetCurrentlyActiveAchievements());
 			int hard = player.Get(Currencies.HardCurrency);
@@ -73,7 +73,7 @@ namespace Game.Tests
 		[Fact]
 		public void EnoughExperienceLevelsThePlayerUpOnce()
 		{
-			Player player = ShopJobTests.Boot().Player;
+			Player player = GameBoot.Game.Player;
 			int level = (int)player.Level;
 			int leveledUp = 0;
 			Player.PlayerEvent onLeveledUp = p => leveledUp++;
@@ -102,7 +102,7 @@ namespace Game.Tests
 		[Fact]
 		public void TransferIsFreeAfterTheCooldownElseItCostsThePrice()
 		{
-			Player player = ShopJobTests.Boot().Player;
+			Player player = GameBoot.Game.Player;
 			player.TransferCooldown = DateTime.UtcNow.AddSeconds(-1);
 			Assert.True(player.TransferCooldownIsOver);
 

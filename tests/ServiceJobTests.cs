@@ -26,14 +26,6 @@ namespace Game.Tests
 	[Collection("Engine")]
 	public class ServiceJobTests
 	{
-		/// <summary>The booted game, run until its start states (loading, initializing) are through.</summary>
-		internal static GameController Boot()
-		{
-			GameController game = GameBoot.Game;
-			GameBoot.Frames(f => { Thread.Sleep(2); return game.IsBuilding || game.IsRunning; }, 3000);
-			Assert.True(game.IsBuilding || game.IsRunning);
-			return game;
-		}
 
 		// A dialog as its prefab holds it: the component on a root with the named children ("name:Component:...";
 		// "parent/name" puts a child under an earlier one) that its code finds.
@@ -66,7 +58,7 @@ namespace Game.Tests
 		[Fact]
 		public void J26_TheMusicAndSoundSwitchesAreSavedAndDecideWhatTheSoundManagerPlays()
 		{
-			Boot();
+			_ = GameBoot.Game;
 			SoundManager sound = SoundManager.Instance;
 			// The art's clips are blank here (length 0): a sound is played when its source is made and started.
 			Func<AudioSource[]> music = () => sound.GetComponents<AudioSource>().Where(s => s.loop && s.isPlaying).ToArray();
@@ -102,7 +94,7 @@ namespace Game.Tests
 		[Fact]
 		public void J27_ARatingOfThreeStarsOrMoreIsStoredAsRated()
 		{
-			Boot();
+			_ = GameBoot.Game;
 			var dialog = Dialog<RateUsDialog>("btn_RateUs:Button", "panel_Star:Button:Image", "panel_Star:Button:Image", "panel_Star:Button:Image",
 				"panel_Star:Button:Image", "panel_Star:Button:Image");
 			Button[] stars = dialog.GetComponentsInChildren<Button>(true).Where(b => b.name == "panel_Star").ToArray();
@@ -128,7 +120,7 @@ namespace Game.Tests
 		[Fact]
 		public void J28_ARedeemedCouponCreditsItsPackageToThePlayer()
 		{
-			Player player = Boot().Player;
+			Player player = GameBoot.Game.Player;
 			using (new ServerScope())
 			{
 				// CouponRedeemItem sets up the coupon module in Awake; the window comes from a prefab (not here), so the
@@ -165,7 +157,7 @@ namespace Game.Tests
 		[Fact]
 		public void J29_TheDailyLoginRewardIsPaidOnceADay()
 		{
-			Player player = Boot().Player;
+			Player player = GameBoot.Game.Player;
 			var dialog = Dialog<DailyLoginDialog>("btn_Collect:Button", "txt_Day:Text", "img_Reward:Image", "txt_Reward:Text");
 			try
 			{
@@ -194,7 +186,7 @@ namespace Game.Tests
 		[Fact]
 		public void J32_TheItemDescriptionShowsTheMedicineFromItsData()
 		{
-			Boot();
+			_ = GameBoot.Game;
 			var dialog = Dialog<ItemDescriptionDialog>("txt_ItemTitle:Text", "txt_ItemTime:Text");
 			try
 			{
@@ -216,7 +208,7 @@ namespace Game.Tests
 		[Fact]
 		public void J33_ANurseIsSetUpInHerRoomWithANurseSkin()
 		{
-			Boot();
+			_ = GameBoot.Game;
 			// The Staff/Nurse prefab (not here) that NPCController.CreateNurse instantiates: the script over its Spine
 			// skeleton. She walks on GameController.AfterTick, which runs once the hospital is built (engine content).
 			var prefab = new GameObject("Nurse");
@@ -240,7 +232,7 @@ namespace Game.Tests
 		[Fact]
 		public void J34_LosingFocusWritesTheSaveGame()
 		{
-			GameController game = Boot();
+			GameController game = GameBoot.Game;
 			int saves = 0;
 			Alvario.Modules.SaveLoad.SaveLoadModule.SaveLoadModuleEvent count = path => saves++;
 			SaveHandler.Module.Saved += count;
@@ -265,7 +257,7 @@ namespace Game.Tests
 		[Fact]
 		public void J35_SpendingHardCurrencyIsTracked()
 		{
-			Player player = Boot().Player;
+			Player player = GameBoot.Game.Player;
 			player.Add(Currencies.HardCurrency, 5);
 			int recorded = Analytics.Recorded.Count;
 

@@ -18,13 +18,6 @@ namespace Game.Tests
 	[Collection("Engine")]
 	public class ShopJobTests
 	{
-		// The game up to where it stands after loading: Player, Prototypes, Constants, billing and saves in place.
-		internal static GameController Boot()
-		{
-			GameController game = GameBoot.Game;
-			Assert.True(GameBoot.Frames(f => game.IsBuilding || game.IsRunning, 600));
-			return game;
-		}
 
 		// A shop item as its prefab holds it: the component on a root with the named children its code finds.
 		private static T Item<T>(params string[] children) where T : Component
@@ -67,7 +60,7 @@ namespace Game.Tests
 		[Fact]
 		public void MedicineShopItemTakesThePriceAndGrantsTheMedicines()
 		{
-			Player player = Boot().Player;
+			Player player = GameBoot.Game.Player;
 			Offer offer = Prototypes.Instance.Get<Offer>("medorthopedics_1");
 			MedShopItem item = Item<MedShopItem>("btn_MedPackageBuy:Button", "img_IconMedicine:Image", "img_MedPackage:Image",
 				"txt_MedPackageSize:Text", "txt_MedDiscount:Text", "img_BestPrice:Image", "txt_MedPrice:Text");
@@ -86,7 +79,7 @@ namespace Game.Tests
 		[Fact]
 		public void ShopItemBuysCurrencyWithHardCurrencyAndARealMoneyPurchaseEndsUnpaid()
 		{
-			Player player = Boot().Player;
+			Player player = GameBoot.Game.Player;
 			PaymentManager.Instance.Initialize(player.Id);
 			GameBoot.Frames(f => Alvario.Modules.Core.ModuleManager.GetModule<Alvario.Modules.Payment.IPaymentModule>().IsInitialized, 120);
 			Offer pack = Prototypes.Instance.Get<Offer>("sc_pack_1");
@@ -122,7 +115,7 @@ namespace Game.Tests
 		[Fact]
 		public void BoughtBoosterIsActiveUntilItsUsesRunOut()
 		{
-			Player player = Boot().Player;
+			Player player = GameBoot.Game.Player;
 			BoosterController boosters = BoosterController.Instance;
 			boosters.Reduce(Boosts.Money, 1000);
 			boosters.Tick(0f);
@@ -148,7 +141,7 @@ namespace Game.Tests
 		[Fact]
 		public void SaleStartsOnItsTriggerAndEndsAfterItsDuration()
 		{
-			Player player = Boot().Player;
+			Player player = GameBoot.Game.Player;
 			Sale sale = Prototypes.Instance.All.OfType<Sale>().First(s => s.Trigger == Sale.Triggers.LevelUp);
 			if ((int)player.Level < (int)sale.Value)
 			{

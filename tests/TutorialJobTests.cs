@@ -16,7 +16,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheMainTutorialLoadsFromItsFileStepsOnItsEventsAndIsStoredAsPlayedAtItsEnd()
 		{
-			ServiceJobTests.Boot();
+			_ = GameBoot.Game;
 			Controller tutorial = Controller.Instance;
 			// TutorialRequests.OnLoaded loaded it from Config/Tutorial/MainTutorial.json during the start.
 			Assert.Equal("MainTutorial", tutorial.Config.Name);
