@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using NonPlayerCharacter;
 using Offers;
 using PelnoLor;
@@ -21,6 +22,11 @@ namespace Game.Tests
 	[Collection("Engine")]
 	public class HospitalJobTests
 	{
+		public HospitalJobTests()
+		{
+			_ = GameBoot.Game;
+		}
+
 		private static Player Player => GameBoot.Game.Player;
 
 		private static void Have(Currencies currency, int amount)
@@ -156,7 +162,8 @@ namespace Game.Tests
 		[Fact]
 		public void J5_HiringAnOfferedDoctorPaysItsOfferOnlyWhenItCanBePaid()
 		{
-			IOffer offer = OfferController.Instance.GetCurrentDoctorOffers(Player.Level).First(o => o.Currency == Currencies.SoftCurrency);
+			int level = Player.Level; // the start first: OfferController hooks on to it
+			IOffer offer = OfferController.Instance.GetCurrentDoctorOffers(level).First(o => o.Currency == Currencies.SoftCurrency);
 			DoctorData data = offer.Contents.Select(r => r.Value).OfType<DoctorData>().Single();
 			int price = (int)offer.Price.Value;
 			Assert.True(price > 0);
@@ -167,15 +174,27 @@ namespace Game.Tests
 			offer.Buy();
 			Assert.Equal(price - 1, Player.Get(Currencies.SoftCurrency));
 
-			// NPCController.Hire(npc) (after CreateDoctor, which needs the doctor prefab): the offer for the doctor's data
-			// is bought and removed.
+			// NPCController.Hire with the doctor that CreateDoctor makes from the offer's data (its prefab is engine
+			// content: a doctor object holding the data as NPC.Initialize leaves it).
+			var doctorObject = new GameObject("Doctor");
+			doctorObject.SetActive(false);
+			var doctor = doctorObject.AddComponent<Doctor>();
+			typeof(NPC).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(doctor, data);
+			NPC hired = null;
+			NPCController.NonPlayerCharacterCallback onHired = npc => hired = npc;
+			NPCController.Hired += onHired;
 			Have(Currencies.SoftCurrency, price);
-			foreach (IOffer hired in OfferController.Instance.GetOfferForReward(data))
+			try
 			{
-				hired.Buy();
+				NPCController.Instance.Hire(doctor);
 			}
-			OfferController.Instance.Remove(data);
+			finally
+			{
+				NPCController.Hired -= onHired;
+				Object.DestroyImmediate(doctorObject);
+			}
 
+			Assert.Same(doctor, hired);
 			Assert.Equal(0, Player.Get(Currencies.SoftCurrency));
 			Assert.Empty(OfferController.Instance.GetOfferForReward(data));
 		}
