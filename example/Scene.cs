@@ -4,7 +4,6 @@ using PelnoLor;
 using PelnoLor.Hospital;
 using PelnoLor.UI;
 using PelnoLor.Language;
-using PelnoLor.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -34,6 +33,7 @@ public static class Scene
 		ui.AddComponent<DialogContainer>();
 		ui.AddComponent<HUDContainer>();
 		ui.AddComponent<PrefabHolder>();
+		new GameObject("ErrorLayer").AddComponent<ErrorLayer>();
 
 		// The loading screen, which shows the time request's progress until the game runs.
 		var loading = new GameObject("Loading");

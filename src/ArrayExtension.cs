@@ -15,4 +15,13 @@ public static class ArrayExtension {
     public static T[] Copy<T>(this T[] source) {
         return (T[]) source.Clone();
     }
+
+    public static void Shuffle<T>(this IList<T> list) {
+        for (int i = list.Count - 1; i > 0; i--) {
+            int j = UnityEngine.Random.Range(0, i + 1);
+            T item = list[i];
+            list[i] = list[j];
+            list[j] = item;
+        }
+    }
 }

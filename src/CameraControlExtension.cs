@@ -26,15 +26,6 @@ public static class CameraControlExtension
 
 		Mesh mesh = new Mesh();
 		mesh.vertices = vertices;
-		mesh.triangles = new[]
-		{
-			0, 2, 1, 0, 3, 2, // near
-			4, 5, 6, 4, 6, 7, // far
-			0, 1, 5, 0, 5, 4, // bottom
-			3, 7, 6, 3, 6, 2, // top
-			0, 4, 7, 0, 7, 3, // left
-			1, 2, 6, 1, 6, 5  // right
-		};
 		return mesh;
 	}
 

@@ -54,6 +54,7 @@ public class CouponWindow : MonoBehaviour {
     private void CloseThisWindow()
     {
         Destroy(this.gameObject);
+        ModuleManager.GetModule<CouponModule>().OnCloseCouponWindow?.Invoke();
     }
 
     public void SetSendButtonAsErrorSendButton()

@@ -1,10 +1,13 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using NonPlayerCharacter;
 using NonPlayerCharacter.Doctors;
 using PelnoLor;
+using PelnoLor.Boosters;
 using PelnoLor.Core;
+using PelnoLor.Hospital;
 using PelnoLor.Hospital.Data;
 using PelnoLor.Hospital.UI;
 using PelnoLor.Medicine;
@@ -46,6 +49,35 @@ namespace Game.Tests
 				process.Tick();
 			}
 			return until();
+		}
+
+		/// <summary>
+		/// Runs the check with the booster added and the patient's pin handler over a started treatment whose first
+		/// activity is up (the handler does not listen to it, so the check spawns the pin).
+		/// </summary>
+		private static void WithActivityUp(Boosts boost, Action<PatientPinHandler, Treatment, BoosterData> check)
+		{
+			_ = GameBoot.Game;
+			PatientData patient = PatientWithDoctor(out DoctorData doctor);
+			var handler = new GameObject("canvas_PatientUI", typeof(RectTransform)).AddComponent<PatientPinHandler>();
+			var booster = new BoosterData(boost);
+			try
+			{
+				BoosterController.Instance.Add(booster);
+				handler.Setup(patient);
+				var treatment = new Treatment(600, false);
+				bool up = false;
+				treatment.ActivityEnded += p => up = true;
+				patient.Processor.AddProcess(treatment);
+				treatment.Start();
+				Assert.True(TickUntil(treatment, () => up, 4000));
+				check(handler, treatment, booster);
+			}
+			finally
+			{
+				BoosterController.Instance.Remove(booster);
+				UnityEngine.Object.DestroyImmediate(handler.gameObject);
+			}
 		}
 
 		[Fact]
@@ -172,6 +204,37 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AnActivityPinWhileTheAutoPinBoosterIsActiveCollectsItselfAndUsesUpOneUse()
+		{
+			WithActivityUp(Boosts.AutoPin, (handler, treatment, booster) =>
+			{
+				float remaining = treatment.Remaining;
+				int uses = booster.Duration;
+
+				// The activity's pin comes up (its icon is prefab art that is not here); GameController's auto-collect
+				// routine clicks it at the end of the frame.
+				Record.Exception(() => handler.SpawnPin(PinTypes.Activity));
+				Assert.Equal(uses - 1, booster.Duration);
+				Assert.True(GameBoot.Frames(f => treatment.Remaining < remaining - 1f, 5));
+			});
+		}
+
+		[Fact]
+		public void TheTimeBoosterMultipliesTheActivityPinsDeductionByItsImpact()
+		{
+			WithActivityUp(Boosts.Time, (handler, treatment, booster) =>
+			{
+				float remaining = treatment.Remaining;
+				Record.Exception(() => handler.SpawnPin(PinTypes.Activity));
+				handler.PerformClick();
+
+				// The booster's texts promise 100 * (TimeBoostImpact - 1) percent more.
+				float boosted = Constants.Instance.Get("ActivityPinDeduction") * Constants.Instance.Get("TimeBoostImpact");
+				Assert.InRange(remaining - treatment.Remaining, boosted - 0.1f, boosted + 0.5f);
+			});
+		}
+
+		[Fact]
 		public void ASkippedTrainingOffersTheLevelUpAndTheAppliedUpgradeRestoresStamina()
 		{
 			Player player = GameBoot.Game.Player;
@@ -236,6 +299,46 @@ namespace Game.Tests
 			Assert.True(doctor.IsRecovered);
 			Assert.Equal((int)doctor.GetAttributeValue(Attributes.Stamina), doctor.CurrentStamina);
 			Assert.Null(doctor.Processor.FirstOrDefault<Recovery>());
+		}
+
+		[Fact]
+		public void ReloadingADoctorEndsAndCollectsARecoveryThatRanOutWhileTheGameWasOff()
+		{
+			_ = GameBoot.Game;
+			var breakRoom = new HospitalDataRoom();
+			breakRoom.SetId("break", "left", 1);
+			DoctorData doctor = NPCFactory.CreateDoctorData(NPCGenders.Male);
+			breakRoom.Holder.Add(doctor);
+			var roomObject = new GameObject("room_break");
+			roomObject.SetActive(false);
+			HospitalRoom room = roomObject.AddComponent<HospitalRoom>();
+			typeof(HospitalRoom).GetProperty("Data").SetValue(room, breakRoom);
+			// The doctor as its prefab holds it, with the pin handler of its user interface.
+			var doctorObject = new GameObject("Doctor");
+			doctorObject.SetActive(false);
+			new GameObject("canvas_DoctorUI").AddComponent<DoctorPinHandler>().transform.SetParent(doctorObject.transform, false);
+			Doctor npc = doctorObject.AddComponent<Doctor>();
+			typeof(NPC).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(npc, doctor);
+			doctor.Parent = npc;
+			npc.SetCurrentRoom(room);
+			var recovery = new Recovery(1, false);
+			doctor.Processor.AddProcess(recovery);
+			recovery.Start();
+			Thread.Sleep(1100);
+			NPCController.Instance.Add(npc);
+			try
+			{
+				// The lobby the doctor then goes back to is scene content that is not built here.
+				Record.Exception(() => NPCController.Instance.ReloadDoctor(npc));
+
+				Assert.True(recovery.IsCollected && doctor.IsRecovered);
+			}
+			finally
+			{
+				NPCController.Instance.Remove(npc);
+				UnityEngine.Object.DestroyImmediate(doctorObject);
+				UnityEngine.Object.DestroyImmediate(roomObject);
+			}
 		}
 	}
 }

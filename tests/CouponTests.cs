@@ -16,15 +16,12 @@ namespace Game.Tests
 {
     /// <summary>
     /// Runs the game's server stand-in (stubs/Server) on a free local port and points the networking stand-in at it
-    /// (GAME_SERVER), and the coupon salt setting (GAME_COUPON_SALT) at the value the server checks, until disposed.
+    /// (GAME_SERVER), until disposed.
     /// </summary>
     public sealed class ServerScope : IDisposable
     {
-        public const string CouponSalt = "coupon-test-salt";
-
-        private readonly StandInServer server;
+        public readonly StandInServer Server;
         private readonly string oldAddress = Environment.GetEnvironmentVariable("GAME_SERVER");
-        private readonly string oldSalt = Environment.GetEnvironmentVariable("GAME_COUPON_SALT");
 
         public ServerScope()
         {
@@ -33,10 +30,9 @@ namespace Game.Tests
             var address = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
 
-            server = new StandInServer(address, CouponSalt);
-            server.Start();
+            Server = new StandInServer(address);
+            Server.Start();
             Environment.SetEnvironmentVariable("GAME_SERVER", address);
-            Environment.SetEnvironmentVariable("GAME_COUPON_SALT", CouponSalt);
         }
 
         /// <summary>
@@ -55,8 +51,7 @@ namespace Game.Tests
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("GAME_SERVER", oldAddress);
-            Environment.SetEnvironmentVariable("GAME_COUPON_SALT", oldSalt);
-            server.Dispose();
+            Server.Dispose();
         }
     }
 
@@ -110,6 +105,30 @@ namespace Game.Tests
                     UnityEngine.Object.DestroyImmediate(redeemer.gameObject);
                     UnityEngine.Object.DestroyImmediate(window.gameObject);
                 }
+            }
+        }
+
+        [Fact]
+        public void ClosingTheWindowRaisesOnCloseCouponWindow()
+        {
+            var redeemer = new GameObject("CouponRedeemItem").AddComponent<RecordingRedeemer>();
+            redeemer.Initialize(113, "42", "GAME_ID_PLACEHOLDER", "SECRET_PLACEHOLDER", false, "1", "UNDEFINED", "0");
+            var module = ModuleManager.GetModule<CouponModule>();
+            int closed = 0;
+            module.OnCloseCouponWindow += () => closed++;
+            var window = new GameObject("CouponWindow").AddComponent<CouponWindow>();
+            try
+            {
+                // what the window's close button calls (SetWindow wires it; the button is prefab content, not shipped)
+                typeof(CouponWindow).GetMethod("CloseThisWindow", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, null);
+
+                Assert.Equal(1, closed);
+            }
+            finally
+            {
+                ModuleManager.UnregisterModule<CouponModule>();
+                UnityEngine.Object.DestroyImmediate(module.gameObject);
+                UnityEngine.Object.DestroyImmediate(redeemer.gameObject);
             }
         }
     }

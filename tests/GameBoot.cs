@@ -3,13 +3,15 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using PelnoLor;
+using PelnoLor.Hospital;
+using PelnoLor.Hospital.Data;
 using UnityEngine;
 
 namespace Game.Tests
 {
 	/// <summary>
-	/// The game as the start joins it: the example's scene, run by the frame loop until GameController has fired
-	/// Initialized and moved on to Building. Started once per test run, in a fresh data folder; tests that use it are in [Collection("Engine")]
+	/// The game as the start joins it: the example's scene, run by the frame loop until GameController has built the
+	/// hospital and runs. Started once per test run, in a fresh data folder; tests that use it are in [Collection("Engine")]
 	/// and never reset the frame loop.
 	/// </summary>
 	internal static class GameBoot
@@ -19,7 +21,7 @@ namespace Game.Tests
 		[ModuleInitializer]
 		internal static void UseFreshDataFolder()
 		{
-			Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "hospital-game-tests-" + Guid.NewGuid().ToString("N")));
+			System.Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "hospital-game-tests-" + Guid.NewGuid().ToString("N")));
 		}
 
 		public static GameController Game
@@ -30,9 +32,23 @@ namespace Game.Tests
 				{
 					game = Scene.Create();
 					// The time request answers in real time.
-					if (!Frames(f => { Thread.Sleep(2); return game.IsBuilding || game.IsRunning; }, 3000))
+					if (!Frames(f => { Thread.Sleep(2); return HospitalController.Instance.IsInitializing; }, 3000))
 					{
-						throw new InvalidOperationException("The start did not reach Building.");
+						throw new InvalidOperationException("The start did not reach the hospital's building.");
+					}
+					// The Hospital prefab is engine content and comes back blank: its place is taken by an inactive hospital
+					// object, which HospitalController.InitializeHospital would have made Active.
+					var hospital = new GameObject("Hospital - 0");
+					hospital.SetActive(false);
+					var lobby = new HospitalDataRoom();
+					lobby.SetId("lobby", "center", -1);
+					typeof(Hospital).GetProperty("Data").SetValue(hospital.AddComponent<Hospital>(), new HospitalData(lobby));
+					typeof(HospitalController).GetProperty("Active").SetValue(HospitalController.Instance, hospital.GetComponent<Hospital>());
+					typeof(HospitalController).GetProperty("IsInitialized").SetValue(HospitalController.Instance, true);
+					HospitalLevel.Width = 12f;
+					if (!Frames(f => game.IsRunning, 100))
+					{
+						throw new InvalidOperationException("The start did not reach Running.");
 					}
 				}
 				return game;

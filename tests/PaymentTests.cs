@@ -47,6 +47,7 @@ namespace Game.Tests
             try
             {
                 module.Purchase("khmhc01");
+                FrameLoop.Step();
 
                 Assert.Single(errors);
                 Assert.Contains("khmhc01", errors[0]);
@@ -61,10 +62,11 @@ namespace Game.Tests
         [Fact]
         public void APaidPurchaseIsValidatedByThePaymentServer()
         {
-            using (new ServerScope())
+            using (var server = new ServerScope())
             {
                 var module = CreateModule();
                 StandardPurchasingModule.TestPaid = true;
+                server.Server.TestPaid = true;
                 try
                 {
                     module.Purchase("khmhc01");

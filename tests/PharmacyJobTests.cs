@@ -2,6 +2,7 @@ using System.Linq;
 using PelnoLor;
 using PelnoLor.Core;
 using PelnoLor.Hospital.Data;
+using PelnoLor.Medicine;
 using PelnoLor.Prototype;
 using Xunit;
 
@@ -77,6 +78,22 @@ namespace Game.Tests
 			{
 				player.InventoryLevel = level;
 			}
+		}
+
+		[Fact]
+		public void SellingAMedicineHeldInTwoEntriesTakesItFromBoth()
+		{
+			_ = GameBoot.Game;
+			MedicineQuality quality = Prototypes.Instance.All.OfType<MedicineQuality>().Last();
+			PelnoLor.Prototype.Medicine medicine = Prototypes.Instance.All.OfType<PelnoLor.Prototype.Medicine>()
+				.First(m => Medicines.Instance.CountStored(m.Room, quality.Value) == 0);
+			Medicines.Instance.AddMedicineAsReward(new MedicineData(0, medicine, quality, 1));
+			Medicines.Instance.AddMedicineAsReward(new MedicineData(0, medicine, quality, 2));
+
+			// RemoveFromInventoryDialog.ClickedRemoveFromInventory, with all that the dialog offers.
+			Medicines.Instance.RemoveWithoutUsage(Medicines.Instance.GetStored(medicine.Room, quality.Value), Medicines.Instance.CountStored(medicine.Room, quality.Value));
+
+			Assert.Null(Medicines.Instance.GetStored(medicine.Room, quality.Value));
 		}
 	}
 }

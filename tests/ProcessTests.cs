@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -211,6 +212,83 @@ namespace Game.Tests
             Assert.True(restored.IsRunning);
             Assert.Equal(treatment.EndTime, restored.EndTime);
             Assert.Same(restored, loaded.Processor.Current);
+        }
+
+        [Fact]
+        public void AProcessOfARoomIsTickedOnceAGameTick()
+        {
+            _ = GameBoot.Game;
+            PatientData patient = NewPatient();
+            var data = new HospitalDataRoom();
+            data.SetId(patient.Disease.Room, "left", 1);
+            data.Holder.Add(patient);
+            var roomObject = new GameObject("room");
+            roomObject.SetActive(false);
+            HospitalRoom room = roomObject.AddComponent<HospitalRoom>();
+            typeof(HospitalRoom).GetProperty("Data").SetValue(room, data);
+            // As HospitalRoom.Setup adds it, and as the built hospital starts the mediator.
+            roomObject.AddComponent<RoomProcessController>().Setup(room);
+            ProcessMediator.InitializeListeningToRooms();
+            var treatment = new Treatment(600, false);
+            patient.Processor.AddProcess(treatment);
+            treatment.Start();
+            int refreshed = 0;
+            treatment.Refreshed += p => refreshed++;
+            try
+            {
+                // One frame's game tick, as GameController fires it while the game runs outside a tutorial.
+                var tick = (GameController.GameTickDelegate)typeof(GameController).GetField("Tick", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                tick(0f);
+
+                Assert.Equal(1, refreshed);
+            }
+            finally
+            {
+                treatment.Abort();
+                UnityEngine.Object.DestroyImmediate(roomObject);
+            }
+        }
+
+        [Fact]
+        public void TheTutorialRefreshTicksTheProcessesInAShuffledOrder()
+        {
+            _ = GameBoot.Game;
+            PatientData patient = NewPatient();
+            var patientObject = new GameObject("Patient");
+            patientObject.SetActive(false);
+            Patient npc = patientObject.AddComponent<Patient>();
+            typeof(NPC).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(npc, patient);
+            NPCController.Instance.Add(npc);
+            // The built hospital's mediator follows the processes of every NPC; the tutorial refreshes ten of them a tick.
+            ProcessMediator.InitializeListeningToRooms();
+            List<Treatment> treatments = Enumerable.Range(0, 20).Select(i => new Treatment(600, false)).ToList();
+            var ticked = new List<Treatment>();
+            foreach (Treatment treatment in treatments)
+            {
+                patient.Processor.AddProcess(treatment);
+                treatment.Start();
+                treatment.Refreshed += p => ticked.Add((Treatment)p);
+            }
+            try
+            {
+                for (int i = 0; i < 50 && ticked.Distinct().Count() < treatments.Count; i++)
+                {
+                    NPCController.Instance.RefreshCurrentProcesses(0f);
+                }
+
+                Assert.Equal(treatments.Count, ticked.Distinct().Count());
+                Assert.NotEqual(treatments, ticked.Distinct());
+            }
+            finally
+            {
+                foreach (Treatment treatment in treatments)
+                {
+                    treatment.Abort();
+                    patient.Processor.RemoveProcess(treatment);
+                }
+                NPCController.Instance.Remove(npc);
+                UnityEngine.Object.DestroyImmediate(patientObject);
+            }
         }
     }
 }

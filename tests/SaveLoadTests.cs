@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Reflection;
 using Alvario.Modules.AdvancedEncryption;
 using Alvario.Modules.ChecksumChecker;
 using Alvario.Modules.Core;
@@ -16,12 +18,19 @@ namespace Game.Tests
         private static string SaveFile => Application.persistentDataPath + "/saveGame.txt";
         private static string BackupFile => Application.persistentDataPath + "/saveGame_backup.txt";
 
+        // Takes the save modules out of the manager without disposing them (the game's own go back in afterwards).
+        private static void RemoveModules()
+        {
+            var modules = (IDictionary)typeof(ModuleManager).GetField("Modules", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            modules.Remove(typeof(ISaveLoadModule));
+            modules.Remove(typeof(IChecksumCheckerModule));
+            modules.Remove(typeof(IAdvancedEncryptionModule));
+        }
+
         // Builds and registers the save module the way GameController.Awake does.
         private static SaveLoadAndBackup Register()
         {
-            ModuleManager.UnregisterModule<ISaveLoadModule>();
-            ModuleManager.UnregisterModule<IChecksumCheckerModule>();
-            ModuleManager.UnregisterModule<IAdvancedEncryptionModule>();
+            RemoveModules();
 
             var saveLoadModule = new SaveLoadAndBackup("saveGame.txt", "saveGame_backup.txt", GlobalConstants.SecretKey);
             ModuleManager.RegisterModule<ISaveLoadModule>(saveLoadModule);
@@ -50,9 +59,7 @@ namespace Game.Tests
         public void Dispose()
         {
             StartFresh();
-            ModuleManager.UnregisterModule<ISaveLoadModule>();
-            ModuleManager.UnregisterModule<IChecksumCheckerModule>();
-            ModuleManager.UnregisterModule<IAdvancedEncryptionModule>();
+            RemoveModules();
             if (gameSaveLoad != null)
             {
                 ModuleManager.RegisterModule(gameSaveLoad);
@@ -93,6 +100,43 @@ namespace Game.Tests
 
             module.LoadBackup();
 
+            Assert.Equal(10, module.Get<int>("Coins"));
+        }
+
+        [Fact]
+        public void ASaveWithoutChangesLeavesTheModuleCleanAndTheBackupAlone()
+        {
+            StartFresh();
+            var module = Register();
+            module.Set("Coins", 10);
+            module.Save();
+            module.Set("Coins", 20);
+            module.Save();
+            module.Save();
+
+            Assert.False(module.IsDirty);
+            module.LoadBackup();
+            Assert.Equal(10, module.Get<int>("Coins"));
+        }
+
+        [Fact]
+        public void ADamagedSaveKeepsTheGoodBackup()
+        {
+            StartFresh();
+            var module = Register();
+            module.Set("Coins", 10);
+            module.Save();
+            module.Set("Coins", 20);
+            module.Save();
+
+            // The damaged save fails to load and leaves the module loading, so its saves don't write.
+            PlayerPrefs.SetString("SavedGameData", "damaged");
+            module = Register();
+            Assert.ThrowsAny<Exception>(() => module.Set("Coins", 30));
+            module.Set("Coins", 30);
+            module.Save();
+
+            module.LoadBackup();
             Assert.Equal(10, module.Get<int>("Coins"));
         }
     }

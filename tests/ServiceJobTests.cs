@@ -12,6 +12,7 @@ using PelnoLor.Medicine;
 using PelnoLor.Prototype;
 using PelnoLor.UI;
 using Spine.Unity;
+using Tutorial;
 using UnityEngine;
 using UnityEngine.Analytics;
 using UnityEngine.UI;
@@ -92,6 +93,31 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void J26_TheSoundButtonSwitchesTheSoundOffAndOnAndShowsItsOffIconWhileOff()
+		{
+			_ = GameBoot.Game;
+			var root = new GameObject("btn_Sound", typeof(RectTransform), typeof(Button));
+			Image iconOff = new GameObject("img_IconOff", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+			iconOff.transform.SetParent(root.transform, false);
+			root.AddComponent<SoundButton>();
+			try
+			{
+				Click(root.transform, "btn_Sound");
+				Assert.False(SoundManager.Instance.IsSoundEnabled);
+				Assert.True(iconOff.enabled);
+
+				Click(root.transform, "btn_Sound");
+				Assert.True(SoundManager.Instance.IsSoundEnabled);
+				Assert.False(iconOff.enabled);
+			}
+			finally
+			{
+				SoundManager.Instance.IsSoundEnabled = true;
+				UnityEngine.Object.DestroyImmediate(root);
+			}
+		}
+
+		[Fact]
 		public void J27_ARatingOfThreeStarsOrMoreIsStoredAsRated()
 		{
 			_ = GameBoot.Game;
@@ -157,8 +183,16 @@ namespace Game.Tests
 		[Fact]
 		public void J29_TheDailyLoginRewardIsPaidOnceADay()
 		{
-			Player player = GameBoot.Game.Player;
+			GameController game = GameBoot.Game;
+			Player player = game.Player;
 			var dialog = Dialog<DailyLoginDialog>("btn_Collect:Button", "txt_Day:Text", "img_Reward:Image", "txt_Reward:Text");
+			// A returning player: no tutorial loaded, the last of the first ones played. GameController checks on focus.
+			FieldInfo config = typeof(Controller).GetField("config", BindingFlags.NonPublic | BindingFlags.Instance);
+			object loaded = config.GetValue(Controller.Instance);
+			var played = (List<string>)typeof(Controller).GetField("playedTutorials", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Controller.Instance);
+			MethodInfo focus = typeof(GameController).GetMethod("OnApplicationFocus", BindingFlags.NonPublic | BindingFlags.Instance);
+			config.SetValue(Controller.Instance, null);
+			Controller.Instance.SetPlayed(Tutorials.TransferPatients);
 			try
 			{
 				SaveHandler.Module.Set("DailyLogin", string.Empty);
@@ -166,19 +200,21 @@ namespace Game.Tests
 				DailyLoginReward reward = Prototypes.Instance.GetDailyLoginRewardForDay(1);
 				int before = player.Get(reward.Currency);
 
-				dialog.Open();
+				focus.Invoke(game, new object[] { true });
+				Assert.True(dialog.IsOpen);
 				Click(dialog, "btn_Collect");
 
 				Assert.Equal(before + reward.Value, player.Get(reward.Currency));
 				Assert.Equal(DateTime.Today, DateTime.Parse(SaveHandler.Module.Get<string>("DailyLogin")));
 				Assert.False(dialog.IsOpen);
 
-				dialog.Open();
-				Click(dialog, "btn_Collect");
-				Assert.Equal(before + reward.Value, player.Get(reward.Currency));
+				focus.Invoke(game, new object[] { true });
+				Assert.False(dialog.IsOpen);
 			}
 			finally
 			{
+				played.Remove("TransferPatientsTutorial");
+				config.SetValue(Controller.Instance, loaded);
 				UnityEngine.Object.DestroyImmediate(dialog.gameObject);
 			}
 		}
@@ -196,7 +232,7 @@ namespace Game.Tests
 				dialog.Setup(new MedicineData(0, medicine, quality, 1), null);
 
 				Assert.True(dialog.gameObject.activeSelf);
-				Assert.Equal(medicine.Name, dialog.GetComponentInAnchestorsByName<Text>("txt_ItemTitle").text);
+				Assert.Equal("Pills", dialog.GetComponentInAnchestorsByName<Text>("txt_ItemTitle").text);
 				Assert.Equal(quality.BonusTimeFactor.ToPercent(), dialog.GetComponentInAnchestorsByName<Text>("txt_ItemTime").text);
 			}
 			finally

@@ -58,22 +58,72 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void MedicineShopItemTakesThePriceAndGrantsTheMedicines()
+		public void MedicineShopOffersTakeTheirPricesAndGrantTheMedicines()
 		{
 			Player player = GameBoot.Game.Player;
-			Offer offer = Prototypes.Instance.Get<Offer>("medorthopedics_1");
-			MedShopItem item = Item<MedShopItem>("btn_MedPackageBuy:Button", "img_IconMedicine:Image", "img_MedPackage:Image",
-				"txt_MedPackageSize:Text", "txt_MedDiscount:Text", "img_BestPrice:Image", "txt_MedPrice:Text");
-			item.Setup(offer, "orthopedics", 0, 3);
-			SetHardCurrency(player, (int)offer.Price.Value);
+			// Named children with their UI components ("name:Component:..."), as the prefabs hold them.
+			void Children(GameObject parent, params string[] children)
+			{
+				foreach (string child in children)
+				{
+					string[] parts = child.Split(':');
+					var go = new GameObject(parts[0], typeof(RectTransform));
+					go.transform.SetParent(parent.transform, false);
+					foreach (string component in parts.Skip(1))
+					{
+						go.AddComponent(Type.GetType("UnityEngine.UI." + component + ", Game"));
+					}
+				}
+			}
+			// The tab and offer prefabs that MedShopDialog instantiates (blank assets here).
+			GameObject tab = PrefabResources.Instance.Get("Prefabs/UI/Dialogs/MedShop/btn_MedTab");
+			tab.AddComponent<Image>();
+			tab.AddComponent<Button>();
+			tab.AddComponent<Tab>();
+			Children(tab, "img_IconMedicine:Image");
+			GameObject offer = PrefabResources.Instance.Get("Prefabs/UI/Dialogs/MedShop/panel_Offer");
+			offer.AddComponent<Button>();
+			offer.AddComponent<RegularOffer>();
+			Children(offer, "btn_Buy:Button", "img_Package:Image:AspectRatioFitter", "txt_PackageSize:Text", "img_DiscountSale:Image", "panel_Discount", "txt_PriceValue:Text");
+			Children(offer.transform.Find("panel_Discount").gameObject, "txt_Discount:Text");
+			// The dialog with its best price offer.
+			var root = new GameObject("dialog_MedShop", typeof(RectTransform));
+			root.SetActive(false);
+			Children(root, "btn_TabNavBack:Button", "btn_TabNavForward:Button", "panel_Tabs:HorizontalLayoutGroup", "panel_RegularOffers",
+				"panel_BestPriceOffer:Button", "txt_BestPriceDiscount:Text", "panel_BestPriceDiscount:Image");
+			GameObject best = root.transform.Find("panel_BestPriceOffer").gameObject;
+			Children(best, "btn_Buy:Button", "img_IconMedicine:Image", "txt_PackageSize:Text", "txt_PriceValue:Text");
+			best.AddComponent<BestPriceOffer>();
+			MedShopDialog dialog = root.AddComponent<MedShopDialog>();
+			root.SetActive(true);
+			Offer small = Prototypes.Instance.Get<Offer>("medorthopedics_1"), large = Prototypes.Instance.Get<Offer>("medorthopedics_2");
 			int stored = PelnoLor.Medicine.Medicines.Instance.CountStored("orthopedics");
+			try
+			{
+				// MedShopButton: the shop on the medicine's tab.
+				dialog.SetTab(Prototypes.Instance.GetMedicinesByTreatmentRoom("orthopedics").First());
+				dialog.Open();
+				SetHardCurrency(player, (int)(small.Price.Value + large.Price.Value));
 
-			// After granting, the handler flies the medicines to the HUD's counter (EffectLayer/HUD are scene UI that
-			// is not built here), which ends the click there.
-			Record.Exception(() => item.GetComponentInAnchestorsByName<Button>("btn_MedPackageBuy").onClick.Invoke());
+				// After granting, each offer flies the medicines to the HUD's counter (EffectLayer/HUD are scene UI that
+				// is not built here), which ends the click there.
+				Record.Exception(() => root.GetComponentInChildren<RegularOffer>().GetComponentInAnchestorsByName<Button>("btn_Buy").onClick.Invoke());
+				Record.Exception(() => best.GetComponentInAnchestorsByName<Button>("btn_Buy").onClick.Invoke());
 
-			Assert.Equal(0, player.Get(Currencies.HardCurrency));
-			Assert.Equal(stored + offer.Rewards[0].Amount, PelnoLor.Medicine.Medicines.Instance.CountStored("orthopedics"));
+				Assert.Equal(0, player.Get(Currencies.HardCurrency));
+				Assert.Equal(stored + small.Rewards[0].Amount + large.Rewards[0].Amount, PelnoLor.Medicine.Medicines.Instance.CountStored("orthopedics"));
+			}
+			finally
+			{
+				dialog.Close();
+				UnityEngine.Object.DestroyImmediate(root);
+				// The bought medicines leave the inventory's room to the other tests.
+				int bought = PelnoLor.Medicine.Medicines.Instance.CountStored("orthopedics") - stored;
+				if (bought > 0)
+				{
+					PelnoLor.Medicine.Medicines.Instance.RemoveWithoutUsage(PelnoLor.Medicine.Medicines.Instance.GetStored("orthopedics", 2), bought);
+				}
+			}
 		}
 
 		[Fact]

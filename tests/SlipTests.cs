@@ -1,11 +1,15 @@
 using System.Linq;
 using System.Reflection;
+using NonPlayerCharacter;
+using NonPlayerCharacter.Doctors;
 using PelnoLor;
+using PelnoLor.Boosters;
 using PelnoLor.Core;
 using PelnoLor.Hospital;
 using PelnoLor.Hospital.Data;
 using PelnoLor.Hospital.Pharmacy;
 using PelnoLor.Medicine;
+using PelnoLor.Processes;
 using PelnoLor.Prototype;
 using PelnoLor.Language;
 using PelnoLor.UI;
@@ -173,6 +177,99 @@ namespace Game.Tests
 				Object.DestroyImmediate(dialog.gameObject);
 				Object.DestroyImmediate(itemObject);
 			}
+		}
+
+		[Fact]
+		public void ABoostedTreatmentPaysTheBoostImpactMoreThanTheSkillReward()
+		{
+			_ = GameBoot.Game;
+			var room = new HospitalDataRoom();
+			room.SetId(GlobalConstants.FirstRoom, "left", 1);
+			var data = new PatientData(NPCGenders.Female, NPCAge.Adult, Prototypes.Instance.All.OfType<Disease>().First(d => d.Room == GlobalConstants.FirstRoom));
+			DoctorData doctor = NPCFactory.CreateDoctorData(NPCGenders.Male);
+			room.Holder.Add(doctor);
+			room.Holder.Add(data);
+			var patientObject = new GameObject("Patient");
+			patientObject.SetActive(false);
+			Patient patient = patientObject.AddComponent<Patient>();
+			typeof(NPC).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(patient, data);
+			var booster = new BoosterData(Boosts.Money);
+			BoosterController.Instance.Add(booster);
+			try
+			{
+				Price reward = data.TreatmentRewards.Single(r => r.Currency == Currencies.SoftCurrency);
+				int sc = Player.Get(Currencies.SoftCurrency);
+				// The collected treatment pays, then the patient leaves its room, whose object (engine content) is not built here.
+				Record.Exception(() => typeof(Patient).GetMethod("OnCollectableProcessCollected", BindingFlags.NonPublic | BindingFlags.Instance)
+					.Invoke(patient, new object[] { new Treatment(1, false) }));
+
+				float skilled = reward.Value * doctor.GetAttributeValue(Attributes.Skill);
+				Assert.Equal(sc + (int)Mathf.Round(skilled * (1f + Constants.Instance.Get("MoneyBoostImpact"))), Player.Get(Currencies.SoftCurrency));
+			}
+			finally
+			{
+				BoosterController.Instance.Remove(booster);
+				Object.DestroyImmediate(patientObject);
+			}
+		}
+
+		[Fact]
+		public void ReloadingTheBreakRoomTicksTheRecoveriesThere()
+		{
+			_ = GameBoot.Game;
+			var data = new HospitalDataRoom();
+			data.SetId("break", "left", 1);
+			DoctorData doctor = NPCFactory.CreateDoctorData(NPCGenders.Male);
+			data.Holder.Add(doctor);
+			var roomObject = new GameObject("room_break");
+			roomObject.AddComponent<BoxCollider>();
+			HospitalRoom room = roomObject.AddComponent<HospitalRoom>();
+			typeof(HospitalRoom).GetProperty("Data").SetValue(room, data);
+			// A doctor in the break room, as NPCController holds him (his prefab is engine content).
+			var doctorObject = new GameObject("Doctor");
+			doctorObject.SetActive(false);
+			Doctor npc = doctorObject.AddComponent<Doctor>();
+			typeof(NPC).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(npc, doctor);
+			doctor.Parent = npc;
+			npc.SetCurrentRoom(room);
+			var recovery = new Recovery(600, false);
+			doctor.Processor.AddProcess(recovery);
+			recovery.Start();
+			int refreshed = 0;
+			recovery.Refreshed += p => refreshed++;
+			var dialogObject = new GameObject("dialog_Doctors");
+			dialogObject.SetActive(false);
+			DoctorsDialog dialog = dialogObject.AddComponent<DoctorsDialog>();
+			NPCController.Instance.Add(npc);
+			try
+			{
+				// The btn_ReloadBreak handler.
+				typeof(DoctorsDialog).GetMethod("OnReloadBreak", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, null);
+
+				Assert.Equal(1, refreshed);
+			}
+			finally
+			{
+				NPCController.Instance.Remove(npc);
+				Object.DestroyImmediate(dialogObject);
+				Object.DestroyImmediate(doctorObject);
+				Object.DestroyImmediate(roomObject);
+			}
+		}
+
+		[Fact]
+		public void TwoTimersDueInTheSameSecondBothRun()
+		{
+			GameController game = GameBoot.Game;
+			System.DateTime due = System.DateTime.UtcNow.AddSeconds(-1);
+			int ran = 0;
+			// Two production slots rented in one second: ProductionSlot.PerformRent adds each rent's ultimatum.
+			game.AddGameProcess(due, () => ran++);
+			game.AddGameProcess(due, () => ran++);
+
+			typeof(GameController).GetMethod("OnCheckGameProcesses", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(game, new object[] { 0f });
+
+			Assert.Equal(2, ran);
 		}
 	}
 }

@@ -6,6 +6,7 @@ using Connection;
 using Offers;
 using PelnoLor;
 using PelnoLor.Core;
+using PelnoLor.Language;
 using PelnoLor.Prototype;
 using UnityEngine;
 using Xunit;
@@ -88,6 +89,22 @@ namespace Game.Tests
             finally
             {
                 Directory.Delete(dataPath, true);
+            }
+        }
+
+        [Fact]
+        public void ADeviceLanguageChangedWhileTheGameRunsIsPickedUp()
+        {
+            Assert.True(GameBoot.Game.IsRunning);
+            try
+            {
+                Environment.SetEnvironmentVariable("GAME_LANGUAGE", "German");
+                Assert.True(GameBoot.Frames(f => LanguageLoader.Instance.CurrentLanguage == SystemLanguage.German, 12, 0.5f));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GAME_LANGUAGE", null);
+                GameBoot.Frames(f => LanguageLoader.Instance.CurrentLanguage == SystemLanguage.English, 12, 0.5f);
             }
         }
 

@@ -2,6 +2,8 @@ using System.Linq;
 using PelnoLor;
 using PelnoLor.Processes;
 using Tutorial;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests
@@ -41,6 +43,28 @@ namespace Game.Tests
 			Assert.False(tutorial.IsActive);
 			Assert.True(tutorial.HasPlayed(Tutorials.Main));
 			Assert.Contains("MainTutorial", SaveHandler.Module.Get<string>("PlayedTutorials").Split('|'));
+		}
+
+		[Fact]
+		public void AfterTheStartTheFirstTapReachesTheClickListenersAsTheTutorialListenerListens()
+		{
+			Assert.True(GameBoot.Game.IsRunning);
+			int taps = 0;
+			PlayerInputEvent.PositionEvent tap = p => taps++;
+			PlayerInputEvent.Instance.AddClickListener(PointerEventData.InputButton.Left, tap);
+			try
+			{
+				Input.PressMouseButton(0);
+				GameBoot.Frames(f => false, 2);
+				Input.ReleaseMouseButton(0);
+				GameBoot.Frames(f => false, 2);
+				Assert.Equal(1, taps);
+			}
+			finally
+			{
+				PlayerInputEvent.Instance.RemoveClickListener(PointerEventData.InputButton.Left, tap);
+				Input.Reset();
+			}
 		}
 	}
 }

@@ -1,15 +1,9 @@
 /*
- * Request of the remote configuration from the config server (GlobalConstants.ConfigIP/ConfigURL).
+ * Request of the remote configuration: the type of GameController.ConfigRequest, which nothing assigns.
  */
-using PelnoLor;
-using UnityEngine;
-
 namespace Connection
 {
-    public class ConfigRequest : ConnectionRequest
+    public class ConfigRequest
     {
-        public ConfigRequest(MonoBehaviour coroutineHolder) : base(coroutineHolder, GlobalConstants.ConfigIP, GlobalConstants.ConfigURL)
-        {
-        }
     }
 }

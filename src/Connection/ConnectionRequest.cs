@@ -1,5 +1,5 @@
 /*
- * Base of the requests to the game's servers (TimeRequest, ConfigRequest): the server's IP, the
+ * Base of the requests to the game's servers (TimeRequest): the server's IP, the
  * URL to ask and the MonoBehaviour that runs the request's coroutines. Listeners follow a request
  * through its OnConnection event, whose sender is the request.
  */

@@ -613,7 +613,7 @@ namespace NonPlayerCharacter
 						if (BoosterController.Instance.HasActive(Boosts.Money))
 						{
 							BoosterController.Instance.Reduce(Boosts.Money, 1);
-							float value = (reward.Value + reward.Value * doctor.GetAttributeValue(Attributes.Skill)) * (Constants.Instance.Get(Boosts.Money.ToString() + "BoostImpact") + 1f);
+							float value = reward.Value * doctor.GetAttributeValue(Attributes.Skill) * (Constants.Instance.Get(Boosts.Money.ToString() + "BoostImpact") + 1f);
 							Price boostedPrice = new Price(Currencies.SoftCurrency, value, true);
 							boostedPrice.Collect(1f);
 						}

@@ -17,7 +17,6 @@ using System.Linq;
 using Tutorial;
 using Alvario.Modules.AdvancedEncryption;
 using Alvario.Modules.ChecksumChecker;
-using Alvario.Modules.Coupons;
 using Alvario.Modules.Core;
 using Alvario.Modules.FileRequest;
 using Alvario.Modules.Processes;
@@ -183,7 +182,6 @@ namespace PelnoLor
 
             ModuleManager.RegisterModule<IFileRequestModule>(new FileRequestModule(this));
             ModuleManager.RegisterModule<IProcessModule>(new ProcessModule());
-            ModuleManager.RegisterModule<CouponModule>().SetCouponModule(Redeemer.CouponSalt, GlobalConstants.GameId, false);
 
             TimeRequest = new TimeRequest(this);
             connectionRequests.Add(TimeRequest);
@@ -219,11 +217,13 @@ namespace PelnoLor
             Tick += SaleController.Instance.Tick;
             Tick += AnimationController.Instance.PerformAnimationStep;
             Tick += OnCheckGameProcesses;
+            Tick += LanguageLoader.Instance.CheckLanguageInInterval;
 
             TutorialTick += NPCController.Instance.RefreshCurrentProcesses;
             TutorialTick += Medicines.Instance.Tick;
             TutorialTick += BoosterController.Instance.Tick;
             TutorialTick += AnimationController.Instance.PerformAnimationStep;
+            TutorialTick += LanguageLoader.Instance.CheckLanguageInInterval;
             
             raycastHandler = GetComponent<RaycastHandler>();
 
@@ -253,6 +253,7 @@ namespace PelnoLor
 
             Built += GameLogger.Initialize;
             Built += ProcessMediator.InitializeListeningToRooms;
+            Built += () => PlayerInputEvent.Instance.EnableAll(true);
 
             currentState = States.Starting;
             nextState = States.Requesting;
@@ -509,7 +510,7 @@ namespace PelnoLor
 
         public void AddGameProcess(DateTime time, Action action)
         {
-            GameProcesses.Add(time.ToString(), action);
+            GameProcesses[time.ToString()] = GameProcesses.GetValueOrDefault(time.ToString()) + action;
         }
 
         public void AddGameProcess(int duration, Action action)

@@ -34,6 +34,7 @@ namespace PelnoLor
                     throw new System.Exception("[SceneInitialisationController.TryToInitialize : !HospitalController.Instance.IsInitialized ]");
                 }
                 CameraControl.Instance.CalculateZoomPositions();
+                CameraControl.Instance.EnableCamera();
                 Debug.Log("CameraControl.Instance.CalculateZoomPositions");
                 GameObject ui = GameObject.Find("UI");
                 if (ui != null)

@@ -10,10 +10,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         [SerializeField]
         private string value;
 
-        private ObscuredString()
-        {
-        }
-
         private ObscuredString(string value)
         {
             this.value = value;
@@ -27,16 +23,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public static implicit operator string(ObscuredString value)
         {
             return (object)value == null ? null : value.value;
-        }
-
-        public static bool operator ==(ObscuredString a, ObscuredString b)
-        {
-            return string.Equals((string)a, (string)b);
-        }
-
-        public static bool operator !=(ObscuredString a, ObscuredString b)
-        {
-            return !(a == b);
         }
 
         public bool Equals(ObscuredString other)

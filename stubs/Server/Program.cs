@@ -1,8 +1,8 @@
 // Stand-in for the game's servers: one small HTTP program on this machine that answers the time request, the coupon
-// check and the payment validation in the formats the game parses. Settings (environment variables):
-//   GAME_SERVER       address to listen on, host:port (default 127.0.0.1:8642); the game's networking stand-in sends
-//                     every http/https request there (stubs/UnityEngine/Networking/ServerAddress.cs)
-//   GAME_COUPON_SALT  salt of the coupon hash, shared with the game (default "local-test-coupon-salt")
+// check and the payment validation in the formats the game parses, and prints the log server's error reports. Setting
+// (environment variable):
+//   GAME_SERVER  address to listen on, host:port (default 127.0.0.1:8642); the game's networking stand-in sends every
+//                http/https request there (stubs/UnityEngine.Networking/ServerAddress.cs)
 // Start: dotnet run --project stubs/Server
 using System;
 using System.Threading;
@@ -19,13 +19,7 @@ namespace GameServer
                 address = StandInServer.DefaultAddress;
             }
 
-            var salt = Environment.GetEnvironmentVariable("GAME_COUPON_SALT");
-            if (string.IsNullOrEmpty(salt))
-            {
-                salt = StandInServer.DefaultCouponSalt;
-            }
-
-            using (var server = new StandInServer(address, salt))
+            using (var server = new StandInServer(address))
             {
                 server.Start();
                 Console.WriteLine("Game server stand-in listening on http://" + address + "/ (Ctrl+C to stop)");

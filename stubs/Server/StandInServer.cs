@@ -1,6 +1,7 @@
 // Stand-in for the game's servers: answers, from the request alone, the time request
 // (src/PelnoLor/Core/TimeRequest.cs), the coupon check (src/Alvario/Modules/Coupons/CouponModule.cs) and the payment
-// validation (src/Alvario/Modules/Payment/PaymentModule.cs), on the paths the game's URLs name.
+// validation (src/Alvario/Modules/Payment/PaymentModule.cs), on the paths the game's URLs name, and prints the error
+// reports sent to the log server (src/Alvario/Modules/ExceptionHandler/ExceptionHandlerModule.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,23 +16,30 @@ namespace GameServer
     public class StandInServer : IDisposable
     {
         public const string DefaultAddress = "127.0.0.1:8642";
-        public const string DefaultCouponSalt = "local-test-coupon-salt";
 
         public const string TimePath = "/trans/dungeonMatchTimer.php";
         public const string CouponPath = "/coupon-system/src/compare.php";
         public const string PaymentPath = "/mobile/mobilepay.php";
+        public const string GelfPath = "/gelf";
+
+        // the salt of the coupon hash, the placeholder that src/PelnoLor/UI/CouponRedeemItem.cs hands in
+        private const string CouponSalt = "SECRET_PLACEHOLDER";
 
         // the salt and key of the payment hash, as src/Alvario/Modules/Payment/PaymentModule.cs holds them
         private const string PaymentHashSalt = "YOUR_HASH_SALT";
         private const string PaymentSecretKey = "YOUR_SECRET_KEY";
 
         private readonly HttpListener listener = new HttpListener();
-        private readonly string couponSalt;
         private readonly HashSet<string> redeemedCodes = new HashSet<string>();
 
-        public StandInServer(string address, string couponSalt)
+        /// <summary>
+        /// false (default): every payment is answered unpaid (Result ERROR). true (set by tests only): a payment whose
+        /// hash is right is answered OK.
+        /// </summary>
+        public bool TestPaid;
+
+        public StandInServer(string address)
         {
-            this.couponSalt = couponSalt;
             listener.Prefixes.Add("http://" + address + "/");
         }
 
@@ -87,6 +95,11 @@ namespace GameServer
                 {
                     body = AnswerPayment(request);
                 }
+                else if (path == GelfPath)
+                {
+                    status = 202;
+                    body = AnswerGelf(request);
+                }
                 else if (path == "/")
                 {
                     body = "ok";
@@ -139,7 +152,7 @@ namespace GameServer
 
             var answer = new Dictionary<string, object>();
             Dictionary<string, double> package;
-            if (!string.Equals(hash, Md5(code + "_" + couponSalt), StringComparison.OrdinalIgnoreCase))
+            if (!string.Equals(hash, Md5(code + "_" + CouponSalt), StringComparison.OrdinalIgnoreCase))
             {
                 answer["state"] = "error";
                 answer["message"] = "The request could not be verified.";
@@ -179,9 +192,10 @@ namespace GameServer
 
         /// <summary>
         /// POST form of PaymentModule.BuildParams; the hash is md5(salt + key + user + game + land + server + payart +
-        /// packid + receipt_id) (or the newer field names country, payMethod, packageId). Answers Result/ErrorCode/Message.
+        /// packid + receipt_id) (or the newer field names country, payMethod, packageId). Answers Result/ErrorCode/Message: OK
+        /// only when a test has set TestPaid and the hash is right.
         /// </summary>
-        private static string AnswerPayment(HttpListenerRequest request)
+        private string AnswerPayment(HttpListenerRequest request)
         {
             string body;
             using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
@@ -206,7 +220,7 @@ namespace GameServer
                 field("land", "country") + field("server", "server") + field("payart", "payMethod") +
                 field("packid", "packageId") + field("receipt_id", "receipt_id"));
 
-            var valid = string.Equals(expected, field("hash", "hash"), StringComparison.OrdinalIgnoreCase) &&
+            var valid = TestPaid && string.Equals(expected, field("hash", "hash"), StringComparison.OrdinalIgnoreCase) &&
                 field("request", "request").Length > 0;
             return JsonSerializer.Serialize(new Dictionary<string, string>
             {
@@ -214,6 +228,18 @@ namespace GameServer
                 { "ErrorCode", string.Empty },
                 { "Message", valid ? "The payment is valid." : "The payment could not be verified." }
             });
+        }
+
+        /// <summary>
+        /// POST of a GELF message (JSON): prints it; Graylog answers 202 with an empty body
+        /// </summary>
+        private static string AnswerGelf(HttpListenerRequest request)
+        {
+            using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
+            {
+                Console.WriteLine("Log report: " + reader.ReadToEnd());
+            }
+            return string.Empty;
         }
 
         private static string Md5(string input)

@@ -105,14 +105,6 @@ namespace Spine
             RaiseEntry(End, current);
         }
 
-        public void ClearTracks()
-        {
-            for (int i = 0; i < tracks.Count; i++)
-            {
-                ClearTrack(i);
-            }
-        }
-
         public void Update(float delta)
         {
             for (int i = 0; i < tracks.Count; i++)

@@ -5,11 +5,6 @@ namespace Spine
     {
         private readonly EventData data;
 
-        public Event(EventData data)
-        {
-            this.data = data;
-        }
-
         public EventData Data
         {
             get { return data; }
@@ -24,11 +19,6 @@ namespace Spine
     public class EventData
     {
         private readonly string name;
-
-        public EventData(string name)
-        {
-            this.name = name;
-        }
 
         public string Name
         {

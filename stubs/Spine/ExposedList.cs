@@ -8,21 +8,6 @@ namespace Spine
     {
         private readonly List<T> items = new List<T>();
 
-        public int Count
-        {
-            get { return items.Count; }
-        }
-
-        public T this[int index]
-        {
-            get { return items[index]; }
-        }
-
-        public void Add(T item)
-        {
-            items.Add(item);
-        }
-
         public T[] ToArray()
         {
             return items.ToArray();

@@ -11,11 +11,6 @@ namespace Spine
             get { return animations; }
         }
 
-        public ExposedList<Skin> Skins
-        {
-            get { return skins; }
-        }
-
         public Skin DefaultSkin { get; set; }
 
         public Animation FindAnimation(string animationName)

@@ -3,6 +3,5 @@ namespace UnityEngine.EventSystems
 {
     public interface IPointerClickHandler : IEventSystemHandler
     {
-        void OnPointerClick(PointerEventData eventData);
     }
 }

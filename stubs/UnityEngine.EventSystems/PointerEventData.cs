@@ -16,8 +16,6 @@ namespace UnityEngine.EventSystems
 
         public Vector2 position { get; set; }
 
-        public InputButton button { get; set; }
-
         public RaycastResult pointerCurrentRaycast { get; set; }
     }
 }

@@ -14,10 +14,5 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable()
         {
         }
-
-        public virtual bool IsActive()
-        {
-            return this.isActiveAndEnabled;
-        }
     }
 }

@@ -11,11 +11,6 @@ namespace UnityEngine.Events
             this.AddCall(call);
         }
 
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            this.RemoveCall(call);
-        }
-
         public void Invoke(T0 arg0)
         {
             foreach (Delegate call in this.Calls())

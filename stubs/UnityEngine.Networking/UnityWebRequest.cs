@@ -58,11 +58,6 @@ namespace UnityEngine.Networking
             get { return exchange != null && exchange.IsDone; }
         }
 
-        public long responseCode
-        {
-            get { return isDone ? exchange.ResponseCode : 0; }
-        }
-
         public bool isNetworkError
         {
             get { return isDone && exchange.NetworkError != null; }

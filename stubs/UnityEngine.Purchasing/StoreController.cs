@@ -1,6 +1,8 @@
-// Stand-in for Unity IAP: the store behind IStoreController/IExtensionProvider. A purchase fails (PaymentDeclined)
+// Stand-in for Unity IAP: the store behind IStoreController/IExtensionProvider. A store answers a purchase later: on
+// the following frame (by a coroutine of a scene object of its own, as Unity IAP keeps one) it fails (PaymentDeclined)
 // unless a test has set StandardPurchasingModule.TestPaid; then it is handed to ProcessPurchase with a receipt.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -8,7 +10,12 @@ namespace UnityEngine.Purchasing
 {
     internal class StoreController : IStoreController, IExtensionProvider, IAppleExtensions
     {
+        private class Answerer : MonoBehaviour
+        {
+        }
+
         private readonly IStoreListener listener;
+        private Answerer answerer;
 
         public StoreController(IStoreListener listener, IEnumerable<ProductDefinition> definitions)
         {
@@ -20,11 +27,22 @@ namespace UnityEngine.Purchasing
 
         public void InitiatePurchase(Product product)
         {
+            if (answerer == null)
+            {
+                answerer = new GameObject("Purchasing stand-in").AddComponent<Answerer>();
+                Object.DontDestroyOnLoad(answerer.gameObject);
+            }
+            answerer.StartCoroutine(Answer(product));
+        }
+
+        private IEnumerator Answer(Product product)
+        {
+            yield return null;
             if (!StandardPurchasingModule.TestPaid)
             {
                 Debug.Log("[Purchasing stand-in] purchase of " + product.definition.id + " unpaid");
                 listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
-                return;
+                yield break;
             }
 
             product.transactionID = Guid.NewGuid().ToString("N");

@@ -13,11 +13,6 @@ namespace UnityEngine.SceneManagement
             m_Name = name;
         }
 
-        public string name
-        {
-            get { return m_Name; }
-        }
-
         public bool isLoaded
         {
             get { return m_Name != null && m_Name == SceneManager.activeSceneName; }

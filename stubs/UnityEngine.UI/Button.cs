@@ -19,21 +19,5 @@ namespace UnityEngine.UI
             get { return this.m_OnClick; }
             set { this.m_OnClick = value; }
         }
-
-        /// <summary>
-        /// A left click runs onClick while the button is active, enabled and interactable.
-        /// </summary>
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left)
-            {
-                return;
-            }
-            if (!this.IsActive() || !this.IsInteractable())
-            {
-                return;
-            }
-            this.m_OnClick.Invoke();
-        }
     }
 }

@@ -11,8 +11,6 @@ namespace UnityEngine
             set { this.m_Alpha = System.Math.Clamp(value, 0f, 1f); }
         }
 
-        public bool interactable { get; set; } = true;
-
         public bool blocksRaycasts { get; set; } = true;
     }
 }

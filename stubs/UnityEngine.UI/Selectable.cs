@@ -36,27 +36,5 @@ namespace UnityEngine.UI
             get { return this.m_SpriteState; }
             set { this.m_SpriteState = value; }
         }
-
-        /// <summary>
-        /// Interactable unless switched off here or by an enabled CanvasGroup on this object or a parent.
-        /// </summary>
-        public virtual bool IsInteractable()
-        {
-            if (!this.m_Interactable)
-            {
-                return false;
-            }
-            for (Transform t = this.transform; t != null; t = t.parent)
-            {
-                foreach (CanvasGroup group in t.GetComponents<CanvasGroup>())
-                {
-                    if (group.enabled && !group.interactable)
-                    {
-                        return false;
-                    }
-                }
-            }
-            return true;
-        }
     }
 }

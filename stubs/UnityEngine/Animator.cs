@@ -25,17 +25,6 @@ namespace UnityEngine
             triggers.Add(name);
         }
 
-        // For a trigger parameter: whether it is set.
-        public bool GetBool(string name)
-        {
-            return triggers.Contains(name);
-        }
-
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-        {
-            return new AnimatorStateInfo(m_State);
-        }
-
         public void Rebind()
         {
             m_State = null;

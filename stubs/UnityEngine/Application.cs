@@ -49,11 +49,6 @@ namespace UnityEngine
             }
         }
 
-        public static string dataPath
-        {
-            get { return AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar); }
-        }
-
         public static RuntimePlatform platform
         {
             get { return Setting("GAME_PLATFORM", RuntimePlatform.WindowsPlayer); }
@@ -94,8 +89,6 @@ namespace UnityEngine
         }
 
         public static int targetFrameRate { get; set; } = -1;
-
-        public static bool runInBackground { get; set; }
 
         public static void OpenURL(string url)
         {

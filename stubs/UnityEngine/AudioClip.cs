@@ -16,14 +16,5 @@ namespace UnityEngine
         {
             get { return frequency == 0 ? 0f : (float)samples / frequency; }
         }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-        {
-            AudioClip clip = new AudioClip();
-            clip.name = name;
-            clip.samples = lengthSamples;
-            clip.frequency = frequency;
-            return clip;
-        }
     }
 }

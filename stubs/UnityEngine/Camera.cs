@@ -28,12 +28,6 @@ namespace UnityEngine
 
         public bool orthographic { get; set; }
 
-        public float orthographicSize
-        {
-            get { return m_OrthographicSize; }
-            set { m_OrthographicSize = value; }
-        }
-
         // Vertical field of view in degrees.
         public float fieldOfView
         {
@@ -85,11 +79,6 @@ namespace UnityEngine
             Vector2 half = HalfExtentAt(position.z);
             Vector3 local = new Vector3((position.x - 0.5f) * 2f * half.x, (position.y - 0.5f) * 2f * half.y, position.z);
             return transform.position + transform.rotation * local;
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(ScreenToViewport(position));
         }
 
         // A ray from the near plane through the point.

@@ -116,14 +116,6 @@ namespace UnityEngine
             }
         }
 
-        public static void Run(int frames, float deltaTime = 1f / 60f)
-        {
-            for (int i = 0; i < frames && !QuitRequested; i++)
-            {
-                Step(deltaTime);
-            }
-        }
-
         // Sends OnApplicationQuit to every live script, then unloads the scene (OnDisable, OnDestroy) as the player does on exit.
         // Called during a frame, it takes effect at the end of that frame.
         public static void Quit()
@@ -146,53 +138,12 @@ namespace UnityEngine
             DestroyScene(true);
         }
 
-        public static void Pause(bool paused)
-        {
-            foreach (MonoBehaviour behaviour in LiveBehaviours())
-            {
-                Messages.Send(behaviour, "OnApplicationPause", paused);
-            }
-        }
-
         public static void Focus(bool focused)
         {
             foreach (MonoBehaviour behaviour in LiveBehaviours())
             {
                 Messages.Send(behaviour, "OnApplicationFocus", focused);
             }
-        }
-
-        // For tests: destroys every scene object now (with OnDisable/OnDestroy), drops pending work and resets Time.
-        // Assets (prefabs made by CreateAsset) are kept.
-        public static void Reset()
-        {
-            inFrame = false;
-            inFixedUpdate = false;
-            pastEndOfFrame = false;
-            quitPending = false;
-            DestroyScene(true);
-            pendingStarts.Clear();
-            pendingDestroys.Clear();
-            foreach (Coroutine coroutine in coroutines.ToArray())
-            {
-                coroutine.Stop();
-            }
-            coroutines.Clear();
-            behaviours.Clear();
-            updateList.Clear();
-            lateUpdateList.Clear();
-            fixedUpdateList.Clear();
-            fixedTime = 0;
-            fixedStepCount = 0;
-            QuitRequested = false;
-            Time.Reset();
-        }
-
-        // An asset object (a prefab): not in the scene, gets no lifecycle messages, not found by Find/FindObjectOfType;
-        // Instantiate of it makes a live scene copy.
-        public static GameObject CreateAsset(string name)
-        {
-            return GameObject.CreateAsset(name);
         }
 
         // The scene's root objects, in order (for SceneManager).

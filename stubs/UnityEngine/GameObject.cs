@@ -216,11 +216,6 @@ namespace UnityEngine
             return components.OfType<T>().ToArray();
         }
 
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
-        {
-            return EnumerateChildren(includeInactive).SelectMany(g => g.components).FirstOrDefault(c => type.IsInstanceOfType(c));
-        }
-
         public T GetComponentInChildren<T>()
         {
             return GetComponentInChildren<T>(false);
@@ -229,11 +224,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             return EnumerateChildren(includeInactive).SelectMany(g => g.components).OfType<T>().FirstOrDefault();
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            return EnumerateChildren(includeInactive).SelectMany(g => g.components).Where(c => type.IsInstanceOfType(c)).ToArray();
         }
 
         public T[] GetComponentsInChildren<T>()
@@ -246,19 +236,9 @@ namespace UnityEngine
             return EnumerateChildren(includeInactive).SelectMany(g => g.components).OfType<T>().ToArray();
         }
 
-        public Component GetComponentInParent(Type type)
-        {
-            return EnumerateParents(false).SelectMany(g => g.components).FirstOrDefault(c => type.IsInstanceOfType(c));
-        }
-
         public T GetComponentInParent<T>()
         {
             return EnumerateParents(false).SelectMany(g => g.components).OfType<T>().FirstOrDefault();
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            return EnumerateParents(includeInactive).SelectMany(g => g.components).OfType<T>().ToArray();
         }
 
         // This object and its descendants, depth first, skipping inactive ones unless asked.
@@ -326,21 +306,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectWithTag(tag);
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            return FrameLoop.SceneGameObjects().FirstOrDefault(g => g.m_Tag == tag && g.activeInHierarchy);
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return FrameLoop.SceneGameObjects().Where(g => g.m_Tag == tag && g.activeInHierarchy).ToArray();
         }
     }
 }

@@ -1,7 +1,7 @@
-// Stand-in for the Unity engine: Input. Idle (no buttons, keys or axes, mouse at 0,0) unless a test feeds it with the
-// stand-in's own Press/Release/Set methods below. A press or release takes effect in the next frame that the frame
-// loop runs: GetMouseButtonDown/GetKeyDown are true during that frame only, GetMouseButton from it until the release
-// takes effect. The mouse position and axes take effect at once and hold until set again.
+// Stand-in for the Unity engine: Input. Idle (no buttons, keys, touches or axes, mouse at 0,0) unless a test feeds the
+// mouse with the stand-in's own methods below. A press or release takes effect in the next frame that the frame loop
+// runs: GetMouseButtonDown is true during that frame only, GetMouseButton from it until the release takes effect. The
+// mouse position and axes take effect at once and hold until set again.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -63,13 +63,6 @@ namespace UnityEngine
 
         // --- Feeding (the stand-in's own API, for tests) ---
 
-        /// <summary>Sets the fingers on the screen; they hold until set again.</summary>
-        public static void SetTouches(params Touch[] current)
-        {
-            touches.Clear();
-            touches.AddRange(current);
-        }
-
         public static void SetMousePosition(Vector3 position)
         {
             mousePosition = position;
@@ -83,16 +76,6 @@ namespace UnityEngine
         public static void ReleaseMouseButton(int button)
         {
             Release(mouseButtons, button);
-        }
-
-        public static void PressKey(KeyCode key)
-        {
-            keys[key] = Press();
-        }
-
-        public static void ReleaseKey(KeyCode key)
-        {
-            Release(keys, key);
         }
 
         // E.g. "Mouse ScrollWheel": positive scrolls forward.

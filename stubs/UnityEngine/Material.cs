@@ -12,15 +12,6 @@ namespace UnityEngine
         {
         }
 
-        public Material(Material source)
-        {
-            name = source.name;
-            foreach (KeyValuePair<string, float> pair in source.floats)
-            {
-                floats[pair.Key] = pair.Value;
-            }
-        }
-
         public bool HasProperty(string propertyName)
         {
             return floats.ContainsKey(propertyName);

@@ -1,10 +1,9 @@
-// Stand-in for the Unity engine: Mesh (vertices and triangles; its bounds follow the vertices). Nothing is drawn.
+// Stand-in for the Unity engine: Mesh (vertices; its bounds follow the vertices). Nothing is drawn.
 namespace UnityEngine
 {
     public sealed class Mesh : Object
     {
         private Vector3[] m_Vertices = new Vector3[0];
-        private int[] m_Triangles = new int[0];
 
         public Mesh()
         {
@@ -19,12 +18,6 @@ namespace UnityEngine
                 m_Vertices = value == null ? new Vector3[0] : (Vector3[])value.Clone();
                 RecalculateBounds();
             }
-        }
-
-        public int[] triangles
-        {
-            get { return (int[])m_Triangles.Clone(); }
-            set { m_Triangles = value == null ? new int[0] : (int[])value.Clone(); }
         }
 
         public Bounds bounds { get; set; }

@@ -19,11 +19,5 @@ namespace UnityEngine
             }
             set { m_Mesh = value; }
         }
-
-        public Mesh sharedMesh
-        {
-            get { return m_Mesh; }
-            set { m_Mesh = value; }
-        }
     }
 }

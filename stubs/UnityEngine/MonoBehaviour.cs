@@ -126,10 +126,5 @@ namespace UnityEngine
                 coroutine.Stop();
             }
         }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
-        }
     }
 }

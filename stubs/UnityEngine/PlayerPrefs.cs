@@ -47,31 +47,6 @@ namespace UnityEngine
             return GetInt(key, 0);
         }
 
-        public static void SetFloat(string key, float value)
-        {
-            lock (sync)
-            {
-                Store s = Current();
-                RemoveKey(s, key);
-                s.floats[key] = value;
-                Write(s);
-            }
-        }
-
-        public static float GetFloat(string key, float defaultValue)
-        {
-            lock (sync)
-            {
-                float value;
-                return Current().floats.TryGetValue(key, out value) ? value : defaultValue;
-            }
-        }
-
-        public static float GetFloat(string key)
-        {
-            return GetFloat(key, 0f);
-        }
-
         public static void SetString(string key, string value)
         {
             lock (sync)

@@ -6,19 +6,6 @@ namespace UnityEngine
     public static class Random
     {
         private static System.Random generator = new System.Random();
-        private static int currentSeed;
-
-        public static void InitState(int seed)
-        {
-            currentSeed = seed;
-            generator = new System.Random(seed);
-        }
-
-        public static int seed
-        {
-            get { return currentSeed; }
-            set { InitState(value); }
-        }
 
         // Float range: both ends included.
         public static float Range(float min, float max)
@@ -44,30 +31,6 @@ namespace UnityEngine
         public static float value
         {
             get { return (float)(generator.Next(0, 16777217) / 16777216.0); }
-        }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                double angle = generator.NextDouble() * Math.PI * 2.0;
-                double radius = Math.Sqrt(generator.NextDouble());
-                return new Vector2((float)(Math.Cos(angle) * radius), (float)(Math.Sin(angle) * radius));
-            }
-        }
-
-        public static Vector3 insideUnitSphere
-        {
-            get
-            {
-                Vector3 v;
-                do
-                {
-                    v = new Vector3((float)(generator.NextDouble() * 2.0 - 1.0), (float)(generator.NextDouble() * 2.0 - 1.0), (float)(generator.NextDouble() * 2.0 - 1.0));
-                }
-                while (v.sqrMagnitude > 1f);
-                return v;
-            }
         }
     }
 }

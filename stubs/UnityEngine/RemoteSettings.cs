@@ -35,12 +35,6 @@ namespace UnityEngine
             runner.AddComponent<UpdateRunner>();
         }
 
-        // The stand-in's own: a value as the service would serve it (booleans as true/false).
-        public static void Set(string key, object value)
-        {
-            values[key] = value is bool ? ((bool)value ? "true" : "false") : System.Convert.ToString(value, CultureInfo.InvariantCulture);
-        }
-
         private static void RaiseUpdated()
         {
             if (Updated != null)

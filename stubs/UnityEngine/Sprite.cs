@@ -9,15 +9,5 @@ namespace UnityEngine
         }
 
         public Rect rect { get; private set; }
-
-        public Texture2D texture { get; private set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-        {
-            Sprite sprite = new Sprite();
-            sprite.texture = texture;
-            sprite.rect = rect;
-            return sprite;
-        }
     }
 }

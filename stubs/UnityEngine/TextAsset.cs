@@ -32,11 +32,6 @@ namespace UnityEngine
             }
         }
 
-        public byte[] bytes
-        {
-            get { return (byte[])data.Clone(); }
-        }
-
         public override string ToString()
         {
             return text;

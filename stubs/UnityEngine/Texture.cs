@@ -1,10 +1,4 @@
 // Stand-in for the Unity engine: Texture (an image's size; no pixels are kept, nothing is drawn).
 namespace UnityEngine
 {
-    public class Texture : Object
-    {
-        public virtual int width { get; set; }
-
-        public virtual int height { get; set; }
-    }
 }

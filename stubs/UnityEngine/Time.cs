@@ -26,11 +26,6 @@ namespace UnityEngine
             get { return (float)unscaledTimeDouble; }
         }
 
-        public static float unscaledDeltaTime
-        {
-            get { return m_UnscaledDeltaTime; }
-        }
-
         // Unscaled time since the start (simulated: the sum of the frame loop's steps).
         public static float realtimeSinceStartup
         {
@@ -52,17 +47,6 @@ namespace UnityEngine
         public static int frameCount
         {
             get { return m_FrameCount; }
-        }
-
-        internal static void Reset()
-        {
-            timeDouble = 0;
-            unscaledTimeDouble = 0;
-            m_DeltaTime = 0f;
-            m_UnscaledDeltaTime = 0f;
-            m_FrameCount = 0;
-            m_TimeScale = 1f;
-            m_FixedDeltaTime = 0.02f;
         }
     }
 }

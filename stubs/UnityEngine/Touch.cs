@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Touch and TouchPhase (a finger on the screen, fed by Input.SetTouches).
+// Stand-in for the Unity engine: Touch and TouchPhase (a finger on the screen; the Input stand-in has none).
 namespace UnityEngine
 {
     public enum TouchPhase
@@ -14,6 +14,5 @@ namespace UnityEngine
     {
         public Vector2 position { get; set; }
         public TouchPhase phase { get; set; }
-        public int fingerId { get; set; }
     }
 }

@@ -170,11 +170,6 @@ namespace UnityEngine
             get { return (object)m_Parent != null ? m_Parent.children : FrameLoop.roots; }
         }
 
-        public int GetSiblingIndex()
-        {
-            return Math.Max(0, Siblings.IndexOf(this));
-        }
-
         public void SetSiblingIndex(int index)
         {
             List<Transform> siblings = Siblings;
@@ -240,18 +235,6 @@ namespace UnityEngine
         public Vector3 lossyScale
         {
             get { return (object)m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale); }
-        }
-
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
-        public Vector3 localEulerAngles
-        {
-            get { return m_LocalRotation.eulerAngles; }
-            set { m_LocalRotation = Quaternion.Euler(value); }
         }
 
         // A point in this transform's space to world space.

@@ -17,11 +17,6 @@ namespace UnityEngine
         {
         }
 
-        public WWW(string url, WWWForm form)
-            : this(url, form.data, form.headers)
-        {
-        }
-
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
@@ -67,11 +62,6 @@ namespace UnityEngine
                 }
                 return exchange.ResponseCode >= 400 ? exchange.ResponseCode + " " + exchange.ReasonPhrase : null;
             }
-        }
-
-        public Dictionary<string, string> responseHeaders
-        {
-            get { return exchange.IsDone ? new Dictionary<string, string>(exchange.ResponseHeaders) : new Dictionary<string, string>(); }
         }
 
         public void Dispose()

@@ -29,7 +29,7 @@ namespace Alvario.Crypto
         }
 
         /// <summary>
-        /// a random string of letters and digits of the given length
+        /// A random string of letters and digits of the given length.
         /// </summary>
         public static string GetRandomString(int length)
         {

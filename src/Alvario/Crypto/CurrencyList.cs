@@ -33,7 +33,7 @@ namespace Alvario.Crypto
         };
 
         /// <summary>
-        /// the symbol of the currency; the code itself when no symbol is known
+        /// The symbol of the currency; the code itself when no symbol is known.
         /// </summary>
         public static string GetSymbol(string isoCurrencyCode)
         {

@@ -1,7 +1,7 @@
 /*
  * Hierarchy paths of the tutorial: a GameObject path is the names from the scene root down to the
  * object joined with " > " (e.g. "UI > dialog_TransferPatients > panel_BackgroundDialog > btn_Close",
- * see src/Tutorial/Hands/Offsets.cs). Create builds the path of a transform, Find resolves a path to
+ * as the tutorial's hand offsets name them). Create builds the path of a transform, Find resolves a path to
  * the active GameObject it names (null while there is none).
  */
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 /*
  * Raw data container for protected, downloaded data, named after its request (e.g. "MainTutorial").
- * When the raw data arrives, it becomes the Loaded text and InitializeAfterDecrypt is called. The
- * data files shipped here are plain text, so the text is taken as it is.
+ * When the raw data arrives, it becomes the Loaded text as it is, and InitializeAfterDecrypt is called.
  */
 namespace PelnoLor.Container
 {

@@ -199,8 +199,8 @@ namespace PelnoLor.Medicine
 
         /// <summary>
         /// Clears the given entry's process, removes entries with zero amount, and then takes the
-        /// amount from the first entry with the same room and quality value. The Used event is
-        /// raised at the end.
+        /// amount from the entries with the same room and quality value, one after another. The Used
+        /// event is raised at the end.
         /// </summary>
         public void Remove(MedicineData medicineData, int amount = 1)
         {
@@ -225,11 +225,15 @@ namespace PelnoLor.Medicine
             MedicineData stored = Data.Where(m => m.Prototype.Room.Equals(medicineData.Prototype.Room) && m.Quality.Value == medicineData.Quality.Value).FirstOrDefault();
             if (stored != null)
             {
-                // When the requested amount equals the stock, the whole entry is dropped;
-                // otherwise it is decreased, e.g. stock 5 and amount 2 leaves 3.
-                if (stored.Amount == amount)
+                // When the requested amount covers the stock, the whole entry is dropped and the rest
+                // is taken from the next entry; otherwise it is decreased, e.g. stock 5 and amount 2 leaves 3.
+                if (stored.Amount <= amount)
                 {
                     Data.Remove(stored);
+                    if (stored.Amount < amount)
+                    {
+                        RemoveWithoutUsage(stored, amount - stored.Amount);
+                    }
                 }
                 else
                 {
@@ -268,9 +272,13 @@ namespace PelnoLor.Medicine
             MedicineData stored = Data.Where(m => m.Prototype.Room.Equals(medicineData.Prototype.Room) && m.Quality.Value == medicineData.Quality.Value).FirstOrDefault();
             if (stored != null)
             {
-                if (stored.Amount == amount)
+                if (stored.Amount <= amount)
                 {
                     Data.Remove(stored);
+                    if (stored.Amount < amount)
+                    {
+                        RemoveWithoutUsage(stored, amount - stored.Amount);
+                    }
                 }
                 else
                 {

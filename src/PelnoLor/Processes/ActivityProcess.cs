@@ -16,13 +16,10 @@ using UnityEngine;
 namespace PelnoLor.Processes
 {
 	[Serializable]
-	public abstract class ActivityProcess : Process, ICollectable
+	public abstract class ActivityProcess : CollectableProcess
 	{
 		[SerializeField]
 		private ActivityData activity;
-
-		[SerializeField]
-		private bool isCollected;
 
 		/// <summary>
 		/// Creates an activity process of the given duration.
@@ -47,19 +44,6 @@ namespace PelnoLor.Processes
 		/// Raised when an activity was collected.
 		/// </summary>
 		public event ProcessEvent ActivityCollected;
-
-		public event CollectableCallback Collected;
-
-		public bool IsCollected
-		{
-			get { return isCollected; }
-			protected set { isCollected = value; }
-		}
-
-		public bool CanBeCollected
-		{
-			get { return HasEnded && !isCollected; }
-		}
 
 		/// <summary>
 		/// Gets the seconds until the next activity is up (0 while one is up or the process does not run).
@@ -96,21 +80,6 @@ namespace PelnoLor.Processes
 			if (ActivityCollected != null)
 			{
 				ActivityCollected(this);
-			}
-		}
-
-		public void Collect()
-		{
-			if (!CanBeCollected)
-			{
-				return;
-			}
-
-			isCollected = true;
-
-			if (Collected != null)
-			{
-				Collected(this);
 			}
 		}
 
@@ -170,7 +139,7 @@ namespace PelnoLor.Processes
 					float deduction = Constants.Instance.Get("ActivityPinDeduction");
 					if (BoosterController.Instance.HasActive(Boosts.Time))
 					{
-						deduction *= Constants.Instance.Get("TimeBoostImpact") + 1f;
+						deduction *= Constants.Instance.Get("TimeBoostImpact");
 					}
 					return deduction;
 			}

@@ -1,12 +1,11 @@
 /*
  * Mediates between the processes of the hospital and their observers (the tutorial): once the
- * hospital is built it drives the process module from the game tick, follows the process lists of
- * all NPCs and the building of all rooms, and announces what happens to them with RegisterdEvent
- * (sender and the name of the interaction, e.g. "StartProcess", "CanCollectActivity").
+ * hospital is built it follows the process lists of all NPCs and the building of all rooms, and
+ * announces what happens to them with RegisterdEvent (sender and the name of the interaction,
+ * e.g. "StartProcess", "CanCollectActivity").
  */
 using System.Collections.Generic;
 using System.Linq;
-using Alvario.Modules.Core;
 using Alvario.Modules.Processes;
 using NonPlayerCharacter;
 using PelnoLor.Hospital;
@@ -41,14 +40,12 @@ namespace PelnoLor.Processes
 		}
 
 		/// <summary>
-		/// Starts listening to the rooms and NPCs of the built hospital and ticking the processes
-		/// with the game.
+		/// Starts listening to the rooms and NPCs of the built hospital.
 		/// </summary>
 		public static void InitializeListeningToRooms()
 		{
 			if (!isInitialized)
 			{
-				GameController.Tick += UpdateProcesses;
 				NPC.Created += OnNPCCreated;
 				NPC.LeftHospital += OnNPCLeft;
 				HospitalRoom.Built += ListenTo;
@@ -66,15 +63,6 @@ namespace PelnoLor.Processes
 			foreach (NPC npc in NPCController.Instance.All)
 			{
 				OnNPCCreated(npc);
-			}
-		}
-
-		private static void UpdateProcesses(float deltaTime)
-		{
-			IProcessModule module = ModuleManager.GetModule<IProcessModule>();
-			if (module != null)
-			{
-				module.UpdateProcesses();
 			}
 		}
 

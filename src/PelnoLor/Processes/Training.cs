@@ -3,32 +3,15 @@
  * doctor level. The ended training is collected when the doctor levels up.
  */
 using System;
-using Alvario.Modules.Processes;
-using UnityEngine;
 
 namespace PelnoLor.Processes
 {
 	[Serializable]
-	public class Training : Process, ICollectable
+	public class Training : CollectableProcess
 	{
-		[SerializeField]
-		private bool isCollected;
-
 		public Training(int duration, DateTime start)
 			: base(duration, start)
 		{
-		}
-
-		public event CollectableCallback Collected;
-
-		public bool IsCollected
-		{
-			get { return isCollected; }
-		}
-
-		public bool CanBeCollected
-		{
-			get { return HasEnded && !isCollected; }
 		}
 
 		/// <summary>
@@ -37,21 +20,6 @@ namespace PelnoLor.Processes
 		public void RecieveSkiptime()
 		{
 			Skip(Remaining);
-		}
-
-		public void Collect()
-		{
-			if (!CanBeCollected)
-			{
-				return;
-			}
-
-			isCollected = true;
-
-			if (Collected != null)
-			{
-				Collected(this);
-			}
 		}
 	}
 }

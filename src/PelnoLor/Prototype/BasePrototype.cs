@@ -38,7 +38,7 @@ namespace PelnoLor.Prototype
 				if (string.IsNullOrEmpty (name))
 				{					
 					string prefix = string.Empty;
-					if (GetType () == typeof (Medicine))
+					if (GetType () == typeof (Medicine) && !Id.StartsWith ("med_"))
 					{
 						prefix = "med_";
 					}

@@ -1,8 +1,8 @@
 /*
  * The daily boost that DailyLoginBoostButton offers. On opening it shows the icon of the boost
  * type the button rolled for today (save key DailyLoginBoostType). btn_Collect grants that boost
- * once per day through the BoosterController, records the time in LastDailyLoginBoostCollected
- * (the key the button checks) and closes the dialog.
+ * through the BoosterController, records the time in LastDailyLoginBoostCollected and closes the
+ * dialog; the button opens it only while that key does not hold today, and checks again when it closes.
  */
 using System;
 using PelnoLor.Boosters;
@@ -15,16 +15,6 @@ namespace PelnoLor.UI
         private static Boosts Boost
         {
             get { return SaveHandler.Module.Get<string>("DailyLoginBoostType").ToEnum<Boosts>(); }
-        }
-
-        private static bool CollectedToday
-        {
-            get
-            {
-                DateTime value = DateTime.Parse(SaveHandler.Module.Get<string>("LastDailyLoginBoostCollected", new DateTime().ToString()));
-
-                return DateTime.Today.CompareTo(value.Date) == 0;
-            }
         }
 
         protected override void InitializeCustom()
@@ -42,13 +32,10 @@ namespace PelnoLor.UI
 
         private void OnCollect()
         {
-            if (!CollectedToday)
-            {
-                BoosterController.Instance.Add(new BoosterData(Boost));
+            BoosterController.Instance.Add(new BoosterData(Boost));
 
-                SaveHandler.Module.Set<string>("LastDailyLoginBoostCollected", DateTime.UtcNow.ToLocalTime().ToString());
-                SaveHandler.Module.Save("DailyLoginBoost");
-            }
+            SaveHandler.Module.Set<string>("LastDailyLoginBoostCollected", DateTime.UtcNow.ToLocalTime().ToString());
+            SaveHandler.Module.Save("DailyLoginBoost");
 
             Close();
         }

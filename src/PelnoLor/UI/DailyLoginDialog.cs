@@ -2,7 +2,7 @@
  * The daily login reward. GameController opens it when the save key DailyLogin does not hold
  * today's date. On opening it shows the reward of the next day of the DailyLoginRewards table
  * (save key DailyLoginDay holds the last paid day; after the table's last day it starts again at
- * day 1). btn_Collect pays the reward once per day, records today in DailyLogin and the paid day,
+ * day 1). btn_Collect pays the reward, records today in DailyLogin and the paid day,
  * and closes the dialog.
  */
 using System;
@@ -14,16 +14,6 @@ namespace PelnoLor.UI
     public class DailyLoginDialog : Dialog
     {
         private DailyLoginReward reward;
-
-        private static bool CollectedToday
-        {
-            get
-            {
-                var lastDailyLogin = SaveHandler.Module.Get<string>("DailyLogin", string.Empty);
-
-                return lastDailyLogin != string.Empty && DateTime.Parse(lastDailyLogin) == DateTime.Today;
-            }
-        }
 
         protected override void InitializeCustom()
         {
@@ -51,14 +41,11 @@ namespace PelnoLor.UI
 
         private void OnCollect()
         {
-            if (!CollectedToday)
-            {
-                new Price(reward.Currency, reward.Value, true).Collect();
+            new Price(reward.Currency, reward.Value, true).Collect();
 
-                SaveHandler.Module.Set<string>("DailyLogin", DateTime.Today.ToString());
-                SaveHandler.Module.Set<int>("DailyLoginDay", reward.Day);
-                SaveHandler.Module.Save("DailyLogin");
-            }
+            SaveHandler.Module.Set<string>("DailyLogin", DateTime.Today.ToString());
+            SaveHandler.Module.Set<int>("DailyLoginDay", reward.Day);
+            SaveHandler.Module.Save("DailyLogin");
 
             Close();
         }

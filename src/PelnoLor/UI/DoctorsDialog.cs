@@ -504,7 +504,7 @@ namespace PelnoLor.UI
         /// </summary>
         private void OnReloadBreak()
         {
-            IEnumerable<DoctorData> breakDoctors = NPCController.Instance.All.OfType<DoctorData>().Where(d => d.Parent.CurrentRoom.Data.IsBreak);
+            IEnumerable<DoctorData> breakDoctors = NPCController.Instance.GetDoctorsForTab(DoctorTabTypes.Break).Select(doctor => doctor.Data).OfType<DoctorData>();
 
             foreach (DoctorData data in breakDoctors)
             {

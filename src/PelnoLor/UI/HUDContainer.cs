@@ -1,8 +1,7 @@
 /*
- * Registry of the HUD items in the scene: every HUDItem adds itself in its Awake. The first
- * container becomes the shared Instance.
+ * The HUD's root in the scene, to which every HUDItem adds itself in its Awake; nothing asks for the
+ * items, so none are kept. The first container becomes the shared Instance.
  */
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace PelnoLor.UI
@@ -10,8 +9,6 @@ namespace PelnoLor.UI
     public class HUDContainer : MonoBehaviour
     {
         public static HUDContainer Instance { get; private set; }
-
-        private readonly List<HUDItem> items = new List<HUDItem>();
 
         private void Awake()
         {
@@ -35,10 +32,6 @@ namespace PelnoLor.UI
 
         public void Add(HUDItem item)
         {
-            if (!items.Contains(item))
-            {
-                items.Add(item);
-            }
         }
     }
 }

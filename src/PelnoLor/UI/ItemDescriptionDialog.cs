@@ -19,7 +19,7 @@ namespace PelnoLor.UI
 
 		public void Setup(MedicineData data, MedicineItem clickedItem)
 		{
-			title.text = data.Prototype.Name;
+			title.text = Language.LanguageLoader.Instance.GetTranslation(data.Prototype.Name);
 			time.text = data.Quality.BonusTimeFactor.ToPercent();
 			ClickedItem = clickedItem;
 			gameObject.SetActive(true);

@@ -47,10 +47,6 @@ namespace PelnoLor.UI
             }
         }
 
-        partial void TurnOn();
-
-        partial void TurnOff();
-
         private void TurnOnOrOff()
         {
             if (this.TurnedOn)

@@ -1,5 +1,5 @@
 // Stand-in for the Spine-Unity runtime: SkeletonDataAsset, the asset holding a skeleton's data. Without exported
-// Spine files its SkeletonData starts empty; scene set-up (or a test) adds the animations and skins it needs.
+// Spine files its SkeletonData stays empty: no animation or skin is found by name.
 using UnityEngine;
 
 namespace Spine.Unity

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Alvario.Modules.Core;
@@ -11,16 +10,6 @@ namespace Alvario.Modules.Coupons
     /// </summary>
     public abstract class Redeemer : MonoBehaviour
     {
-        /// <summary>
-        /// environment variable holding the coupon salt, shared with the coupon server
-        /// </summary>
-        public const string CouponSaltSetting = "GAME_COUPON_SALT";
-
-        /// <summary>
-        /// the salt when the setting is not set: a local test value, the coupon server stand-in uses the same default
-        /// </summary>
-        public const string DefaultCouponSalt = "local-test-coupon-salt";
-
         private const string TicketUrl = "https://support.example/{0}/reports/{1}?isApp=1&user={2}&server={3}";
 
         protected CouponModule CouponModule;
@@ -29,18 +18,9 @@ namespace Alvario.Modules.Coupons
         protected string UserId;
         protected string ServerId;
 
-        public static string CouponSalt
-        {
-            get
-            {
-                var salt = Environment.GetEnvironmentVariable(CouponSaltSetting);
-                return string.IsNullOrEmpty(salt) ? DefaultCouponSalt : salt;
-            }
-        }
-
         /// <summary>
-        /// gameKey, secret, userName and userLevel are the support system's account data; the ticket page opened by
-        /// OpenTicket needs only the game, user and server ids.
+        /// The secret is the coupon hash's salt; gameKey, userName and userLevel are the support system's account data,
+        /// the ticket page opened by OpenTicket needs only the game, user and server ids.
         /// </summary>
         public void Initialize(int gameId, string userId, string gameKey, string secret, bool autoSupport, string serverId, string userName, string userLevel)
         {
@@ -54,19 +34,19 @@ namespace Alvario.Modules.Coupons
                 CouponModule = ModuleManager.RegisterModule<CouponModule>();
             }
 
-            CouponModule.SetCouponModule(CouponSalt, gameId, autoSupport);
+            CouponModule.SetCouponModule(secret, gameId, autoSupport);
             CouponModule.Redeemer = this;
             CouponModule.CouponRedeemable -= RedeemCouponPackage;
             CouponModule.CouponRedeemable += RedeemCouponPackage;
         }
 
         /// <summary>
-        /// grants the package of a redeemed coupon (reward key -> amount)
+        /// Grants the package of a redeemed coupon (reward key -> amount)
         /// </summary>
         public abstract void RedeemCouponPackage(Dictionary<string, double> package);
 
         /// <summary>
-        /// opens the support form for an error report of the player
+        /// Opens the support form for an error report of the player
         /// </summary>
         public void OpenTicket()
         {

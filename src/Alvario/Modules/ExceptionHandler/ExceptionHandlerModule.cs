@@ -2,12 +2,14 @@
  * Catches the exceptions that reach the log and reports them, with the game, device and player
  * details of the Graylog settings. Exceptions of harmless types are skipped. The exceptions are
  * queued and handled one at a time: the Callback gets the next exception first (and may refresh
- * the settings), then HandleNextException reports it and passes on the following one. The log
- * server is not here: a report goes to the log as a warning.
+ * the settings), then HandleNextException reports it and passes on the following one. A report
+ * goes to the Graylog server as a GELF message over HTTP, the settings as its additional fields.
  */
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Alvario.Modules.ExceptionHandler
@@ -27,6 +29,8 @@ namespace Alvario.Modules.ExceptionHandler
             public string KHT_UnityVersion;
             public string KHT_HospitalData;
         }
+
+        private const string GraylogUrl = "http://graylog.example:12201/gelf";
 
         public event ExceptionCallback Callback;
 
@@ -118,11 +122,16 @@ namespace Alvario.Modules.ExceptionHandler
                 return;
             }
 
-            Debug.LogWarning(string.Format("[ExceptionHandler] game {0}, version {1}, player {2}, device {3} ({4}, {5}, {6}), Unity {7}{8}: {9}\n{10}",
-                settings.GameId, settings.KHT_GameVersion, settings.KHT_PlayerId, settings.KHT_DeviceId, settings.KHT_DeviceType,
-                settings.KHT_DeviceModel, settings.KHT_OperatingSystem, settings.KHT_UnityVersion,
-                string.IsNullOrEmpty(settings.KHT_HospitalData) ? string.Empty : ", hospital " + settings.KHT_HospitalData,
-                exception.Message, exception.StackTrace));
+            var message = new Dictionary<string, object>
+            {
+                { "version", "1.1" }, { "host", settings.KHT_DeviceId }, { "level", 3 },
+                { "short_message", exception.Message }, { "full_message", exception.StackTrace }
+            };
+            foreach (var field in typeof(GraylogSettings).GetFields().Where(f => f.GetValue(settings) != null))
+            {
+                message["_" + field.Name] = field.GetValue(settings);
+            }
+            new WWW(GraylogUrl, Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(message)), new Dictionary<string, string> { { "Content-Type", "application/json" } });
         }
 
         public void OnRegister()

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace Alvario.Modules.FormulaEvaluator
@@ -24,15 +23,7 @@ namespace Alvario.Modules.FormulaEvaluator
 
         public double Get(string expression)
         {
-            if(Contains(expression))
-                return results[expression];
-            else
-                throw new CalculationResultsException("No result for " + expression + "!");
+            return results[expression];
         }
-    }
-
-    class CalculationResultsException : Exception
-    {
-        public CalculationResultsException(string message) : base(message) { }
     }
 }

@@ -2,7 +2,7 @@
  * A timed process on the UTC clock (the game's GlobalTime): it is created with a duration, started
  * now or at a scheduled start time, and ends once its end time has passed on a Tick. Time can be
  * reduced or skipped, the process can be paused, resumed and aborted, and every change is raised as
- * an event. Started processes are ticked by the registered IProcessModule. Only the fields are
+ * an event. Started processes are kept by the registered IProcessModule. Only the fields are
  * serialized, so JsonUtility restores a process with its times and state but without listeners.
  */
 using System;
@@ -55,7 +55,7 @@ namespace Alvario.Modules.Processes
         protected Process(int duration)
             : this(duration, DateTime.UtcNow)
         {
-            this.isScheduled = false;
+            isScheduled = false;
         }
 
         /// <summary>
@@ -67,12 +67,12 @@ namespace Alvario.Modules.Processes
         /// <param name="start">The scheduled start time (UTC).</param>
         protected Process(int duration, DateTime start)
         {
-            this.id = Math.Abs(Guid.NewGuid().GetHashCode());
+            id = Math.Abs(Guid.NewGuid().GetHashCode());
             this.duration = duration;
-            this.creationTime = start.Ticks;
-            this.startTime = start.Ticks;
-            this.endTime = start.AddSeconds(duration).Ticks;
-            this.isScheduled = true;
+            creationTime = start.Ticks;
+            startTime = start.Ticks;
+            endTime = start.AddSeconds(duration).Ticks;
+            isScheduled = true;
         }
 
         public event ProcessEvent Started;
@@ -85,47 +85,47 @@ namespace Alvario.Modules.Processes
 
         public int Id
         {
-            get { return this.id; }
+            get { return id; }
         }
 
         public int Duration
         {
-            get { return this.duration; }
+            get { return duration; }
         }
 
         public DateTime CreationTime
         {
-            get { return new DateTime(this.creationTime, DateTimeKind.Utc); }
+            get { return new DateTime(creationTime, DateTimeKind.Utc); }
         }
 
         public DateTime StartTime
         {
-            get { return new DateTime(this.startTime, DateTimeKind.Utc); }
+            get { return new DateTime(startTime, DateTimeKind.Utc); }
         }
 
         public DateTime EndTime
         {
-            get { return new DateTime(this.endTime, DateTimeKind.Utc); }
+            get { return new DateTime(endTime, DateTimeKind.Utc); }
         }
 
         public bool HasStarted
         {
-            get { return this.hasStarted; }
+            get { return hasStarted; }
         }
 
         public bool HasEnded
         {
-            get { return this.hasEnded; }
+            get { return hasEnded; }
         }
 
         public bool IsPaused
         {
-            get { return this.isPaused; }
+            get { return isPaused; }
         }
 
         public bool IsAborted
         {
-            get { return this.isAborted; }
+            get { return isAborted; }
         }
 
         /// <summary>
@@ -133,7 +133,7 @@ namespace Alvario.Modules.Processes
         /// </summary>
         public bool IsRunning
         {
-            get { return this.hasStarted && !this.hasEnded && !this.isPaused && !this.isAborted; }
+            get { return hasStarted && !hasEnded && !isPaused && !isAborted; }
         }
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace Alvario.Modules.Processes
         /// </summary>
         public bool IsOpenEnd
         {
-            get { return this.hasStarted && !this.hasEnded && !this.isAborted; }
+            get { return hasStarted && !hasEnded && !isAborted; }
         }
 
         /// <summary>
@@ -149,29 +149,30 @@ namespace Alvario.Modules.Processes
         /// </summary>
         public bool IsEndtimeOver
         {
-            get { return this.Now.Ticks >= this.endTime; }
+            get { return Now.Ticks >= endTime; }
         }
 
         /// <summary>
         /// Gets the remaining seconds: the full duration before the start, the time left until the
-        /// end time while started (frozen while paused), and -1 once the process is over.
+        /// end time while started (frozen while paused), and -1 once the process is over or its end
+        /// time has passed (e.g. while the game was off), whether or not a Tick ended it.
         /// </summary>
         public float Remaining
         {
             get
             {
-                if (this.hasEnded || this.isAborted)
+                if (hasEnded || isAborted)
                 {
                     return -1f;
                 }
 
-                if (!this.hasStarted)
+                if (!hasStarted)
                 {
-                    return this.duration;
+                    return duration;
                 }
 
-                long reference = this.isPaused ? this.pauseTime : this.Now.Ticks;
-                return Math.Max(0f, (float)TimeSpan.FromTicks(this.endTime - reference).TotalSeconds);
+                long reference = isPaused ? pauseTime : Now.Ticks;
+                return reference >= endTime ? -1f : (float)TimeSpan.FromTicks(endTime - reference).TotalSeconds;
             }
         }
 
@@ -182,22 +183,22 @@ namespace Alvario.Modules.Processes
         {
             get
             {
-                if (this.hasEnded)
+                if (hasEnded)
                 {
                     return 1f;
                 }
 
-                if (!this.hasStarted || this.isAborted)
+                if (!hasStarted || isAborted)
                 {
                     return 0f;
                 }
 
-                if (this.duration <= 0)
+                if (duration <= 0)
                 {
                     return 1f;
                 }
 
-                return Mathf.Clamp01(1f - this.Remaining / this.duration);
+                return Mathf.Clamp01(1f - Remaining / duration);
             }
         }
 
@@ -215,30 +216,30 @@ namespace Alvario.Modules.Processes
         /// </summary>
         public void Start()
         {
-            if (this.isAborted || this.hasEnded)
+            if (isAborted || hasEnded)
             {
                 return;
             }
 
-            if (this.hasStarted)
+            if (hasStarted)
             {
-                this.Register(true);
+                Register(true);
                 return;
             }
 
-            if (!this.isScheduled)
+            if (!isScheduled)
             {
-                DateTime now = this.Now;
-                this.startTime = now.Ticks;
-                this.endTime = now.AddSeconds(this.duration).Ticks;
+                DateTime now = Now;
+                startTime = now.Ticks;
+                endTime = now.AddSeconds(duration).Ticks;
             }
 
-            this.hasStarted = true;
-            this.Register(true);
-            this.OnStarted();
+            hasStarted = true;
+            Register(true);
+            OnStarted();
 
-            this.Fire(this.Started);
-            this.Tick();
+            Fire(Started);
+            Tick();
         }
 
         /// <summary>
@@ -247,35 +248,35 @@ namespace Alvario.Modules.Processes
         /// </summary>
         public void Tick()
         {
-            if (!this.IsRunning)
+            if (!IsRunning)
             {
                 return;
             }
 
-            if (this.IsEndtimeOver)
+            if (IsEndtimeOver)
             {
-                this.End();
+                End();
                 return;
             }
 
-            this.OnTick();
+            OnTick();
 
-            if (this.IsRunning)
+            if (IsRunning)
             {
-                this.Fire(this.Refreshed);
+                Fire(Refreshed);
             }
         }
 
         public void Pause()
         {
-            if (!this.IsRunning)
+            if (!IsRunning)
             {
                 return;
             }
 
-            this.pauseTime = this.Now.Ticks;
-            this.isPaused = true;
-            this.Fire(this.Paused);
+            pauseTime = Now.Ticks;
+            isPaused = true;
+            Fire(Paused);
         }
 
         /// <summary>
@@ -283,17 +284,17 @@ namespace Alvario.Modules.Processes
         /// </summary>
         public void Resume()
         {
-            if (!this.isPaused)
+            if (!isPaused)
             {
                 return;
             }
 
-            long paused = Math.Max(0L, this.Now.Ticks - this.pauseTime);
-            this.endTime += paused;
-            this.isPaused = false;
-            this.OnResumed((float)TimeSpan.FromTicks(paused).TotalSeconds);
-            this.Fire(this.Resumed);
-            this.Tick();
+            long paused = Math.Max(0L, Now.Ticks - pauseTime);
+            endTime += paused;
+            isPaused = false;
+            OnResumed((float)TimeSpan.FromTicks(paused).TotalSeconds);
+            Fire(Resumed);
+            Tick();
         }
 
         /// <summary>
@@ -301,14 +302,14 @@ namespace Alvario.Modules.Processes
         /// </summary>
         public void Abort()
         {
-            if (this.hasEnded || this.isAborted)
+            if (hasEnded || isAborted)
             {
                 return;
             }
 
-            this.isAborted = true;
-            this.Register(false);
-            this.Fire(this.Aborted);
+            isAborted = true;
+            Register(false);
+            Fire(Aborted);
         }
 
         /// <summary>
@@ -317,19 +318,19 @@ namespace Alvario.Modules.Processes
         /// </summary>
         public void ReduceTime(float seconds)
         {
-            if (seconds <= 0f || this.hasEnded || this.isAborted)
+            if (seconds <= 0f || hasEnded || isAborted)
             {
                 return;
             }
 
-            this.endTime -= TimeSpan.FromSeconds(seconds).Ticks;
+            endTime -= TimeSpan.FromSeconds(seconds).Ticks;
 
-            if (this.TimeReduced != null)
+            if (TimeReduced != null)
             {
-                this.TimeReduced(this, seconds);
+                TimeReduced(this, seconds);
             }
 
-            this.Tick();
+            Tick();
         }
 
         /// <summary>
@@ -337,7 +338,7 @@ namespace Alvario.Modules.Processes
         /// </summary>
         public void Skip(float seconds)
         {
-            this.ReduceTime(seconds);
+            ReduceTime(seconds);
         }
 
         /// <summary>
@@ -346,21 +347,21 @@ namespace Alvario.Modules.Processes
         /// </summary>
         public void RefreshTimer(DateTime start)
         {
-            if (this.hasEnded || this.isAborted)
+            if (hasEnded || isAborted)
             {
                 return;
             }
 
-            this.startTime = start.Ticks;
-            this.endTime = start.AddSeconds(this.duration).Ticks;
-            this.isScheduled = true;
+            startTime = start.Ticks;
+            endTime = start.AddSeconds(duration).Ticks;
+            isScheduled = true;
 
-            if (this.isPaused)
+            if (isPaused)
             {
-                this.pauseTime = this.Now.Ticks;
+                pauseTime = Now.Ticks;
             }
 
-            this.Fire(this.Refreshed);
+            Fire(Refreshed);
         }
 
         /// <summary>
@@ -369,20 +370,20 @@ namespace Alvario.Modules.Processes
         /// </summary>
         public void SetToEnd()
         {
-            if (this.hasEnded || this.isAborted)
+            if (hasEnded || isAborted)
             {
                 return;
             }
 
-            long now = this.Now.Ticks;
-            if (this.endTime > now)
+            long now = Now.Ticks;
+            if (endTime > now)
             {
-                this.endTime = now;
+                endTime = now;
             }
 
-            this.hasStarted = true;
-            this.isPaused = false;
-            this.End();
+            hasStarted = true;
+            isPaused = false;
+            End();
         }
 
         /// <summary>
@@ -392,37 +393,37 @@ namespace Alvario.Modules.Processes
         /// </summary>
         public virtual void InvokeBaseEvents()
         {
-            if (!this.hasStarted)
+            if (!hasStarted)
             {
                 return;
             }
 
-            if (this.hasEnded)
+            if (hasEnded)
             {
-                this.Fire(this.Ended);
+                Fire(Ended);
                 return;
             }
 
-            if (this.isAborted)
+            if (isAborted)
             {
-                this.Fire(this.Aborted);
+                Fire(Aborted);
                 return;
             }
 
-            this.Register(true);
-            this.Fire(this.Started);
+            Register(true);
+            Fire(Started);
 
-            if (this.isPaused)
+            if (isPaused)
             {
-                this.Fire(this.Paused);
+                Fire(Paused);
             }
         }
 
         public override string ToString()
         {
-            return this.GetType().Name + "(Id = " + this.id + ", Duration = " + this.duration + ", Remaining = " + this.Remaining
-                + ", HasStarted = " + this.hasStarted + ", HasEnded = " + this.hasEnded + ", IsPaused = " + this.isPaused
-                + ", IsAborted = " + this.isAborted + ")";
+            return GetType().Name + "(Id = " + id + ", Duration = " + duration + ", Remaining = " + Remaining
+                + ", HasStarted = " + hasStarted + ", HasEnded = " + hasEnded + ", IsPaused = " + isPaused
+                + ", IsAborted = " + isAborted + ")";
         }
 
         /// <summary>
@@ -448,9 +449,9 @@ namespace Alvario.Modules.Processes
 
         private void End()
         {
-            this.hasEnded = true;
-            this.Register(false);
-            this.Fire(this.Ended);
+            hasEnded = true;
+            Register(false);
+            Fire(Ended);
         }
 
         private void Fire(ProcessEvent e)
@@ -462,7 +463,7 @@ namespace Alvario.Modules.Processes
         }
 
         /// <summary>
-        /// Hands the process to the registered process module (which ticks it) or takes it away.
+        /// Hands the process to the registered process module or takes it away.
         /// </summary>
         private void Register(bool register)
         {
@@ -493,9 +494,9 @@ namespace Alvario.Modules.Processes
         /// </summary>
         public void OnAfterDeserialize()
         {
-            if (this.IsOpenEnd)
+            if (IsOpenEnd)
             {
-                this.Register(true);
+                Register(true);
             }
         }
 

@@ -19,28 +19,28 @@ namespace Alvario.Modules.Processes
 
         public ProcessModule()
         {
-            this.processes = new List<IProcessable>();
+            processes = new List<IProcessable>();
         }
 
         List<IProcessable> IProcessModule.Processes
         {
-            get { return this.processes; }
-            set { this.processes = value; }
+            get { return processes; }
+            set { processes = value; }
         }
 
         void IProcessModule.AddProcess(IProcessable process)
         {
-            if (process == null || this.processes.Contains(process))
+            if (process == null || processes.Contains(process))
             {
                 return;
             }
 
-            this.processes.Add(process);
+            processes.Add(process);
         }
 
         void IProcessModule.RemoveProcess(IProcessable process)
         {
-            this.processes.Remove(process);
+            processes.Remove(process);
         }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace Alvario.Modules.Processes
         /// </summary>
         public void UpdateProcesses()
         {
-            foreach (IProcessable process in this.processes.ToArray())
+            foreach (IProcessable process in processes.ToArray())
             {
                 process.Tick();
             }
@@ -61,12 +61,12 @@ namespace Alvario.Modules.Processes
 
         public void OnGameInitialized()
         {
-            if (log) { Debug.Log("[ProcessModule: " + this.processes.Count + " processes]"); }
+            if (log) { Debug.Log("[ProcessModule: " + processes.Count + " processes]"); }
         }
 
         public void Dispose()
         {
-            this.processes.Clear();
+            processes.Clear();
         }
     }
 }

@@ -24,8 +24,8 @@ namespace Alvario.Modules.Processes
 
         public Processor()
         {
-            this.json = new JsonableList();
-            this.processes = new List<Process>();
+            json = new JsonableList();
+            processes = new List<Process>();
         }
 
         public event ProcessorEvent Added;
@@ -37,60 +37,60 @@ namespace Alvario.Modules.Processes
         /// </summary>
         public Process Current
         {
-            get { return this.processes.FirstOrDefault(p => !p.IsAborted && !IsCollected(p)); }
+            get { return processes.FirstOrDefault(p => !p.IsAborted && !IsCollected(p)); }
         }
 
         public int Count
         {
-            get { return this.processes.Count; }
+            get { return processes.Count; }
         }
 
         public void AddProcess(Process process)
         {
-            if (process == null || this.processes.Contains(process))
+            if (process == null || processes.Contains(process))
             {
                 return;
             }
 
-            this.processes.Add(process);
+            processes.Add(process);
 
-            if (this.Added != null)
+            if (Added != null)
             {
-                this.Added(this, process);
+                Added(this, process);
             }
         }
 
         public void RemoveProcess(Process process)
         {
-            if (process == null || !this.processes.Remove(process))
+            if (process == null || !processes.Remove(process))
             {
                 return;
             }
 
-            if (this.Removed != null)
+            if (Removed != null)
             {
-                this.Removed(this, process);
+                Removed(this, process);
             }
         }
 
         public bool Contains(Process process)
         {
-            return this.processes.Contains(process);
+            return processes.Contains(process);
         }
 
         public U[] OfType<U>() where U : Process
         {
-            return this.processes.OfType<U>().ToArray();
+            return processes.OfType<U>().ToArray();
         }
 
         public U FirstOrDefault<U>() where U : Process
         {
-            return this.processes.OfType<U>().FirstOrDefault();
+            return processes.OfType<U>().FirstOrDefault();
         }
 
         public Process Find(int id)
         {
-            return this.processes.FirstOrDefault(p => p.Id == id);
+            return processes.FirstOrDefault(p => p.Id == id);
         }
 
         /// <summary>
@@ -98,17 +98,12 @@ namespace Alvario.Modules.Processes
         /// </summary>
         public IEnumerator<Process> GetEnumerator()
         {
-            return this.processes.ToList().GetEnumerator();
+            return processes.ToList().GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return this.GetEnumerator();
-        }
-
-        public override string ToString()
-        {
-            return this.GetType().Name + "(" + string.Join(", ", this.processes.Select(p => p.ToString()).ToArray()) + ")";
+            return GetEnumerator();
         }
 
         private static bool IsCollected(Process process)
@@ -119,21 +114,21 @@ namespace Alvario.Modules.Processes
 
         public void OnBeforeSerialize()
         {
-            this.json = new JsonableList();
+            json = new JsonableList();
 
-            foreach (Process process in this.processes)
+            foreach (Process process in processes)
             {
-                this.json.Add(process);
+                json.Add(process);
             }
         }
 
         public void OnAfterDeserialize()
         {
-            this.processes = new List<Process>();
+            processes = new List<Process>();
 
-            if (this.json != null)
+            if (json != null)
             {
-                this.processes.AddRange(this.json.GetItems<Process>());
+                processes.AddRange(json.GetItems<Process>());
             }
         }
     }

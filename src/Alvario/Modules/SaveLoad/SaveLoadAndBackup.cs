@@ -28,7 +28,7 @@ namespace Alvario.Modules.SaveLoad
         public override void Save()
         {
             // Only a save that writes replaces the backup, see SaveLoadModule.Save.
-            if (IsDirty && PlayerPrefs.HasKey(savedGameDataKey))
+            if (IsDirty && !IsLoading && PlayerPrefs.HasKey(savedGameDataKey))
             {
                 File.WriteAllText(backupPath, PlayerPrefs.GetString(savedGameDataKey));
             }

@@ -46,6 +46,7 @@ namespace Alvario.Modules.SaveLoad {
 		protected string path { get { return Application.persistentDataPath + "/" + fileName; } }
         protected string gpsp_file { get { return Application.persistentDataPath + "/gpspclouddata.txt"; } }
 		public bool IsDirty { get { return isDirty; } }
+		protected bool IsLoading { get { return isLoading; } }
 
 		public SaveLoadModule(string fileName, string password = "helloWorld")
 		{
@@ -181,6 +182,7 @@ namespace Alvario.Modules.SaveLoad {
 			}
 
 			PlayerPrefs.Save();
+			isDirty = false;
 
 			if (Saved != null) { Saved.Invoke(path); }
 		}

@@ -3,24 +3,19 @@
  * handler; Setup hands the pin its owner to customize itself (icon, sound), and a tap on the pin's
  * button is passed on to the handler.
  */
-using System;
-using System.Collections.Generic;
-using PelnoLor.Processes;
 using UnityEngine;
 using UnityEngine.UI;
 using Alvario.Modules.Processes;
 
 namespace PelnoLor.Hospital.UI
 {
-    public abstract class Pin : MonoBehaviour, IProcessListener
+    public abstract class Pin : MonoBehaviour
     {
         [SerializeField]
         protected Image icon;
 
         [SerializeField]
         protected Image underlay;
-
-        private readonly List<Process> processes = new List<Process>();
 
         /// <summary>
         /// Gets or sets the handler that spawned this pin and handles its clicks.
@@ -41,57 +36,12 @@ namespace PelnoLor.Hospital.UI
             }
         }
 
-        protected virtual void OnDestroy()
-        {
-            foreach (Process process in processes.ToArray())
-            {
-                DetachFrom(process);
-            }
-        }
-
         /// <summary>
         /// Customizes the pin for its owner (e.g. the patient data or the pin handler).
         /// </summary>
         public void Setup(object owner)
         {
             Customize(owner);
-        }
-
-        public bool IsAttachedTo(Process process)
-        {
-            return processes.Contains(process);
-        }
-
-        public void AttachTo(Process process)
-        {
-            if (process == null)
-            {
-                throw new ArgumentNullException("process");
-            }
-
-            if (IsAttachedTo(process))
-            {
-                return;
-            }
-
-            ListenTo(process, true);
-            processes.Add(process);
-        }
-
-        public void DetachFrom(Process process)
-        {
-            if (process == null)
-            {
-                throw new ArgumentNullException("process");
-            }
-
-            if (!IsAttachedTo(process))
-            {
-                return;
-            }
-
-            ListenTo(process, false);
-            processes.Remove(process);
         }
 
         protected abstract void Customize(object obj);

@@ -3,21 +3,23 @@
  * a time: SpawnPin replaces the current pin with a new one of the given kind, which the subclass
  * customizes. A click on the pin (or PerformClick) is announced with the static Clicked event and
  * handled by the subclass. While the handler is inactive (e.g. its NPC walks) its pin is hidden.
- * The handler attaches to processes like the other process listeners.
+ * While the AutoPin booster is active, an activity pin is collected for the player, using up one use.
+ * The handler attaches to processes as the process panels do (ProcessListenerUserInterface).
  */
 using System;
 using System.Collections.Generic;
+using PelnoLor.Boosters;
 using PelnoLor.Processes;
+using PelnoLor.UI;
 using UnityEngine;
 using Alvario.Modules.Processes;
 
 namespace PelnoLor.Hospital.UI
 {
-    public abstract class PinHandler : MonoBehaviour, IProcessListener
+    public abstract class PinHandler : ProcessListenerUserInterface
     {
         protected Pin currentPin;
 
-        private readonly List<Process> processes = new List<Process>();
         private bool isActive;
         private bool isListeningToNPCs;
 
@@ -47,17 +49,9 @@ namespace PelnoLor.Hospital.UI
             pin.Handler.PerformClick();
         }
 
-        protected virtual void Awake()
+        protected override void Awake()
         {
             isActive = true;
-        }
-
-        protected virtual void OnDestroy()
-        {
-            foreach (Process process in processes.ToArray())
-            {
-                DetachFrom(process);
-            }
         }
 
         /// <summary>
@@ -102,6 +96,12 @@ namespace PelnoLor.Hospital.UI
             currentPin.Handler = this;
             currentPin.gameObject.SetActive(isActive);
 
+            if (type == PinTypes.Activity && BoosterController.Instance.HasActive(Boosts.AutoPin))
+            {
+                BoosterController.Instance.Reduce(Boosts.AutoPin, 1);
+                GameController.Instance.AddAutoCollectable(currentPin);
+            }
+
             CustomizeSpawnedPin(type);
 
             return currentPin;
@@ -119,43 +119,6 @@ namespace PelnoLor.Hospital.UI
 
             Destroy(currentPin.gameObject);
             currentPin = null;
-        }
-
-        public bool IsAttachedTo(Process process)
-        {
-            return processes.Contains(process);
-        }
-
-        public void AttachTo(Process process)
-        {
-            if (process == null)
-            {
-                throw new ArgumentNullException("process");
-            }
-
-            if (IsAttachedTo(process))
-            {
-                return;
-            }
-
-            ListenTo(process, true);
-            processes.Add(process);
-        }
-
-        public void DetachFrom(Process process)
-        {
-            if (process == null)
-            {
-                throw new ArgumentNullException("process");
-            }
-
-            if (!IsAttachedTo(process))
-            {
-                return;
-            }
-
-            ListenTo(process, false);
-            processes.Remove(process);
         }
 
         /// <summary>
@@ -181,8 +144,6 @@ namespace PelnoLor.Hospital.UI
         /// Customizes the pin that was just spawned (currentPin).
         /// </summary>
         protected abstract void CustomizeSpawnedPin(PinTypes type);
-
-        protected abstract void ListenTo(Process process, bool listen);
 
         protected abstract void ListenToNPCs();
     }

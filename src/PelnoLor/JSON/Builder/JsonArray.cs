@@ -1,5 +1,5 @@
 /*
- * A JSON array, the result of IJsonResult.ToArray (src/JsonWorkaround/IJsonResult.cs).
+ * A JSON array, the result of IJsonResult.ToArray.
  */
 namespace PelnoLor.JSON.Builder
 {

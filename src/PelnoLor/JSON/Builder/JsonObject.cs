@@ -1,5 +1,5 @@
 /*
- * A JSON object, the result of IJsonResult.ToObject (src/JsonWorkaround/IJsonResult.cs).
+ * A JSON object, the result of IJsonResult.ToObject.
  */
 namespace PelnoLor.JSON.Builder
 {
