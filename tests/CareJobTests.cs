@@ -1,13 +1,11 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using NonPlayerCharacter;
 using NonPlayerCharacter.Doctors;
 using PelnoLor;
 using PelnoLor.Boosters;
 using PelnoLor.Core;
-using PelnoLor.Hospital;
 using PelnoLor.Hospital.Data;
 using PelnoLor.Hospital.UI;
 using PelnoLor.Medicine;
@@ -305,25 +303,9 @@ namespace Game.Tests
 		public void ReloadingADoctorEndsAndCollectsARecoveryThatRanOutWhileTheGameWasOff()
 		{
 			_ = GameBoot.Game;
-			var breakRoom = new HospitalDataRoom();
-			breakRoom.SetId("break", "left", 1);
-			DoctorData doctor = NPCFactory.CreateDoctorData(NPCGenders.Male);
-			breakRoom.Holder.Add(doctor);
-			var roomObject = new GameObject("room_break");
-			roomObject.SetActive(false);
-			HospitalRoom room = roomObject.AddComponent<HospitalRoom>();
-			typeof(HospitalRoom).GetProperty("Data").SetValue(room, breakRoom);
-			// The doctor as its prefab holds it, with the pin handler of its user interface.
-			var doctorObject = new GameObject("Doctor");
-			doctorObject.SetActive(false);
-			new GameObject("canvas_DoctorUI").AddComponent<DoctorPinHandler>().transform.SetParent(doctorObject.transform, false);
-			Doctor npc = doctorObject.AddComponent<Doctor>();
-			typeof(NPC).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(npc, doctor);
-			doctor.Parent = npc;
-			npc.SetCurrentRoom(room);
-			var recovery = new Recovery(1, false);
-			doctor.Processor.AddProcess(recovery);
-			recovery.Start();
+			Doctor npc = GameBoot.DoctorRecoveringInBreakRoom(1);
+			var doctor = (DoctorData)npc.Data;
+			Recovery recovery = doctor.Processor.FirstOrDefault<Recovery>();
 			Thread.Sleep(1100);
 			NPCController.Instance.Add(npc);
 			try
@@ -335,9 +317,7 @@ namespace Game.Tests
 			}
 			finally
 			{
-				NPCController.Instance.Remove(npc);
-				UnityEngine.Object.DestroyImmediate(doctorObject);
-				UnityEngine.Object.DestroyImmediate(roomObject);
+				GameBoot.RemoveDoctor(npc);
 			}
 		}
 	}

@@ -22,7 +22,8 @@ namespace Game.Tests
                 try
                 {
                     Debug.LogException(new InvalidOperationException("report me"));
-                    ServerScope.StepUntil(() => printed.ToString().Contains("Log report:"));
+                    // The game's own ErrorLayer reports it too; wait for this handler's report.
+                    ServerScope.StepUntil(() => printed.ToString().Contains("\"_KHT_PlayerId\":42"));
                 }
                 finally
                 {

@@ -1,10 +1,15 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using NonPlayerCharacter;
+using NonPlayerCharacter.Doctors;
 using PelnoLor;
 using PelnoLor.Hospital;
 using PelnoLor.Hospital.Data;
+using PelnoLor.Hospital.UI;
+using PelnoLor.Processes;
 using UnityEngine;
 
 namespace Game.Tests
@@ -53,6 +58,41 @@ namespace Game.Tests
 				}
 				return game;
 			}
+		}
+
+		/// <summary>
+		/// A doctor in a break room with a started recovery of the given seconds, as his and the room's prefabs (engine
+		/// content) would hold them: inactive objects, the doctor's with the pin handler of his user interface.
+		/// </summary>
+		public static Doctor DoctorRecoveringInBreakRoom(int seconds)
+		{
+			var breakRoom = new HospitalDataRoom();
+			breakRoom.SetId("break", "left", 1);
+			DoctorData doctor = NPCFactory.CreateDoctorData(NPCGenders.Male);
+			breakRoom.Holder.Add(doctor);
+			var roomObject = new GameObject("room_break");
+			roomObject.SetActive(false);
+			HospitalRoom room = roomObject.AddComponent<HospitalRoom>();
+			typeof(HospitalRoom).GetProperty("Data").SetValue(room, breakRoom);
+			var doctorObject = new GameObject("Doctor");
+			doctorObject.SetActive(false);
+			new GameObject("canvas_DoctorUI").AddComponent<DoctorPinHandler>().transform.SetParent(doctorObject.transform, false);
+			Doctor npc = doctorObject.AddComponent<Doctor>();
+			typeof(NPC).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(npc, doctor);
+			doctor.Parent = npc;
+			npc.SetCurrentRoom(room);
+			var recovery = new Recovery(seconds, false);
+			doctor.Processor.AddProcess(recovery);
+			recovery.Start();
+			return npc;
+		}
+
+		/// <summary>Takes the doctor of DoctorRecoveringInBreakRoom out of NPCController and destroys him and his room.</summary>
+		public static void RemoveDoctor(Doctor npc)
+		{
+			NPCController.Instance.Remove(npc);
+			UnityEngine.Object.DestroyImmediate(npc.CurrentRoom.gameObject);
+			UnityEngine.Object.DestroyImmediate(npc.gameObject);
 		}
 
 		/// <summary>Runs frames until the condition holds (at most max frames); returns whether it held.</summary>

@@ -88,8 +88,8 @@ namespace Game.Tests
             Assert.Equal("{\"levels\":[1]}", SaveHandler.Module.Get<string>("Hospital - 0"));
         }
 
-        [Fact]
-        public void LoadBackupBringsBackTheSaveBeforeTheLastOne()
+        // A fresh save module that has saved twice: 10 coins, then 20.
+        private static SaveLoadAndBackup SavedTwice()
         {
             StartFresh();
             var module = Register();
@@ -97,6 +97,13 @@ namespace Game.Tests
             module.Save();
             module.Set("Coins", 20);
             module.Save();
+            return module;
+        }
+
+        [Fact]
+        public void LoadBackupBringsBackTheSaveBeforeTheLastOne()
+        {
+            var module = SavedTwice();
 
             module.LoadBackup();
 
@@ -106,12 +113,7 @@ namespace Game.Tests
         [Fact]
         public void ASaveWithoutChangesLeavesTheModuleCleanAndTheBackupAlone()
         {
-            StartFresh();
-            var module = Register();
-            module.Set("Coins", 10);
-            module.Save();
-            module.Set("Coins", 20);
-            module.Save();
+            var module = SavedTwice();
             module.Save();
 
             Assert.False(module.IsDirty);
@@ -122,12 +124,7 @@ namespace Game.Tests
         [Fact]
         public void ADamagedSaveKeepsTheGoodBackup()
         {
-            StartFresh();
-            var module = Register();
-            module.Set("Coins", 10);
-            module.Save();
-            module.Set("Coins", 20);
-            module.Save();
+            var module = SavedTwice();
 
             // The damaged save fails to load and leaves the module loading, so its saves don't write.
             PlayerPrefs.SetString("SavedGameData", "damaged");

@@ -217,24 +217,8 @@ namespace Game.Tests
 		public void ReloadingTheBreakRoomTicksTheRecoveriesThere()
 		{
 			_ = GameBoot.Game;
-			var data = new HospitalDataRoom();
-			data.SetId("break", "left", 1);
-			DoctorData doctor = NPCFactory.CreateDoctorData(NPCGenders.Male);
-			data.Holder.Add(doctor);
-			var roomObject = new GameObject("room_break");
-			roomObject.AddComponent<BoxCollider>();
-			HospitalRoom room = roomObject.AddComponent<HospitalRoom>();
-			typeof(HospitalRoom).GetProperty("Data").SetValue(room, data);
-			// A doctor in the break room, as NPCController holds him (his prefab is engine content).
-			var doctorObject = new GameObject("Doctor");
-			doctorObject.SetActive(false);
-			Doctor npc = doctorObject.AddComponent<Doctor>();
-			typeof(NPC).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(npc, doctor);
-			doctor.Parent = npc;
-			npc.SetCurrentRoom(room);
-			var recovery = new Recovery(600, false);
-			doctor.Processor.AddProcess(recovery);
-			recovery.Start();
+			Doctor npc = GameBoot.DoctorRecoveringInBreakRoom(600);
+			Recovery recovery = npc.Data.Processor.FirstOrDefault<Recovery>();
 			int refreshed = 0;
 			recovery.Refreshed += p => refreshed++;
 			var dialogObject = new GameObject("dialog_Doctors");
@@ -250,10 +234,8 @@ namespace Game.Tests
 			}
 			finally
 			{
-				NPCController.Instance.Remove(npc);
+				GameBoot.RemoveDoctor(npc);
 				Object.DestroyImmediate(dialogObject);
-				Object.DestroyImmediate(doctorObject);
-				Object.DestroyImmediate(roomObject);
 			}
 		}
 

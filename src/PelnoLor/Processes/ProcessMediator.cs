@@ -5,7 +5,6 @@
  * e.g. "StartProcess", "CanCollectActivity").
  */
 using System.Collections.Generic;
-using System.Linq;
 using Alvario.Modules.Processes;
 using NonPlayerCharacter;
 using PelnoLor.Hospital;

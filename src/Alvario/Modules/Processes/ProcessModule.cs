@@ -4,10 +4,8 @@
  * aborted.
  */
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 
-using Alvario.Modules.Core;
 
 namespace Alvario.Modules.Processes
 {

@@ -6,13 +6,8 @@
  * While the AutoPin booster is active, an activity pin is collected for the player, using up one use.
  * The handler attaches to processes as the process panels do (ProcessListenerUserInterface).
  */
-using System;
-using System.Collections.Generic;
 using PelnoLor.Boosters;
-using PelnoLor.Processes;
 using PelnoLor.UI;
-using UnityEngine;
-using Alvario.Modules.Processes;
 
 namespace PelnoLor.Hospital.UI
 {
