@@ -32,7 +32,8 @@ public static class Scene
 		var ui = new GameObject("UI");
 		ui.AddComponent<DialogContainer>();
 		ui.AddComponent<HUDContainer>();
-		ui.AddComponent<PrefabHolder>();
+		// The UI's prefabs are engine content, not shipped: its list is empty, as Unity loads an empty serialized list.
+		ui.AddComponent<PrefabHolder>().Prefabs = new GameObject[0];
 		new GameObject("ErrorLayer").AddComponent<ErrorLayer>();
 
 		// The loading screen, which shows the time request's progress until the game runs.

@@ -104,7 +104,6 @@ public class CameraControl : MonoBehaviour
 		OnLostFocus += Interaction;
 		OnZoom += Interaction;
 		OnZoomedIn += Interaction;
-		OnZoomedOut += Interaction;
 
 		OnZoom += delegate { LeaveFocusMode(); };
 		OnDrag += delegate { LeaveFocusMode(); };

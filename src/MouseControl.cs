@@ -101,7 +101,7 @@ using UnityEngine.EventSystems;
                         bool wasPressed = info.pressed; // if not already pressed this frame
                         info.Release(Input.mousePosition);
 
-                        if (wasPressed && info.clickTimer <= ClickThreshold)
+                        if (wasPressed && info.clickTimer >= 0f)
                             PlayerInputEvent.Instance.PerformClick(button, info.current);
 
                         PlayerInputEvent.Instance.PerformRelease(button, info.current);

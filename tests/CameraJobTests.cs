@@ -1,4 +1,5 @@
 using PelnoLor;
+using PelnoLor.Hospital;
 using UnityEngine;
 using Xunit;
 
@@ -36,6 +37,29 @@ namespace Game.Tests
 				CameraControl.Instance.OnZoom -= zoomed;
 				CameraControl.Instance.OnZoomedIn -= zoomed;
 				CameraControl.Instance.OnZoomedOut -= zoomed;
+			}
+		}
+
+		[Fact]
+		public void ZoomingFullyOutShowsTheFacade()
+		{
+			Assert.True(GameBoot.Game.IsRunning);
+			Hospital hospital = HospitalController.Instance.Active;
+			// A facade change starts the next due tutorial, whose overlay is UI prefab content (not here).
+			PlayerPrefs.SetInt("TutorialsEnabled", 0);
+			try
+			{
+				Input.SetAxis("Mouse ScrollWheel", -0.1f);
+
+				Assert.True(GameBoot.Frames(f => hospital.IsFaccedeVisible, 300));
+			}
+			finally
+			{
+				// Zoomed back in, the facade goes again.
+				Input.SetAxis("Mouse ScrollWheel", 0.1f);
+				GameBoot.Frames(f => false, 1);
+				Input.Reset();
+				PlayerPrefs.SetInt("TutorialsEnabled", 1);
 			}
 		}
 	}

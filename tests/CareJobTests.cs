@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using NonPlayerCharacter;
 using NonPlayerCharacter.Doctors;
@@ -12,6 +13,7 @@ using PelnoLor.Medicine;
 using PelnoLor.Medicine.Data;
 using PelnoLor.Processes;
 using PelnoLor.Prototype;
+using Tutorial;
 using UnityEngine;
 using Xunit;
 
@@ -275,6 +277,29 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void OutsideATutorialATrainingOnTheRoofEndsOnTheClock()
+		{
+			_ = GameBoot.Game;
+			FieldInfo config = typeof(Controller).GetField("config", BindingFlags.NonPublic | BindingFlags.Instance);
+			object loaded = config.GetValue(Controller.Instance);
+			config.SetValue(Controller.Instance, null);
+			Doctor npc = GameBoot.DoctorInRoom("roof", new Training(1, DateTime.UtcNow));
+			try
+			{
+				// As NPC.Initialize announces a created doctor (its skin set-up needs the Spine art).
+				typeof(NPC).GetMethod("FireCreated", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(npc, null);
+				Training training = npc.Data.Processor.FirstOrDefault<Training>();
+
+				Assert.True(GameBoot.Frames(f => { Thread.Sleep(10); return training.CanBeCollected; }, 300));
+			}
+			finally
+			{
+				config.SetValue(Controller.Instance, loaded);
+				GameBoot.RemoveDoctor(npc);
+			}
+		}
+
+		[Fact]
 		public void AnExhaustedDoctorGetsHisStaminaBackWhenTheRecoveryIsCollected()
 		{
 			_ = GameBoot.Game;
@@ -303,7 +328,7 @@ namespace Game.Tests
 		public void ReloadingADoctorEndsAndCollectsARecoveryThatRanOutWhileTheGameWasOff()
 		{
 			_ = GameBoot.Game;
-			Doctor npc = GameBoot.DoctorRecoveringInBreakRoom(1);
+			Doctor npc = GameBoot.DoctorInRoom("break", new Recovery(1, false));
 			var doctor = (DoctorData)npc.Data;
 			Recovery recovery = doctor.Processor.FirstOrDefault<Recovery>();
 			Thread.Sleep(1100);

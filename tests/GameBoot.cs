@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using Alvario.Modules.Processes;
 using NonPlayerCharacter;
 using NonPlayerCharacter.Doctors;
 using PelnoLor;
@@ -42,13 +43,22 @@ namespace Game.Tests
 						throw new InvalidOperationException("The start did not reach the hospital's building.");
 					}
 					// The Hospital prefab is engine content and comes back blank: its place is taken by an inactive hospital
-					// object, which HospitalController.InitializeHospital would have made Active.
-					var hospital = new GameObject("Hospital - 0");
-					hospital.SetActive(false);
+					// object holding what the prefab holds (the lobby and the edit level, each with its facade), with the
+					// facade shown as its Awake leaves it, which HospitalController.InitializeHospital would have made Active.
+					var hospitalObject = new GameObject("Hospital - 0");
+					hospitalObject.SetActive(false);
+					Hospital hospital = hospitalObject.AddComponent<Hospital>();
 					var lobby = new HospitalDataRoom();
 					lobby.SetId("lobby", "center", -1);
-					typeof(Hospital).GetProperty("Data").SetValue(hospital.AddComponent<Hospital>(), new HospitalData(lobby));
-					typeof(HospitalController).GetProperty("Active").SetValue(HospitalController.Instance, hospital.GetComponent<Hospital>());
+					typeof(Hospital).GetProperty("Data").SetValue(hospital, new HospitalData(lobby));
+					HospitalLobby lobbyRoom = WithFacade("Lobby", "building_front_lobby", hospitalObject).AddComponent<HospitalLobby>();
+					lobbyRoom.Hospital = hospital;
+					lobbyRoom.SetData(lobby);
+					typeof(Hospital).GetProperty("Lobby").SetValue(hospital, lobbyRoom);
+					typeof(Hospital).GetField("editLevel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(hospital,
+						WithFacade("HospitalLevel", "building_front_floor", hospitalObject).AddComponent<HospitalLevel>());
+					typeof(Hospital).GetProperty("IsFaccedeVisible").SetValue(hospital, true);
+					typeof(HospitalController).GetProperty("Active").SetValue(HospitalController.Instance, hospital);
 					typeof(HospitalController).GetProperty("IsInitialized").SetValue(HospitalController.Instance, true);
 					HospitalLevel.Width = 12f;
 					if (!Frames(f => game.IsRunning, 100))
@@ -60,20 +70,33 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>
-		/// A doctor in a break room with a started recovery of the given seconds, as his and the room's prefabs (engine
-		/// content) would hold them: inactive objects, the doctor's with the pin handler of his user interface.
-		/// </summary>
-		public static Doctor DoctorRecoveringInBreakRoom(int seconds)
+		// A part of the hospital prefab with its facade mesh, whose material is fully shown.
+		private static GameObject WithFacade(string name, string facade, GameObject hospital)
 		{
-			var breakRoom = new HospitalDataRoom();
-			breakRoom.SetId("break", "left", 1);
+			var part = new GameObject(name);
+			part.transform.SetParent(hospital.transform, false);
+			var front = new GameObject(facade, typeof(MeshFilter), typeof(MeshRenderer));
+			front.transform.SetParent(part.transform, false);
+			Material material = Resources.Load<Material>("Materials/" + facade);
+			material.SetFloat("_Alpha", 1f);
+			front.GetComponent<MeshRenderer>().materials = new[] { material };
+			return part;
+		}
+
+		/// <summary>
+		/// A doctor in a room of the given id with the process started, as his and the room's prefabs (engine content)
+		/// would hold them: inactive objects, the doctor's with the pin handler of his user interface.
+		/// </summary>
+		public static Doctor DoctorInRoom(string roomId, Process process)
+		{
+			var roomData = new HospitalDataRoom();
+			roomData.SetId(roomId, "left", 1);
 			DoctorData doctor = NPCFactory.CreateDoctorData(NPCGenders.Male);
-			breakRoom.Holder.Add(doctor);
-			var roomObject = new GameObject("room_break");
+			roomData.Holder.Add(doctor);
+			var roomObject = new GameObject("room_" + roomId);
 			roomObject.SetActive(false);
 			HospitalRoom room = roomObject.AddComponent<HospitalRoom>();
-			typeof(HospitalRoom).GetProperty("Data").SetValue(room, breakRoom);
+			typeof(HospitalRoom).GetProperty("Data").SetValue(room, roomData);
 			var doctorObject = new GameObject("Doctor");
 			doctorObject.SetActive(false);
 			new GameObject("canvas_DoctorUI").AddComponent<DoctorPinHandler>().transform.SetParent(doctorObject.transform, false);
@@ -81,13 +104,12 @@ namespace Game.Tests
 			typeof(NPC).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(npc, doctor);
 			doctor.Parent = npc;
 			npc.SetCurrentRoom(room);
-			var recovery = new Recovery(seconds, false);
-			doctor.Processor.AddProcess(recovery);
-			recovery.Start();
+			doctor.Processor.AddProcess(process);
+			process.Start();
 			return npc;
 		}
 
-		/// <summary>Takes the doctor of DoctorRecoveringInBreakRoom out of NPCController and destroys him and his room.</summary>
+		/// <summary>Takes the doctor of DoctorInRoom out of NPCController and destroys him and his room.</summary>
 		public static void RemoveDoctor(Doctor npc)
 		{
 			NPCController.Instance.Remove(npc);

@@ -94,6 +94,7 @@ namespace Game.Tests
             hospital.Levels.Add(level);
             var hospitals = (System.Collections.Generic.List<Hospital>)typeof(HospitalController).GetField("hospitals", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(HospitalController.Instance);
             PropertyInfo active = typeof(HospitalController).GetProperty("Active");
+            Hospital booted = HospitalController.Instance.Active;
             hospitals.Add(hospital);
             active.SetValue(HospitalController.Instance, hospital);
             MedicineData produced = null;
@@ -128,7 +129,7 @@ namespace Game.Tests
                 Medicines.Instance.DetachFrom(data.Current);
                 ((System.Collections.Generic.List<MedicineData>)typeof(Medicines).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Medicines.Instance)).Remove(data);
                 Medicines.Instance.Save();
-                active.SetValue(HospitalController.Instance, null);
+                active.SetValue(HospitalController.Instance, booted);
                 hospitals.Remove(hospital);
                 UnityEngine.Object.Destroy(hospitalObject);
             }

@@ -181,6 +181,35 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void J28_AfterARedeemedCouponASecondWindowClosedWithoutACodeShowsNoReceivedItems()
+		{
+			_ = GameBoot.Game;
+			var item = new GameObject("btn_RedeemCoupon", typeof(Button)).AddComponent<CouponRedeemItem>();
+			var module = ModuleManager.GetModule<CouponModule>();
+			var dialog = Dialog<RecievedItemsDialog>("btn_Ok:Button", "panel_RecievedItems");
+			MethodInfo close = typeof(CouponWindow).GetMethod("CloseThisWindow", BindingFlags.NonPublic | BindingFlags.Instance);
+			try
+			{
+				// An empty package: no reward item is shown (the item prefabs are engine content).
+				item.RedeemCouponPackage(new Dictionary<string, double>());
+				close.Invoke(new GameObject("CouponWindow").AddComponent<CouponWindow>(), null);
+				Assert.True(dialog.IsOpen);
+				dialog.Close();
+
+				close.Invoke(new GameObject("CouponWindow").AddComponent<CouponWindow>(), null);
+
+				Assert.False(dialog.IsOpen);
+			}
+			finally
+			{
+				module.CouponRedeemable -= item.RedeemCouponPackage;
+				module.OnCloseCouponWindow -= item.OnClosed;
+				UnityEngine.Object.DestroyImmediate(item.gameObject);
+				UnityEngine.Object.DestroyImmediate(dialog.gameObject);
+			}
+		}
+
+		[Fact]
 		public void J29_TheDailyLoginRewardIsPaidOnceADay()
 		{
 			GameController game = GameBoot.Game;

@@ -217,7 +217,7 @@ namespace Game.Tests
 		public void ReloadingTheBreakRoomTicksTheRecoveriesThere()
 		{
 			_ = GameBoot.Game;
-			Doctor npc = GameBoot.DoctorRecoveringInBreakRoom(600);
+			Doctor npc = GameBoot.DoctorInRoom("break", new Recovery(600, false));
 			Recovery recovery = npc.Data.Processor.FirstOrDefault<Recovery>();
 			int refreshed = 0;
 			recovery.Refreshed += p => refreshed++;

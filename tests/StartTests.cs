@@ -65,6 +65,15 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AFirstStartBuildsTheUserInterfaceAndTheCameraDrivesInBehindTheFacade()
+        {
+            Assert.True(GameBoot.Game.IsRunning);
+
+            Assert.True(GameObject.Find("UI").GetComponent<PrefabHolder>().IsInitialized);
+            Assert.False(PelnoLor.Hospital.HospitalController.Instance.Active.IsFaccedeVisible);
+        }
+
+        [Fact]
         public void ASecondStartLoadsTheFirstStartGrantWithoutGrantingItAgain()
         {
             GameController game = GameBoot.Game;

@@ -46,7 +46,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AfterTheStartTheFirstTapReachesTheClickListenersAsTheTutorialListenerListens()
+		public void AfterTheStartATapReachesTheClickListenersAsTheTutorialListenerListensAndAHeldPressDoesNot()
 		{
 			Assert.True(GameBoot.Game.IsRunning);
 			int taps = 0;
@@ -56,6 +56,13 @@ namespace Game.Tests
 			{
 				Input.PressMouseButton(0);
 				GameBoot.Frames(f => false, 2);
+				Input.ReleaseMouseButton(0);
+				GameBoot.Frames(f => false, 2);
+				Assert.Equal(1, taps);
+
+				// A press held longer than the click threshold is no tap.
+				Input.PressMouseButton(0);
+				GameBoot.Frames(f => false, 60);
 				Input.ReleaseMouseButton(0);
 				GameBoot.Frames(f => false, 2);
 				Assert.Equal(1, taps);

@@ -254,6 +254,7 @@ namespace PelnoLor
             Built += GameLogger.Initialize;
             Built += ProcessMediator.InitializeListeningToRooms;
             Built += () => PlayerInputEvent.Instance.EnableAll(true);
+            Built += () => StartCoroutine(RefreshCurrentProcesses());
 
             currentState = States.Starting;
             nextState = States.Requesting;

@@ -34,13 +34,13 @@ namespace PelnoLor
                     throw new System.Exception("[SceneInitialisationController.TryToInitialize : !HospitalController.Instance.IsInitialized ]");
                 }
                 CameraControl.Instance.CalculateZoomPositions();
-                CameraControl.Instance.EnableCamera();
                 Debug.Log("CameraControl.Instance.CalculateZoomPositions");
                 GameObject ui = GameObject.Find("UI");
                 if (ui != null)
 				{
                     ui.GetComponent<PrefabHolder>().Initialize();
                 }
+                CameraControl.Instance.EnableCamera();
             }
             else
 			{

@@ -1,4 +1,11 @@
-// Stand-in for Unity IAP: ProductMetadata. The stand-in store lists every product at 0.99 EUR, titled by its id.
+// Stand-in for Unity IAP: ProductMetadata. The stand-in store lists each product, titled by its id, at the price and
+// currency that the game's offer list (Resources/Config/Assets/PaymentOffers.json) gives its id; the currency's name
+// there ("Euro") gives its ISO code and symbol through .NET's region data. A product that the list gives no price in
+// money is listed without one.
+using System.Globalization;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
 namespace UnityEngine.Purchasing
 {
     public class ProductMetadata
@@ -6,9 +13,19 @@ namespace UnityEngine.Purchasing
         internal ProductMetadata(string id)
         {
             localizedTitle = id;
-            localizedPrice = 0.99m;
-            isoCurrencyCode = "EUR";
-            localizedPriceString = "€0.99";
+            isoCurrencyCode = string.Empty;
+            localizedPriceString = string.Empty;
+            TextAsset offers = Resources.Load<TextAsset>("Config/Assets/PaymentOffers");
+            JToken offer = offers == null ? null : JArray.Parse(offers.text).FirstOrDefault(o => (string)o["id"] == id);
+            RegionInfo region = offer == null ? null : CultureInfo.GetCultures(CultureTypes.SpecificCultures)
+                .Select(c => new RegionInfo(c.Name)).FirstOrDefault(r => r.CurrencyEnglishName == (string)offer["currency"]);
+            if (region == null)
+            {
+                return;
+            }
+            localizedPrice = (decimal)offer["price"];
+            isoCurrencyCode = region.ISOCurrencySymbol;
+            localizedPriceString = region.CurrencySymbol + localizedPrice.ToString("0.00", CultureInfo.InvariantCulture);
         }
 
         public string localizedTitle { get; private set; }

@@ -1,9 +1,9 @@
 /*
- * Per-room component that HospitalRoom adds to every built level room. Outside a tutorial nothing
- * else advances the processes of a room, so on every game tick it ticks the processes of the NPCs
- * its holder keeps (treatments, observations, recoveries, trainings) and, for a pharmacy, the
- * productions of the medicines made in it. During a tutorial the global refresh on TutorialTick
- * does that work instead.
+ * Per-room component that HospitalRoom adds to every built level room. Outside a tutorial, on every
+ * game tick it ticks the processes of the NPCs its holder keeps (treatments, observations,
+ * recoveries, trainings) and, for a pharmacy, the productions of the medicines made in it;
+ * GameController's refresh of all NPC processes runs only every few seconds. During a tutorial the
+ * global refresh on TutorialTick does that work instead.
  */
 using System.Linq;
 using Alvario.Modules.Processes;

@@ -103,6 +103,7 @@ namespace PelnoLor.UI
             RecievedItemsDialog dialog = DialogContainer.Instance.Get<RecievedItemsDialog>();
             dialog.Setup(null, rewards.ToArray(), null);
             dialog.Open();
+            rewards = null;
         }
 
 
