@@ -13,7 +13,6 @@ using PelnoLor.Medicine;
 using PelnoLor.Medicine.Data;
 using PelnoLor.Processes;
 using PelnoLor.Prototype;
-using Tutorial;
 using UnityEngine;
 using Xunit;
 
@@ -280,9 +279,6 @@ namespace Game.Tests
 		public void OutsideATutorialATrainingOnTheRoofEndsOnTheClock()
 		{
 			_ = GameBoot.Game;
-			FieldInfo config = typeof(Controller).GetField("config", BindingFlags.NonPublic | BindingFlags.Instance);
-			object loaded = config.GetValue(Controller.Instance);
-			config.SetValue(Controller.Instance, null);
 			Doctor npc = GameBoot.DoctorInRoom("roof", new Training(1, DateTime.UtcNow));
 			try
 			{
@@ -290,11 +286,10 @@ namespace Game.Tests
 				typeof(NPC).GetMethod("FireCreated", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(npc, null);
 				Training training = npc.Data.Processor.FirstOrDefault<Training>();
 
-				Assert.True(GameBoot.Frames(f => { Thread.Sleep(10); return training.CanBeCollected; }, 300));
+				GameBoot.OutsideTutorial(() => Assert.True(GameBoot.Frames(f => { Thread.Sleep(10); return training.CanBeCollected; }, 300)));
 			}
 			finally
 			{
-				config.SetValue(Controller.Instance, loaded);
 				GameBoot.RemoveDoctor(npc);
 			}
 		}

@@ -11,6 +11,7 @@ using PelnoLor.Hospital;
 using PelnoLor.Hospital.Data;
 using PelnoLor.Hospital.UI;
 using PelnoLor.Processes;
+using Tutorial;
 using UnityEngine;
 
 namespace Game.Tests
@@ -115,6 +116,22 @@ namespace Game.Tests
 			NPCController.Instance.Remove(npc);
 			UnityEngine.Object.DestroyImmediate(npc.CurrentRoom.gameObject);
 			UnityEngine.Object.DestroyImmediate(npc.gameObject);
+		}
+
+		/// <summary>Runs the check with no tutorial loaded (as for a returning player), then puts the loaded one back.</summary>
+		public static void OutsideTutorial(Action check)
+		{
+			FieldInfo config = typeof(Controller).GetField("config", BindingFlags.NonPublic | BindingFlags.Instance);
+			object loaded = config.GetValue(Controller.Instance);
+			config.SetValue(Controller.Instance, null);
+			try
+			{
+				check();
+			}
+			finally
+			{
+				config.SetValue(Controller.Instance, loaded);
+			}
 		}
 
 		/// <summary>Runs frames until the condition holds (at most max frames); returns whether it held.</summary>

@@ -216,34 +216,33 @@ namespace Game.Tests
 			Player player = game.Player;
 			var dialog = Dialog<DailyLoginDialog>("btn_Collect:Button", "txt_Day:Text", "img_Reward:Image", "txt_Reward:Text");
 			// A returning player: no tutorial loaded, the last of the first ones played. GameController checks on focus.
-			FieldInfo config = typeof(Controller).GetField("config", BindingFlags.NonPublic | BindingFlags.Instance);
-			object loaded = config.GetValue(Controller.Instance);
 			var played = (List<string>)typeof(Controller).GetField("playedTutorials", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Controller.Instance);
 			MethodInfo focus = typeof(GameController).GetMethod("OnApplicationFocus", BindingFlags.NonPublic | BindingFlags.Instance);
-			config.SetValue(Controller.Instance, null);
 			Controller.Instance.SetPlayed(Tutorials.TransferPatients);
 			try
 			{
-				SaveHandler.Module.Set("DailyLogin", string.Empty);
-				SaveHandler.Module.Set("DailyLoginDay", 0);
-				DailyLoginReward reward = Prototypes.Instance.GetDailyLoginRewardForDay(1);
-				int before = player.Get(reward.Currency);
+				GameBoot.OutsideTutorial(() =>
+				{
+					SaveHandler.Module.Set("DailyLogin", string.Empty);
+					SaveHandler.Module.Set("DailyLoginDay", 0);
+					DailyLoginReward reward = Prototypes.Instance.GetDailyLoginRewardForDay(1);
+					int before = player.Get(reward.Currency);
 
-				focus.Invoke(game, new object[] { true });
-				Assert.True(dialog.IsOpen);
-				Click(dialog, "btn_Collect");
+					focus.Invoke(game, new object[] { true });
+					Assert.True(dialog.IsOpen);
+					Click(dialog, "btn_Collect");
 
-				Assert.Equal(before + reward.Value, player.Get(reward.Currency));
-				Assert.Equal(DateTime.Today, DateTime.Parse(SaveHandler.Module.Get<string>("DailyLogin")));
-				Assert.False(dialog.IsOpen);
+					Assert.Equal(before + reward.Value, player.Get(reward.Currency));
+					Assert.Equal(DateTime.Today, DateTime.Parse(SaveHandler.Module.Get<string>("DailyLogin")));
+					Assert.False(dialog.IsOpen);
 
-				focus.Invoke(game, new object[] { true });
-				Assert.False(dialog.IsOpen);
+					focus.Invoke(game, new object[] { true });
+					Assert.False(dialog.IsOpen);
+				});
 			}
 			finally
 			{
 				played.Remove("TransferPatientsTutorial");
-				config.SetValue(Controller.Instance, loaded);
 				UnityEngine.Object.DestroyImmediate(dialog.gameObject);
 			}
 		}
