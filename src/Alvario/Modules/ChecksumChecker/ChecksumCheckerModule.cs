@@ -117,6 +117,8 @@ namespace Alvario.Modules.ChecksumChecker
 
         public void Dispose()
         {
+            foreach (HashAlgorithm hashAlgorithm in algorithms.Values)
+                hashAlgorithm?.Dispose();
             algorithms.Clear();
         }
     }
