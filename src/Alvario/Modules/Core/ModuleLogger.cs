@@ -9,21 +9,21 @@ namespace Alvario.Modules.Core
         {
             if (LogLevel < 3) return;
             string moduleName = $"[{module.GetType().Name}]";
-            Debug.LogFormat($"<color=#ffee11><b> {moduleName} </b></color> - <i>\"{msg}\"</i>");
+            Debug.Log($"<color=#ffee11><b> {moduleName} </b></color> - <i>\"{msg}\"</i>");
         }
 
         public static void LogWarning(IModule module, string msg)
         {
             if (LogLevel < 2) return;
             string moduleName = $"[{module.GetType().Name}]";
-            Debug.LogWarningFormat($"<color=#ffa500><b> {moduleName} </b></color> - <i>\"{msg}\"</i>");
+            Debug.LogWarning($"<color=#ffa500><b> {moduleName} </b></color> - <i>\"{msg}\"</i>");
         }
 
         public static void LogError(IModule module, string msg)
         {
             if (LogLevel < 1) return;
             string moduleName = $"[{module.GetType().Name}]";
-            Debug.LogErrorFormat($"<color=#f23452><b> {moduleName} </b></color> - <i>\"{msg}\"</i>");
+            Debug.LogError($"<color=#f23452><b> {moduleName} </b></color> - <i>\"{msg}\"</i>");
         }
     }
 }
