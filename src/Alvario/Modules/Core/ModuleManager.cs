@@ -18,6 +18,12 @@ namespace Alvario.Modules.Core
         /// <returns>The instance of the given module.</returns>
         public static T RegisterModule<T>(T module) where T : IModule
         {
+            if (Modules.TryGetValue(typeof(T), out IModule registered))
+            {
+                Debug.LogWarning("[Modules] - Module " + typeof(T).Name + " already registered!");
+                return (T)registered;
+            }
+
             try
             {
                 Modules.Add(typeof(T), module);
