@@ -7,6 +7,7 @@ namespace Alvario.Modules.FormulaEvaluator.Items
         public Parameter(string name, int index)
         {
             Name = name;
+            Index = index;
         }
 
         public IValue Content { get; set; }
