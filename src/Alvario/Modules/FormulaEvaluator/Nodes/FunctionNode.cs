@@ -27,7 +27,7 @@ namespace Alvario.Modules.FormulaEvaluator.Nodes
                     Node child = children[0];
                     if (child is ValueNode)
                     {
-                        if (child is OperatorNode)
+                        if (child is OperatorNode || child is FunctionNode)
                             values = new IValue[] { child };
                         else
                             values = new IValue[] { ((ValueNode)child).Content };
