@@ -221,7 +221,7 @@ namespace Alvario.Modules.FormulaEvaluator
 		private void SubstitudeBracket(ref string text, int index, char open = '(', char close = ')')
 		{
 			int end = FindClosingBracket(ref text, index, open, close);
-			if(end > index + 1)
+			if(end > index)
 			{
 				string		 content	= text.Substring(index + 1, end - index - 1);
 				string		 substring	= "&" + bracketHeap.Count + ";";
