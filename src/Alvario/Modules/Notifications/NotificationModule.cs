@@ -111,7 +111,19 @@ namespace Alvario.Modules.Notifications
             }
             else
             {
-                SendLocalNotification(notification as RepeatingNotification);
+                var repeatingNotification = notification as RepeatingNotification;
+                if (repeatingNotification != null)
+                {
+                    SendLocalNotification(repeatingNotification);
+                }
+                else
+                {
+                    var handler = ErrorHandler;
+                    if (handler != null)
+                    {
+                        handler(this, new NotificationModuleEventArgs { ErrorMsg = "Unsupported notification type" });
+                    }
+                }
             }
         }
 
