@@ -23,7 +23,7 @@ namespace Alvario.Modules.Payment.Example
                 Value = 40,
                 IsBonusOffer = false,
                 PackageId = "com.alvario.package02",
-                Tier = "´2"
+                Tier = "2"
             },
             new PaymentItem
             {
