@@ -103,6 +103,8 @@ namespace Alvario.Modules.SaveLoad {
 		{
 			if (!isLoaded && !isLoading) { Load("SaveLoadModule.Get"); }
 
+			if (UsesKeyHashing) { key = hasher.CreateHashFromString(key, hashAlgorithm); }
+
 			return values.ContainsKey(key);
 		}
 
@@ -303,7 +305,7 @@ namespace Alvario.Modules.SaveLoad {
                         string dataAsString = PlayerPrefs.GetString("SavedGameData").Replace("\r", string.Empty);
                         lines = dataAsString.Split('\n');
                         if (log) { Debug.Log("Loaded decrypted data by playerprefs"); }
-                        if (lines.Length % 4 != 0)
+                        if (lines.Length % 4 != 1)
                         {
 
                             isLoaded = false;
