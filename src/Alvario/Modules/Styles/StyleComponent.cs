@@ -46,7 +46,7 @@ namespace Alvario.Modules.Styles
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Type == null ? 0 : Type.GetHashCode();
         }
 
         public override string ToString()
