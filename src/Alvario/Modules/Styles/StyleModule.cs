@@ -62,8 +62,8 @@ namespace Alvario.Modules.Styles
                 if (property.PropertyType == typeof(string)) { property.SetValue(gComponent, value, null); }
                 else if (property.PropertyType == typeof(bool)) { property.SetValue(gComponent, bool.Parse(value), null); }
                 else if (property.PropertyType == typeof(int)) { property.SetValue(gComponent, int.Parse(value), null); }                              
-                else if (property.PropertyType == typeof(float)) { property.SetValue(gComponent, float.Parse(value), null); }                             
-                else if (property.PropertyType == typeof(double)) { property.SetValue(gComponent, double.Parse(value), null); }                             
+                else if (property.PropertyType == typeof(float)) { property.SetValue(gComponent, float.Parse(value, System.Globalization.CultureInfo.InvariantCulture), null); }                             
+                else if (property.PropertyType == typeof(double)) { property.SetValue(gComponent, double.Parse(value, System.Globalization.CultureInfo.InvariantCulture), null); }                             
                 else if (property.PropertyType == typeof(Vector2)) { property.SetValue(gComponent, ParseVector2(value), null); }                           
                 else if (property.PropertyType == typeof(Vector3)) { property.SetValue(gComponent, ParseVector3(value), null); }                            
                 else if (property.PropertyType == typeof(Vector4)) { property.SetValue(gComponent, ParseVector4(value), null); }                           
@@ -92,8 +92,8 @@ namespace Alvario.Modules.Styles
                 if (field.FieldType == typeof(string)) { field.SetValue(referenced, value); }
                 else if (field.FieldType == typeof(bool)) { field.SetValue(referenced, bool.Parse(value)); }
                 else if (field.FieldType == typeof(int)) { field.SetValue(referenced, int.Parse(value)); }                              
-                else if (field.FieldType == typeof(float)) { field.SetValue(referenced, float.Parse(value)); }                             
-                else if (field.FieldType == typeof(double)) { field.SetValue(referenced, double.Parse(value)); }                             
+                else if (field.FieldType == typeof(float)) { field.SetValue(referenced, float.Parse(value, System.Globalization.CultureInfo.InvariantCulture)); }                             
+                else if (field.FieldType == typeof(double)) { field.SetValue(referenced, double.Parse(value, System.Globalization.CultureInfo.InvariantCulture)); }                             
                 else if (field.FieldType == typeof(Vector2)) { field.SetValue(referenced, ParseVector2(value)); }                           
                 else if (field.FieldType == typeof(Vector3)) { field.SetValue(referenced, ParseVector3(value)); }                            
                 else if (field.FieldType == typeof(Vector4)) { field.SetValue(referenced, ParseVector4(value)); }                           
@@ -131,7 +131,7 @@ namespace Alvario.Modules.Styles
             input = input.Replace("(", string.Empty).Replace(")", string.Empty);
             string[] values = input.Split(',');
             if(values.Length != 2) { throw new StyleException("Invalid Vector2 string! " + input); }
-            return new Vector2(float.Parse(values[0]), float.Parse(values[1]));
+            return new Vector2(float.Parse(values[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(values[1], System.Globalization.CultureInfo.InvariantCulture));
         }
 
         private static Vector3 ParseVector3(string input)
@@ -139,7 +139,7 @@ namespace Alvario.Modules.Styles
             input = input.Replace("(", string.Empty).Replace(")", string.Empty);
             string[] values = input.Split(',');
             if(values.Length != 3) { throw new StyleException("Invalid Vector3 string! " + input); }
-            return new Vector3(float.Parse(values[0]), float.Parse(values[1]), float.Parse(values[2]));
+            return new Vector3(float.Parse(values[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(values[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(values[2], System.Globalization.CultureInfo.InvariantCulture));
         }
 
         private static Vector4 ParseVector4(string input)
@@ -147,7 +147,7 @@ namespace Alvario.Modules.Styles
             input = input.Replace("(", string.Empty).Replace(")", string.Empty);
             string[] values = input.Split(',');
             if(values.Length != 4) { throw new StyleException("Invalid Vector4 string! " + input); }
-            return new Vector4(float.Parse(values[0]), float.Parse(values[1]), float.Parse(values[2]), float.Parse(values[3]));
+            return new Vector4(float.Parse(values[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(values[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(values[2], System.Globalization.CultureInfo.InvariantCulture), float.Parse(values[3], System.Globalization.CultureInfo.InvariantCulture));
         }
 
         private object DynamicCast(object entity, Type to)
