@@ -88,6 +88,20 @@ public class CameraControl : MonoBehaviour
 		GameController.TutorialTick += Tick;
 	}
 
+	private void OnDestroy()
+	{
+		GameController.Tick -= Tick;
+		GameController.TutorialTick -= Tick;
+
+		if (!enabledCamera || PlayerInputEvent.Instance == null)
+			return;
+
+		PlayerInputEvent.Instance.OnZoom -= ZoomControl.Perform;
+		PlayerInputEvent.Instance.OnDrag -= DragControl.Drag;
+		PlayerInputEvent.Instance.OnDragStart -= DragControl.Enable;
+		PlayerInputEvent.Instance.OnDragEnd -= DragControl.Disable;
+	}
+
 	public void EnableCamera()
 	{
 		if (enabledCamera)
@@ -102,7 +116,6 @@ public class CameraControl : MonoBehaviour
 		OnZoom += Interaction;
 		OnGainedFocus += Interaction;
 		OnLostFocus += Interaction;
-		OnZoom += Interaction;
 		OnZoomedIn += Interaction;
 
 		OnZoom += delegate { LeaveFocusMode(); };
@@ -202,7 +215,10 @@ public class CameraControl : MonoBehaviour
 
 		#region Finalize
 		if ((destination - transform.position).sqrMagnitude <= 0.0025f)
+		{
 			transform.position = destination;
+			FocusControl.FinishLosingFocus();
+		}
 
 		Camera.main.fieldOfView =  CameraConstants.FocalZoomedOut + (CameraConstants.FocalZoomedIn - CameraConstants.FocalZoomedOut) * ZoomFactor;
 		#endregion
@@ -531,6 +547,11 @@ public class CameraControl : MonoBehaviour
 		public static void SetPosition()
 		{
 			positionBeforeFocus = Instance.destination;
+		}
+
+		internal static void FinishLosingFocus()
+		{
+			isLosingFocus = false;
 		}
 
 		public static void ResetPosition()
