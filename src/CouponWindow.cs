@@ -60,6 +60,7 @@ public class CouponWindow : MonoBehaviour {
     public void SetSendButtonAsErrorSendButton()
     {
         sendButtonText.text = "yes";
+        sendButton.onClick.RemoveAllListeners();
         sendButton.onClick.AddListener(ModuleManager.GetModule<CouponModule>().Redeemer.OpenTicket);
     }
 }
