@@ -32,7 +32,7 @@ public static class Easings
             case EasingTypes.Elastic:
                 return -1 * Mathf.Pow(2, 10 * (relativeTime - 1)) * Mathf.Sin((relativeTime - 1 - period / 4) * Mathf.PI * 2 / period);
             case EasingTypes.Bounce:
-                return 1 - GetBounceAmount(relativeTime);
+                return 1 - GetBounceAmount(1 - relativeTime);
         }
 
         return 0f;
