@@ -126,7 +126,7 @@ public static class EffectFactory {
 		bool toLeft = true;
 
 		while(check()) {
-			timer += Time.fixedDeltaTime;
+			timer += Time.deltaTime;
 
 			float lerp = Easings.EaseInOut(timer / wiggleDuration, EasingTypes.Back, wiggleOvershoot, wigglePeriod);
 			if(toLeft) {
@@ -153,7 +153,7 @@ public static class EffectFactory {
 
 		while(timer < wiggleDuration) {
 			transform.localRotation = Quaternion.LerpUnclamped (from, to, timer / wiggleDuration);
-			timer += Time.fixedDeltaTime;
+			timer += Time.deltaTime;
 
 			yield return null;
 		}
