@@ -29,7 +29,8 @@ public class FirstGoPackageStars : MonoBehaviour
 
         Rect rect = (transform as RectTransform).rect;
 
-        for (int i = 0; i < UnityEngine.Random.Range(6, 11); i++)
+        int count = UnityEngine.Random.Range(6, 11);
+        for (int i = 0; i < count; i++)
         {
             GameObject go = new GameObject("img_Star(" + i + ")");
             go.transform.SetParent(transform);
