@@ -179,6 +179,14 @@ namespace NonPlayerCharacter
       Animation.AnimationState.Event -= OnAnimationEvent;
 
       StateMachine.ClearAllEvents();
+
+      DoctorData.TrainingInvoked -= OnTrainingInvoked;
+
+      var d = Data as DoctorData;
+      if (d != null)
+        d.RecoveryInvoked -= OnRecoveryInvoked;
+
+      HospitalController.Instance.Active.Data.Waitingqueue.Removed -= OnBreakRoomCanBeEntered;
     }
 
     protected override void Awake()
@@ -1173,6 +1181,8 @@ namespace NonPlayerCharacter
           {
             EnterBreakRoom();
           }
+
+          break;
         }
       }
       else if (IsWaiting)
