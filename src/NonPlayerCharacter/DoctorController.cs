@@ -110,6 +110,8 @@ namespace NonPlayerCharacter
 
                 SaveHandler.Module.Set(name, serializedData);
                 SaveHandler.Module.Save("DoctorController.Save");
+
+                IsSaved = true;
             }
         }
 
