@@ -320,6 +320,28 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ADoctorMovedBetweenTwoRoomsOfHisSpecificationKeepsHisStaminaWithinItsMaximum()
+		{
+			_ = GameBoot.Game;
+			// A saved doctor, as the hospital loads him (OnAfterDeserialize hooks the attach), who learned a specification.
+			DoctorData doctor = JsonUtility.FromJson<DoctorData>(JsonUtility.ToJson(NPCFactory.CreateDoctorData(NPCGenders.Male)));
+			Specification specification = doctor.PickSpecifications()[0];
+			doctor.ApplyUpgrade(specification);
+			Assert.Equal(1, specification.Level);
+			var first = new HospitalDataRoom();
+			first.SetId(specification.Type, "left", 1);
+			var second = new HospitalDataRoom();
+			second.SetId(specification.Type, "right", 1);
+
+			// NPCHolderData.Add attaches him; each move to the other room of his specification gives its bonus once.
+			for (int i = 0; i < 3; i++)
+			{
+				(i % 2 == 0 ? first : second).Holder.Add(doctor);
+				Assert.InRange(doctor.CurrentStamina, 1, doctor.MaxStamina);
+			}
+		}
+
+		[Fact]
 		public void ReloadingADoctorEndsAndCollectsARecoveryThatRanOutWhileTheGameWasOff()
 		{
 			_ = GameBoot.Game;

@@ -851,7 +851,7 @@ namespace NonPlayerCharacter
 
                 if (oldTreatmentHolderIdentifier != data.Holder.Identifier)
                 {
-                    CurrentStamina += this.GetCurrentSpecificationLevel();
+                    CurrentStamina = Math.Min(maxStamina, CurrentStamina + this.GetCurrentSpecificationLevel());
                 }
 
                 oldTreatmentHolderIdentifier = data.Holder.Identifier;
