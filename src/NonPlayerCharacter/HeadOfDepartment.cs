@@ -21,6 +21,11 @@ namespace NonPlayerCharacter
             spine = this.GetComponentInAnchestor<SkeletonAnimation>();
         }
 
+        private void OnDestroy()
+        {
+            GameController.AfterTick -= Tick;
+        }
+
         public void Setup(Transform semanticalParent, string room)
         {
             movement = new Movement(room);
@@ -70,7 +75,7 @@ namespace NonPlayerCharacter
             {
                 return;
             }
-            spine.AnimationState.SetAnimation(0, "Idle", false);
+            spine.AnimationState.SetAnimation(0, "treatment", false);
             spine.AnimationState.Complete += OnTreatmentEnd;
         }
 
@@ -147,7 +152,7 @@ namespace NonPlayerCharacter
                 triggeredWalk = false;
             }
 
-            private static readonly Dictionary<string, Transition[]> allTransiitons = new Dictionary<string, Transition[]>
+            private readonly Dictionary<string, Transition[]> allTransiitons = new Dictionary<string, Transition[]>
             {
                 {
                     "investigation", new [] {
