@@ -339,6 +339,9 @@ namespace NonPlayerCharacter
 
         protected virtual void OnDestroy()
         {
+            GameController.Tick -= Driver.Tick;
+            GameController.TutorialTick -= Driver.Tick;
+
             if (data == null)
             {
                 return;
@@ -982,6 +985,7 @@ namespace NonPlayerCharacter
                         current = new AnimationCall(path, startTransition, endTransition);
                         timer = 0.0f;
                         currentTransitionIndex = startTransition;
+                        transitionDuration = current.Path.GetTransitionTime(currentTransitionIndex);
                         Position = current.Path.Points[currentTransitionIndex].Position;
 
                         if (queue.Count == 0)
@@ -1131,7 +1135,7 @@ namespace NonPlayerCharacter
                     EndTransition = endTransition;
 
                     Duration = 0f;
-                    for (int i = startTransition; i < endTransition - 1; ++i)
+                    for (int i = startTransition; i < endTransition; ++i)
                     {
                         Duration += Path.GetTransitionTime(i);
                     }
