@@ -377,6 +377,19 @@ namespace NonPlayerCharacter
             // Hook into the processor
             this.Processor.Added += (sender, process) =>
             {
+                if (process is ICollectable)
+                {
+                    (process as ICollectable).Collected += OnCollectableEvent;
+                }
+
+                if (process is ActivityProcess)
+                {
+                    var tempAddedActivityProcess = process as ActivityProcess;
+
+                    tempAddedActivityProcess.ActivityEnded += OnActivityEvent;
+                    tempAddedActivityProcess.ActivityCollected += OnActivityEvent;
+                }
+
                 process.Started += this.OnProcessEvent;
                 process.Ended += this.OnProcessEvent;
                 this.FireChanged();
@@ -577,6 +590,16 @@ namespace NonPlayerCharacter
         /// </summary>
         public virtual void OnAfterDeserialize()
         {
+            if (NPCData.usedIdentifiers == null)
+            {
+                NPCData.usedIdentifiers = new List<int>();
+            }
+
+            if (!NPCData.usedIdentifiers.Contains(this.identifier))
+            {
+                NPCData.usedIdentifiers.Add(this.identifier);
+            }
+
             this.InitializeListeners();
         }
 
