@@ -181,8 +181,8 @@ namespace NonPlayerCharacter {
             SetSlots(paths.Length, extendable);
         }
         public void SetPaths(HospitalDataRoom data, params AnimationPath[] paths) {
-            slots.IsLobby = data.IsLobby || data.IsRoof;
             SetPaths((data.IsLobby || data.IsRoof), paths);
+            slots.IsLobby = data.IsLobby || data.IsRoof;
         }
 
         #endregion
