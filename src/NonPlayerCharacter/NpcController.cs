@@ -639,7 +639,7 @@ namespace NonPlayerCharacter
                     !(p.Data as PatientData).IsCured &&
                     (p.CurrentRoom.Data.IsLobby || p.CurrentRoom.Data.IsWaiting) &&
                     !(p.Data as PatientData).AlreadyObserved
-                    ).OrderByDescending(p => (p.Data as PatientData).Disease.BaseReward);
+                    ).OrderByDescending(p => (p.Data as PatientData).Disease.BaseReward).ToList();
                 }
                 else if (room.Data.IsIntensiveCareUnit || room.Data.IsSpecialTreatment)
                 {
@@ -650,7 +650,7 @@ namespace NonPlayerCharacter
                         p.CurrentRoom.Data.IsLobby ||
                         p.CurrentRoom.Data.IsWaiting ||
                         p.CurrentRoom.Data.IsObservation && (p.Data as PatientData).AlreadyObserved
-                   )).OrderByDescending(p => (p.Data as PatientData).Disease.BaseReward);
+                   )).OrderByDescending(p => (p.Data as PatientData).Disease.BaseReward).ToList();
                 }
                 else if (room.Data.IsWaiting)
                 {
@@ -662,7 +662,7 @@ namespace NonPlayerCharacter
                             p.CurrentRoom.Data.IsLobby ||
                             p.CurrentRoom.Data.IsWaiting ||
                             p.CurrentRoom.Data.IsObservation && (p.Data as PatientData).AlreadyObserved
-                        )).OrderByDescending(p => (p.Data as PatientData).Disease.BaseReward);
+                        )).OrderByDescending(p => (p.Data as PatientData).Disease.BaseReward).ToList();
                 }
                 else
                 {
@@ -687,7 +687,7 @@ namespace NonPlayerCharacter
                                     patients.Add(patient);
                                     continue;
                                 }
-                                else if ((npc.Processor.Current as Observation).IsCollected)
+                                else if ((npc.Processor.Current as Observation)?.IsCollected == true)
                                 {
                                     patients.Add(patient);
                                     continue;
