@@ -21,6 +21,11 @@ namespace NonPlayerCharacter
             spine = this.GetComponentInAnchestor<SkeletonAnimation>();
         }
 
+        private void OnDestroy()
+        {
+            GameController.AfterTick -= Tick;
+        }
+
         public void Setup(Transform semanticalParent, string room)
         {
             movement = new Movement(room);
@@ -86,10 +91,12 @@ namespace NonPlayerCharacter
         {
             public Movement(string room)
             {
-                if (!allTransiitons.TryGetValue(room, out transitions))
+                Transition[] shared;
+                if (!allTransiitons.TryGetValue(room, out shared))
                 {
                     throw new ArgumentException("Unable to find transitions for " + room, "room");
                 }
+                transitions = Array.ConvertAll(shared, t => new Transition(t));
 
                 current = transitions.Random();
                 current.Ended += OnEnded;
@@ -188,6 +195,10 @@ namespace NonPlayerCharacter
                     this.duration = duration;
                     this.Interpolated = start;
                     ended = true;
+                }
+
+                public Transition(Transition other) : this(other.start, other.end, other.duration)
+                {
                 }
 
                 public void Start(bool reversed)
