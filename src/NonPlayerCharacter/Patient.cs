@@ -259,15 +259,15 @@ namespace NonPlayerCharacter
 
 		protected override IEnumerator InvokeAfterLoad()
 		{
-			if (!RuntimePrefs.Get("HospitalInitialized", false))
+			while (!RuntimePrefs.Get("HospitalInitialized", false))
 			{
 				yield return null;
 			}
-			if (CurrentRoom == null)
+			while (CurrentRoom == null)
 			{
 				yield return null;
 			}
-			if (CurrentRoom.Data == null)
+			while (CurrentRoom.Data == null)
 			{
 				yield return null;
 			}
@@ -291,7 +291,7 @@ namespace NonPlayerCharacter
 			}
 			if (CurrentRoom.Data.IsObservation)
 			{
-				this.InvokeProcess<Observation>();
+				StartCoroutine(this.InvokeProcess<Observation>());
 			}
 			while (!this.TryToListenTo<Treatment>())
 			{
@@ -487,7 +487,10 @@ namespace NonPlayerCharacter
 						autoStart = true;
 					}
 				}
-				process.Start();
+				if (autoStart)
+				{
+					process.Start();
+				}
 			}
 			yield break;
 		}
