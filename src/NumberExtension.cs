@@ -33,19 +33,19 @@ public static class NumberExtension {
         int d = (seconds / 86400) % 365;
         string result = string.Empty;
         if (d != 0) {
-            result += $"{d} {LanguageLoader.Instance.GetTranslation(d == 1 ? "time_Day" : "time_Days")}";
+            result += $"{d} {LanguageLoader.Instance.GetTranslation(d == 1 ? "time_Day" : "time_Days")} ";
         }
 
         if (h != 0) {
-            result += $"{h} {LanguageLoader.Instance.GetTranslation(h == 1 ? "time_Hour" : "time_Hours")}";
+            result += $"{h} {LanguageLoader.Instance.GetTranslation(h == 1 ? "time_Hour" : "time_Hours")} ";
         }
 
         if (m != 0) {
-            result += $"{m} {LanguageLoader.Instance.GetTranslation(m == 1 ? "time_Minute" : "time_Minutes")}";
+            result += $"{m} {LanguageLoader.Instance.GetTranslation(m == 1 ? "time_Minute" : "time_Minutes")} ";
         }
 
         if (s != 0) {
-            result += $"{s} {LanguageLoader.Instance.GetTranslation(s == 1 ? "time_Second" : "time_Seconds")}";
+            result += $"{s} {LanguageLoader.Instance.GetTranslation(s == 1 ? "time_Second" : "time_Seconds")} ";
         }
 
         result = result.Trim();

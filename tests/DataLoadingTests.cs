@@ -132,6 +132,8 @@ namespace Game.Tests
             {
                 Assert.Equal("General Practice", LanguageLoader.Instance.GetTranslation("room_general_medical_practice"));
                 Assert.Equal("The reception rests for 30 seconds after a transfer.", LanguageLoader.Instance.GetTranslation("txt_Reception"));
+                // A time of more than one unit, as the help texts show it.
+                Assert.Equal("1 hour 1 minute", 3660.ToGameTimeExtended());
 
                 Environment.SetEnvironmentVariable("GAME_LANGUAGE", "German");
                 LanguageLoader.Instance.CheckLanguage();
