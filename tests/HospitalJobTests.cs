@@ -184,6 +184,8 @@ namespace Game.Tests
 			NPCController.NonPlayerCharacterCallback onHired = npc => hired = npc;
 			NPCController.Hired += onHired;
 			Have(Currencies.SoftCurrency, price);
+			OfferController.Instance.Save();
+			string stored = SaveHandler.Module.Get<string>("storedOffers");
 			try
 			{
 				NPCController.Instance.Hire(doctor);
@@ -197,6 +199,10 @@ namespace Game.Tests
 			Assert.Same(doctor, hired);
 			Assert.Equal(0, Player.Get(Currencies.SoftCurrency));
 			Assert.Empty(OfferController.Instance.GetOfferForReward(data));
+
+			// The next save (GameController.Save) stores the offers without the hired one.
+			OfferController.Instance.Save();
+			Assert.True(SaveHandler.Module.Get<string>("storedOffers").Length < stored.Length);
 		}
 
 		[Fact]

@@ -311,11 +311,11 @@ namespace Offers
 
         /// <summary>
         /// Returns early before Load has run, so the empty constructor-made container never
-        /// overwrites the stored offers. It also returns early once IsSaved is set.
+        /// overwrites the stored offers. IsSaved is set once a write has happened.
         /// </summary>
         public void Save()
         {
-            if (IsSaved || !IsLoaded)
+            if (!IsLoaded)
             {
                 return;
             }
