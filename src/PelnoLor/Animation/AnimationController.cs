@@ -22,7 +22,8 @@ namespace PelnoLor.Animation {
         public new void Add(IAnimationPathFollower follower) {
             if (toRemoveAfterStep.Contains(follower)) {
                 toRemoveAfterStep.Remove(follower);
-            } else if (!Contains(follower)) {
+            }
+            if (!Contains(follower)) {
                 base.Add(follower);
             }
         }
