@@ -23,6 +23,7 @@ namespace PelnoLor.Animation {
             roomId = path.roomId;
             canBeMirrored = path.canBeMirrored;
             isEnterPath = path.isEnterPath;
+            isMirrored = path.isMirrored;
 
             Points = path.Points.Copy();
             animationPoints = path.animationPoints.Copy();
