@@ -308,6 +308,8 @@ namespace PelnoLor.Hospital.Data
 		    while (usedIndices.Contains(identifier))
 		    {
 			    identifier = (identifier * GameUtility.Random(-4096, 4096) * GameUtility.Random(-8, 8)).GetHashCode();
+			    if (identifier == 0)
+				    identifier = GameUtility.Random(1, 65536);
 		    }
 		    return identifier;
 	    }
