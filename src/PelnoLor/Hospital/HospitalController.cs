@@ -249,7 +249,7 @@ namespace PelnoLor.Hospital
 			{
 				if (breakRoom.Data.Builded == false || breakRoom.Data.Unlocked == false)
 				{
-					return null;
+					continue;
 				}
 				
 				if (first == null)
