@@ -19,5 +19,12 @@ namespace UnityEngine
             }
             set { m_Mesh = value; }
         }
+
+        // The mesh itself, no copy made (empty filters give null).
+        public Mesh sharedMesh
+        {
+            get { return m_Mesh; }
+            set { m_Mesh = value; }
+        }
     }
 }

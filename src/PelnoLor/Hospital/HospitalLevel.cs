@@ -115,7 +115,7 @@ namespace PelnoLor.Hospital
 			}
 
 			var placeholder = Instantiate(GetPlaceHolderPrefab("left"));
-			Mesh left = placeholder.GetComponentsInChildren<MeshFilter>(true).Select(v => v.mesh).ToArray().FindWidest();
+			Mesh left = placeholder.GetComponentsInChildren<MeshFilter>(true).Select(v => v.sharedMesh).ToArray().FindWidest();
 			AddLeftPlaceHolder(left);
 			AddRightPlaceHolder(left);
 			Destroy(placeholder);
