@@ -433,7 +433,7 @@ namespace PelnoLor.Hospital
 		{
             base.gameObject.layer = (int)DefaultLayer.Clickable;
 			CameraControl.Instance.OnLostFocus += OnLostFocus;
-			// Bounds are captured once here. Example: a collider of size (4, 2, 1) becomes (4, 4,
+			// Bounds are built here and moved along on swaps. Example: a collider of size (4, 2, 1) becomes (4, 4,
 			// 0.5), square in x and y and thin in depth.
 			bounds = GetComponent<BoxCollider>().bounds;
 			Vector3 size = bounds.size;
@@ -467,7 +467,7 @@ namespace PelnoLor.Hospital
 			{
 				if (Assign.Expected)
 				{
-					if (!Assign.AlreadySelectedARoom)
+					if (!Assign.AlreadySelectedARoom || (Assign.AlreadySelectedANPC && !Assign.Selected.Parent.FitsTo(Assign.SelectedRoom)))
 					{
 						// A patient cannot be reassigned to the room they are already in. A room
 						// that accepts neither doctors nor patients is simply not selected.
@@ -510,7 +510,7 @@ namespace PelnoLor.Hospital
 				PelnoLor.UI.BuildRoomsDialog dialog = PelnoLor.UI.DialogContainer.Instance.Get<PelnoLor.UI.BuildRoomsDialog>();
 
 				PelnoLor.UI.BuildRoomsDialog.Tabs tab = PelnoLor.UI.BuildRoomsDialog.Tabs.Treatment;
-				string specialization = (Assign.Selected as PatientData).Disease.Room;
+				string specialization = Assign.Selected is PatientData ? (Assign.Selected as PatientData).Disease.Room : string.Empty;
 
 				dialog.SetTab(tab, specialization);
 				// Aborting first restores the camera, so Build.Enable below saves a fresh
@@ -880,6 +880,7 @@ namespace PelnoLor.Hospital
 			
 			// The level object is looked up by its name, and the room keeps its local values when
 			// reparented.
+			Vector3 oldPosition = this.transform.position;
 			GameObject lvlObj = GameObject.Find("HospitalLevel-" + level);
 			this.transform.SetParent(lvlObj.transform, false);
 
@@ -894,10 +895,12 @@ namespace PelnoLor.Hospital
 				this.transform.localPosition = new UnityEngine.Vector3(-HospitalLevel.Width / 2 + meshWidth / 2 + HospitalRoom.horizontalOffset, 0.0f, 0.0f);
 			else
 				this.transform.localPosition = new UnityEngine.Vector3(+HospitalLevel.Width / 2 - meshWidth / 2 - HospitalRoom.horizontalOffset, 0.0f, 0.0f);
+			bounds.center += this.transform.position - oldPosition;
 
 			// NPCs already in the room are moved to the new side's paths and their drivers
 			// restarted, so they do not walk along the old positions.
 			this.Holder.SetPaths(false, Animation.AnimationContainer.Instance.GetAllPathsForRoom(this.Data.RoomId, side));
+			Paths = Animation.AnimationContainer.Instance.GetAllPathsForRoom(this.Data.RoomId, side);
 			foreach (NonPlayerCharacter.NPCData npc in Holder.Slots)
 			{
 
