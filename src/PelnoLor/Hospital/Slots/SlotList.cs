@@ -180,7 +180,7 @@ namespace PelnoLor.Hospital.Slots
 			{
 				if(size == -1 || isExtendable)
 				{
-					slot = new Slot(Count + 1);
+					slot = new Slot(items.Count);
 					items.Add(slot);
 				}
 			}
@@ -228,7 +228,7 @@ namespace PelnoLor.Hospital.Slots
 			{
 				if(size == -1 || isExtendable)
 				{
-					slot = new Slot(Count + 1);
+					slot = new Slot(items.Count);
 					items.Add(slot);
 				}
 			}
