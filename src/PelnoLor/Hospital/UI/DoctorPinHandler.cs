@@ -66,6 +66,22 @@ namespace PelnoLor.Hospital.UI
             base.OnDestroy();
 
             NonPlayerCharacter.NPC.Attached -= OnAttachedToRoom;
+
+            StopListeningToDoctor();
+        }
+
+        private void StopListeningToDoctor()
+        {
+            if ((object)doctor == null)
+            {
+                return;
+            }
+
+            var data = doctor.Data as DoctorData;
+            data.Exhausted -= OnDoctorExhausted;
+            data.RecoveryInvoked -= OnDoctorRecoveryInvoked;
+            data.Recovered -= OnDoctorRecovered;
+            data.AttachedToHolder -= OnAttachedToHolder;
         }
 
         private void SpawnRequiredPin()
