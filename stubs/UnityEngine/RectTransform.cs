@@ -10,6 +10,12 @@ namespace UnityEngine
         private Vector2 m_SizeDelta = new Vector2(100f, 100f);
         private Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
 
+        public enum Axis
+        {
+            Horizontal,
+            Vertical
+        }
+
         private RectTransform()
         {
         }
@@ -90,6 +96,20 @@ namespace UnityEngine
                 Vector2 offset = value - offsetMax;
                 m_SizeDelta += offset;
                 m_AnchoredPosition += Vector2.Scale(offset, m_Pivot);
+            }
+        }
+
+        // Sets the size along one axis, the anchors kept.
+        public void SetSizeWithCurrentAnchors(Axis axis, float size)
+        {
+            Vector2 parentSize = ParentRect.size;
+            if (axis == Axis.Horizontal)
+            {
+                m_SizeDelta.x = size - (m_AnchorMax.x - m_AnchorMin.x) * parentSize.x;
+            }
+            else
+            {
+                m_SizeDelta.y = size - (m_AnchorMax.y - m_AnchorMin.y) * parentSize.y;
             }
         }
 

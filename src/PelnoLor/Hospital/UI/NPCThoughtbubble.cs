@@ -23,7 +23,7 @@ namespace PelnoLor.Hospital.UI
 
         Interval interval;
 
-        static Vector3 destinationScale;
+        Vector3 destinationScale;
 
         bool markedAsDestroyed;
 
@@ -92,7 +92,7 @@ namespace PelnoLor.Hospital.UI
 
             Refresh();
 
-            if (markedAsDestroyed || (destinationScale == Vector3.zero && transform.localScale == destinationScale))
+            if (markedAsDestroyed && destinationScale == Vector3.zero && transform.localScale == destinationScale)
                 Destroy(gameObject);
         }
         
@@ -125,9 +125,9 @@ namespace PelnoLor.Hospital.UI
 
             this.GetComponentInAnchestorsByName<Image>("img_ActionIcon").sprite = sprite;
 
-            var rect = this.GetComponentInAnchestorsByName<RectTransform>("img_ActionIcon").rect;
-            rect.width = sprite.rect.width;
-            rect.height = sprite.rect.height;
+            var rectTransform = this.GetComponentInAnchestorsByName<RectTransform>("img_ActionIcon");
+            rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, sprite.rect.width);
+            rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, sprite.rect.height);
 
             this.GetComponentInAnchestorsByName<RectTransform>("img_ActionIcon").localScale = scale;
         }
