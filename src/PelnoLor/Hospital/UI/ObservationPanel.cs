@@ -143,6 +143,7 @@ namespace PelnoLor.Hospital.UI {
 
         protected override void OnDestroy() {
             base.OnDestroy();
+            Dialog.Closed -= OnClosed;
             room.Focused -= Focused;
             room.LostFocus -= LostFocus;
             room.Swapped -= OnSwapped;
