@@ -38,6 +38,9 @@ namespace PelnoLor.Hospital.UI
 
         private void OnDestroy()
         {
+            HospitalController.Instance.Active.Data.Waitingqueue.Added -= OnWaitingQueueEvent;
+            HospitalController.Instance.Active.Data.Waitingqueue.Removed -= OnWaitingQueueEvent;
+            room.Swapped -= OnSwapped;
             room.Data.Holder.HasChanged -= RefreshCount;
         }
 
