@@ -109,6 +109,11 @@ namespace PelnoLor.Hospital.UI
             room.Data.BuildEnd();
         }
 
+        private void OnDestroy()
+        {
+            Dialog.Closed -= OnClosed;
+        }
+
         private void OnClosed(Dialog trigger)
         {
             if (!isListeningToDialog)
