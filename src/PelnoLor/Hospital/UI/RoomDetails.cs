@@ -49,6 +49,7 @@ namespace PelnoLor.Hospital.UI
         {
             this.parent.Focused -= this.Focused;
             this.parent.LostFocus -= this.Focused;
+            this.parent.Swapped -= this.OnSwapped;
         }
 
         public void Setup(HospitalRoom room)
