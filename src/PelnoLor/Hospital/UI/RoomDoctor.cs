@@ -75,6 +75,9 @@ namespace PelnoLor.Hospital.UI
             CabinetMedicines.Closed -= Activate;
             HospitalRoom.Swap.Enabled -= Deactivate;
             HospitalRoom.Swap.Disabled -= Activate;
+            HospitalRoom.Assign.Enabled -= OnAssignEnabled;
+            HospitalRoom.Assign.Disabled -= OnAssignDisabled;
+            HospitalRoom.Assign.Aborted -= OnAssignDisabled;
 
             if (this.IsListeningToPlayer)
             {
@@ -151,9 +154,9 @@ namespace PelnoLor.Hospital.UI
             Attribute _stamina = doctor.Attributes.Get(Attributes.Stamina);
 
             int _maxStamina = Mathf.Max(_stamina.Prototype.MaxUpgrades, data.MaxStamina);
-            float _rest = (360 / _maxStamina);
+            float _rest = (360f / _maxStamina);
 
-            for (float _degree = 0; _degree < 360; _degree += _rest)
+            for (float _degree = 0; _degree < 360 - _rest / 2; _degree += _rest)
             {
                 GameObject _go = Instantiate(PrefabResources.Instance.Get("Prefabs/IngameUI/Room/img_StaminaSeperator"));
                 _go.transform.SetParent(transform, false);
@@ -203,6 +206,7 @@ namespace PelnoLor.Hospital.UI
             }
             else
             {
+                panelLevel.SetActive(false);
                 panelAdd.SetActive(!_hasDoctor);
                 gameObject.SetActive(room.Data.Unlocked && !isInAssignMode);
             }
