@@ -193,6 +193,7 @@ namespace PelnoLor.Hospital.UI
 
         private void OnDestroy()
         {
+            Dialog.Closed -= OnClosed;
             CabinetMedicines.Opened -= Deactivate;
             CabinetMedicines.Closed -= Activate;
             room.Swapped -= OnSwapped;
