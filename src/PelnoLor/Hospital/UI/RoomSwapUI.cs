@@ -60,6 +60,10 @@ namespace PelnoLor.Hospital.UI
             HospitalRoom.Swap.Disabled -= this.Close;
             HospitalRoom.Swap.FinishedSelection -= this.DisableButton;
             HospitalRoom.Swap.Selected -= this.EnableButton;
+            if (this.Parent != null)
+            {
+                this.Parent.Swapped -= this.OnSwapped;
+            }
         }
 
         public void Open()
@@ -121,6 +125,7 @@ namespace PelnoLor.Hospital.UI
                 this.hasBeenSetup = true;
             }
 
+            this.Parent.Swapped -= this.OnSwapped;
             this.Parent.Swapped += this.OnSwapped;
 
             this.Close();
