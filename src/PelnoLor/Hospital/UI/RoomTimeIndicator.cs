@@ -63,11 +63,15 @@ namespace PelnoLor.Hospital.UI
         private void OnDestroy()
         {
             NPC.PathStarted -= this.OnAnimationPathStarted;
+            if (this.room != null)
+            {
+                this.room.Holder.HasChanged -= this.OnHolderHasChanged;
+            }
         }
 
         private void Update()
         {
-            if (this.fadeIn && this.fadeTimer < 1f)
+            if (this.fadeIn && this.fadeTimer < fadeDuration)
             {
                 this.fadeTimer += Time.deltaTime;
             }
