@@ -117,7 +117,7 @@ namespace PelnoLor.Language {
 
             this.defaults.Clear();
             for (int i = 0; i < this.translationSheet.Rows; i++) {
-                if (!this.defaults.ContainsKey(this.translationSheet.GetString("languageId", i))) {
+                if (!this.defaults.ContainsKey(this.translationSheet.GetString("languageId", i).ToLower())) {
                     this.defaults.Add(
                         this.translationSheet.GetString("languageId", i).ToLower(),
                         this.translationSheet.GetString(defaultKey, i).Replace("<br>", "\n")
@@ -135,7 +135,7 @@ namespace PelnoLor.Language {
 
             this.translations.Clear();
             for (int i = 0; i < this.translationSheet.Rows; i++) {
-                if (!this.translations.ContainsKey(this.translationSheet.GetString("languageId", i))) {
+                if (!this.translations.ContainsKey(this.translationSheet.GetString("languageId", i).ToLower())) {
                     this.translations.Add(
                         this.translationSheet.GetString("languageId", i).ToLower(),
                         this.translationSheet.GetString(languageKey, i).Replace("<br>", "\n")
