@@ -131,6 +131,10 @@ namespace PelnoLor.Medicine
             if (this.Contains(process))
             {
                 this.processes.Remove(process);
+                if (this.Removed != null)
+                {
+                    this.Removed(this, process);
+                }
             }
         }
 
