@@ -211,6 +211,7 @@ namespace PelnoLor.Medicine
 
             if (medicineData.Current != null)
             {
+                DetachFrom(medicineData.Current);
                 medicineData.RemoveProcess(medicineData.Current);
             }
 
@@ -260,6 +261,7 @@ namespace PelnoLor.Medicine
 
             if (medicineData.Current != null)
             {
+                DetachFrom(medicineData.Current);
                 medicineData.RemoveProcess(medicineData.Current);
             }
 
@@ -364,7 +366,7 @@ namespace PelnoLor.Medicine
             /* Refresh time */
             DateTime now = GameController.Instance.GlobalTime;
             List<MedicineData> related = new List<MedicineData>();
-            related.AddRange(from m in this.data where m.Current != null && !m.Current.IsCollected && m.ProducingRoomIdentifier == data.ProducingRoomIdentifier orderby m.Current.CreationTime select m);
+            related.AddRange(from m in this.data where m.Current != null && !m.Current.IsCollected && !m.Current.HasEnded && !m.Current.IsEndtimeOver && m.ProducingRoomIdentifier == data.ProducingRoomIdentifier orderby m.Current.CreationTime select m);
 
             foreach (MedicineData m in related)
             {
