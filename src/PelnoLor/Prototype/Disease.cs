@@ -19,6 +19,6 @@ namespace PelnoLor.Prototype
 		public int BaseReward { get { return baseReward; } }
 		public int XPReward { get { return xPReward; } }
 		public int TreatmentTime { get { return treatmentTime; } }
-		public float IsFemale { get { return 0.5f; } }
+		public float IsFemale { get { return patientIsFemale; } }
 	}
 }
