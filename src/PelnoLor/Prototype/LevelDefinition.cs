@@ -53,17 +53,19 @@ namespace PelnoLor.Prototype
                 var currencyCount = currency.Count(s => !s.ToLower().Equals("null"));
 
                 Currencies = new CurrencyReward[currencyCount];
-                for (int i = 0; i < currencyCount; i++)
+                for (int i = 0, j = 0; i < currency.Length; i++)
                 {
-                    Currencies[i] = new CurrencyReward(currency[i], currencyAmount[i]);
+                    if (currency[i].ToLower().Equals("null")) continue;
+                    Currencies[j++] = new CurrencyReward(currency[i], currencyAmount[i]);
                 }
 
                 var itemCount = items.Count(s => !s.ToLower().Equals("null"));
 
                 Items = new ItemReward[itemCount];
-                for (int i = 0; i < itemCount; i++)
+                for (int i = 0, j = 0; i < items.Length; i++)
                 {
-                    Items[i] = new ItemReward(items[i], itemAmount[i]);
+                    if (items[i].ToLower().Equals("null")) continue;
+                    Items[j++] = new ItemReward(items[i], itemAmount[i]);
                 }
 
                 items = null;
