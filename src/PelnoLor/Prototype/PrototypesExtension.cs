@@ -542,7 +542,7 @@ namespace PelnoLor.Prototype
 					continue;
 				}							
 				Room room = GetCurrentlyBuildableRoom (Prototypes.Instance, entry.Id, builtTimes);
-				if(GameController.Instance.Player.Get(entry.Price.Currency) >= (int)entry.Price.Value) {
+				if(GameController.Instance.Player.Get(room.Price.Currency) >= (int)room.Price.Value) {
 					currentlyBuildable = true;
 				}
 				if (currentlyBuildable) {
