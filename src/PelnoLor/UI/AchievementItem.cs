@@ -95,6 +95,7 @@ namespace PelnoLor.UI
             if (wiggleRoutine != null)
             {
                 StopCoroutine(wiggleRoutine);
+                wiggleRoutine = null;
             }
 
             GetComponentInAnchestorsByName<RectTransform>("btn_Collect").localRotation =
