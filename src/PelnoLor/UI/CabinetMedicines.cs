@@ -100,6 +100,13 @@ namespace PelnoLor.UI
 
         private void OnDestroy()
         {
+            if (CameraControl.Instance != null)
+            {
+                CameraControl.Instance.OnDrag -= Close;
+                CameraControl.Instance.OnZoom -= Close;
+                CameraControl.Instance.OnLostFocus -= Close;
+            }
+
             if (this.room == null)
             {
                 return;
