@@ -253,6 +253,7 @@ namespace PelnoLor.UI
                 SetProgressText(current.Data.Value);
             else
                 SetProgressText(current.Data.Value, current.Data.MaxValue);
+            SetProgress(current.Data.Progress);
             
             timer = 0f;
         }
@@ -263,10 +264,13 @@ namespace PelnoLor.UI
             {
                 var test = new CallEntry();
 
-                if (test.Equals(current))
+                if (test.Equals(current) && !(wasDisplayed && move.IsMoving))
                 {
                     current = queue.Dequeue();
                     Setup(current.Data);
+
+                    if (wasDisplayed)
+                        EnableMoveIn();
                 }
             }
 
