@@ -29,6 +29,11 @@ namespace PelnoLor.UI
             CouponModule.OnCloseCouponWindow += OnClosed;
         }
 
+        private void OnDestroy()
+        {
+            CouponModule.OnCloseCouponWindow -= OnClosed;
+        }
+
 
 
         public override void RedeemCouponPackage(Dictionary<string, double> package)
