@@ -105,7 +105,17 @@ namespace PelnoLor.UI
             this.images.Add(this.GetComponentInAnchestorsByName<Image>("img_BoostActive"));
             this.images.Add(this.GetComponentInAnchestorsByName<Image>("img_BoostIcon"));
             this.text = this.GetComponentInAnchestorsByName<Text>("panel_Timer");
-            Dialog.Closed += new Dialog.DialogEvent((Dialog trigger) => this.Check());
+            Dialog.DialogEvent onClosed = null;
+            onClosed = (Dialog trigger) =>
+            {
+                if (this == null)
+                {
+                    Dialog.Closed -= onClosed;
+                    return;
+                }
+                this.Check();
+            };
+            Dialog.Closed += onClosed;
             this.Check();
         }
 
