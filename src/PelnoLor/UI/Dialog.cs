@@ -8,6 +8,8 @@ namespace PelnoLor.UI
     public abstract class Dialog : UIItem, IOpenClose, IPointerClickHandler
     {
         private bool IsInitialized;
+        private DialogEvent openedHandler;
+        private DialogEvent closedHandler;
 
         public static event UIEventHandler Created;
         public static event DialogEvent Opened;
@@ -32,7 +34,7 @@ namespace PelnoLor.UI
 
             if (!(this is InformationDialog) && !(this is XpInfoDialog) && !(this is LevelUpDialog))
             {
-                Opened += (trigger) =>
+                Opened += openedHandler = (trigger) =>
                 {
                     if (trigger == null)
                         return;
@@ -47,7 +49,7 @@ namespace PelnoLor.UI
                     SoundManager.Instance.InvokeSound(SoundManager.Sounds.BGM_Menu, looped:true);
                 };
 
-                Closed += (trigger) =>
+                Closed += closedHandler = (trigger) =>
                 {
                     if (this != trigger)
                         return;
@@ -177,6 +179,12 @@ namespace PelnoLor.UI
         protected virtual void OnFinishedCloseAnimation()
         {
             gameObject.SetActive(false);
+        }
+
+        protected virtual void OnDestroy()
+        {
+            Opened -= openedHandler;
+            Closed -= closedHandler;
         }
     }
 }
