@@ -266,7 +266,7 @@ namespace PelnoLor.UI
 
         /// <summary>
         /// Switches the button to a state. Calling it again with the same state while a layout
-        /// exists does nothing, so repeated refreshes do not rebuild the layout.
+        /// exists only makes the button interactable again, so repeated refreshes do not rebuild the layout.
         /// </summary>
         public void Setup(DoctorActionButton.States state)
         {
@@ -274,6 +274,7 @@ namespace PelnoLor.UI
             {
                 if (this.state == state)
                 {
+                    base.interactable = true;
                     return;
                 }
                 // DestroyImmediate removes the old layout in the same frame, so its children never
@@ -292,6 +293,7 @@ namespace PelnoLor.UI
                 // The button's own Image takes the layout's sprite, and its material when one is
                 // set, and the layout's Image is hidden, so the picture is drawn once while the
                 // layout's texts and icons stay visible.
+                base.GetComponent<Image>().enabled = true;
                 base.GetComponent<Image>().sprite = this.currentLayout.GetComponent<Image>().sprite;
                 if (this.currentLayout.GetComponent<Image>().material != null)
                 {
