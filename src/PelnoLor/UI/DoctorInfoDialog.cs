@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using System.Collections.Generic;
 using NonPlayerCharacter;
 using System.Linq;
 using PelnoLor.Prototype;
@@ -22,6 +23,7 @@ namespace PelnoLor.UI
 		Image roomIcon;
 		Button reload;
 		HospitalRoom room;
+		List<GameObject> staminaSeparators = new List<GameObject>();
 
 		protected override void InitializeCustom()
 		{
@@ -84,11 +86,15 @@ namespace PelnoLor.UI
 
 			this.GetComponentInAnchestorsByName<Image>("img_StaminaFull").fillAmount = ((float)data.CurrentStamina / (float)attr.MaxLevel);
 			var separator = this.GetComponentInAnchestorsByName<Image>("img_StaminaSeperator").gameObject;
-			float segmentation = 360 / attr.MaxLevel;
+			foreach (var oldStep in staminaSeparators)
+				Destroy(oldStep);
+			staminaSeparators.Clear();
+			float segmentation = 360f / attr.MaxLevel;
 			float rotation = segmentation;
 
-			while(rotation < 360f) {
+			while(rotation < 360f - segmentation / 2f) {
 				var singleStep = Instantiate(separator);
+				staminaSeparators.Add(singleStep);
 				singleStep.transform.SetParent(separator.transform.parent, false);
 				singleStep.name = singleStep.name.Replace("(Clone)", string.Empty);
 				singleStep.transform.Rotate(new Vector3(0f, 0f, rotation));
@@ -112,7 +118,9 @@ namespace PelnoLor.UI
 			var sharedShader = blackAndWhite ? SpriteResources.Instance.GetBlackAndWhiteShader() : null;
 
 			btn.GetComponent<Image>().material = sharedShader;
-			btn.GetComponentInChildren<Image>().material = sharedShader;
+			var icon = btn.GetComponentsInChildren<Image>().FirstOrDefault(i => i.gameObject != btn.gameObject);
+			if (icon != null)
+				icon.material = sharedShader;
 		}
 
 		void SetPrice(Price price)
