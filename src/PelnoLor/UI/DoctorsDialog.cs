@@ -162,6 +162,8 @@ namespace PelnoLor.UI
         /// <param name="tab">Active tab</param>
         private void SetItems(DoctorTabTypes tab)
         {
+            active = tab;
+
             items.Clear();
 
             GetComponentInAnchestorsByName<Text>(this, "txt_TrainingLocked").gameObject.SetActive(false);;
@@ -276,12 +278,16 @@ namespace PelnoLor.UI
                         foreach (DoctorData doctor in consideredDoctors)
                         {
 
-                            int bestIndex = 0;
+                            int bestIndex = bestOption.Count;
                             foreach (DoctorData other in bestOption)
                             {
                                 int index = bestOption.FindIndex(d => d.Equals(other));
 
-                                bestIndex = Mathf.Max(0, index + doctor.CompareTo(other, OpenedByRoom));
+                                if (doctor.CompareTo(other, OpenedByRoom) < 0)
+                                {
+                                    bestIndex = index;
+                                    break;
+                                }
                             }
 
                             bestOption.Insert(bestIndex, doctor);
