@@ -33,7 +33,10 @@ namespace PelnoLor.UI
                 Instance = this;
 
             else if (Instance != this)
+            {
                 Destroy(this);
+                return;
+            }
 
             if (transform.root == null)
                 DontDestroyOnLoad(gameObject);
