@@ -195,7 +195,7 @@ namespace PelnoLor.UI
 			float timer = 0f;
 			while (timer <= 0.5f)
 			{
-				timer += Time.fixedDeltaTime;
+				timer += Time.deltaTime;
 				SetSpace(currentCount, (int)Mathf.Lerp(oldAmount, newAmount, timer / 0.5f));
 				toAnimate.localScale = Vector3.LerpUnclamped(Vector3.zero, Vector3.one, Easings.EaseOut(timer / 0.5f, EasingTypes.Back, 2f, 0.3f));
 				yield return null;
