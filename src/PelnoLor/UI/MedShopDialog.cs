@@ -166,7 +166,7 @@ namespace PelnoLor.UI
             Tab tabComponent = tab.GetComponent<Tab>();
             tabComponent.Index = this.tabs.Count;
             tabComponent.OnStateChanged += new Tab.StateDelegate(this.OnTabChanged);
-            medicines.Add(tabComponent.Index, medicine);
+            medicines[tabComponent.Index] = medicine;
 
             tabComponent.IsActive = tabComponent.Index == 0;
             tab.GetComponent<Image>().sprite = tabComponent.IsActive ? SpriteResources.Instance.GetFromPath("Art/BackgroundTabActive") : SpriteResources.Instance.GetFromPath("Art/BackgroundTabInactive");
