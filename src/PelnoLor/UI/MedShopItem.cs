@@ -65,6 +65,7 @@ namespace PelnoLor.UI
 
         private void SetPercentage(int id)
         {
+            this.GetComponentInAnchestorsByName<Text>("txt_MedDiscount").transform.parent.gameObject.SetActive(data.Sale != 0);
             if (data.Sale == 0)
             {
                 this.GetComponentInAnchestorsByName<Text>("txt_MedDiscount").transform.parent.gameObject.SetActive(false);
