@@ -129,7 +129,13 @@ namespace PelnoLor.UI
                 isListening = true;
             }
             ResetName();
+            Bought -= OnBought;
             Bought += OnBought;
+        }
+
+        private void OnDestroy()
+        {
+            Bought -= OnBought;
         }
 
         private static readonly Dictionary<string, Sprite> images = new Dictionary<string, Sprite>();
@@ -408,7 +414,7 @@ namespace PelnoLor.UI
             {
                 patient.ConsumeMedicine(buffer, this);
             }
-            trigger = null;
+            MedicineItem.trigger = null;
 
             room.GetComponentInChildren<CabinetMedicines>(true).Close();
             CameraControl.Instance.LeaveFocusMode(true);
