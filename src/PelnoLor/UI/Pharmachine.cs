@@ -91,6 +91,7 @@ namespace PelnoLor.UI
         private void Add(string name, bool loop, float delay = 0)
         {
             this.Animation.AnimationState.AddAnimation(0, name, loop, delay);
+            this.Animation.AnimationState.Start -= new Spine.AnimationState.TrackEntryDelegate(this.InvokeSound);
             this.Animation.AnimationState.Start += new Spine.AnimationState.TrackEntryDelegate(this.InvokeSound);
         }
 
