@@ -54,7 +54,10 @@ namespace PelnoLor.UI
             Medicines.Instance.HasChanged -= Refresh;
 
             if (slotData != null)
+            {
                 slotData.Expired -= OnProductionSlotExpired;
+                slotData.Rented -= OnProductionSlotRented;
+            }
         }
 
         public void Setup(int index, ProductionSlot slot, MedicineData medicine)
@@ -414,7 +417,7 @@ namespace PelnoLor.UI
             var timer = 0f;
             while (timer <= 0.5f)
             {
-                timer += Time.fixedDeltaTime;
+                timer += Time.deltaTime;
                 toAnimate.localScale = Vector3.LerpUnclamped(Vector3.one, Vector3.zero, Easings.EaseIn(timer / 0.5f, EasingTypes.Back, 2, 0.3f));
                 yield return null;
             }
@@ -422,7 +425,7 @@ namespace PelnoLor.UI
             timer = 0f;
             while (timer <= 0.5f)
             {
-                timer += Time.fixedDeltaTime;
+                timer += Time.deltaTime;
                 toAnimate.localScale = Vector3.LerpUnclamped(Vector3.zero, Vector3.one, Easings.EaseOut(timer / 0.5f, EasingTypes.Back, 3, 0.3f));
                 yield return null;
             }
