@@ -60,23 +60,36 @@ namespace PelnoLor.UI
             base.Awake();
 
             this.move = new MoveInAndOut();
-            Progress.QuestData.Changed += delegate(Progress.QuestData quest, Progress.QuestGoalData goal)
-            {
-                this.EnqueueCall(new CallEntry(quest, goal, QuestColors.Modes.Changed));
-            };
+            Progress.QuestData.Changed += this.OnQuestChanged;
 
-            Progress.QuestData.GoalCompleted += delegate(Progress.QuestData quest, Progress.QuestGoalData goal)
-            {
-                this.EnqueueCall(new CallEntry(quest, goal, QuestColors.Modes.GoalCompleted));
-            };
+            Progress.QuestData.GoalCompleted += this.OnGoalCompleted;
 
-            Progress.QuestData.QuestCompleted += delegate(Progress.QuestData quest, Progress.QuestGoalData goal)
-            {
-                this.EnqueueCall(new CallEntry(quest, goal, QuestColors.Modes.QuestCompleted));
-            };
+            Progress.QuestData.QuestCompleted += this.OnQuestCompleted;
 
             this.Position = this.move.Current;
             this.enabled = false;
+        }
+
+        private void OnDestroy()
+        {
+            Progress.QuestData.Changed -= this.OnQuestChanged;
+            Progress.QuestData.GoalCompleted -= this.OnGoalCompleted;
+            Progress.QuestData.QuestCompleted -= this.OnQuestCompleted;
+        }
+
+        private void OnQuestChanged(Progress.QuestData quest, Progress.QuestGoalData goal)
+        {
+            this.EnqueueCall(new CallEntry(quest, goal, QuestColors.Modes.Changed));
+        }
+
+        private void OnGoalCompleted(Progress.QuestData quest, Progress.QuestGoalData goal)
+        {
+            this.EnqueueCall(new CallEntry(quest, goal, QuestColors.Modes.GoalCompleted));
+        }
+
+        private void OnQuestCompleted(Progress.QuestData quest, Progress.QuestGoalData goal)
+        {
+            this.EnqueueCall(new CallEntry(quest, goal, QuestColors.Modes.QuestCompleted));
         }
 
         private void EnqueueCall(CallEntry entry)
