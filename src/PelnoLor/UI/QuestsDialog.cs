@@ -35,6 +35,14 @@ namespace PelnoLor.UI
             GameController.TutorialAfterTick -= OnTick;
         }
 
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            QuestData.GoalCompleted -= StackQuest;
+            QuestData.QuestCompleted -= StackQuest;
+            Dialog.Opened -= OnOpen;
+        }
+
         /// <summary>
         /// Fills the quests into the dialog
         /// </summary>
