@@ -46,9 +46,20 @@ namespace PelnoLor.UI
 
             {
 
-                isSaleOffer = true;
+                var index = SaleController.Instance.Current.OfferBase.ToList().IndexOf(offer.Id);
 
-                offer = Prototypes.Instance.All.OfType<Offer>().Where(o => SaleController.Instance.Current.OfferSale.Contains(o.Id)).FirstOrDefault();
+                var saleId = SaleController.Instance.Current.OfferSale.ElementAtOrDefault(index);
+
+                var saleOffer = Prototypes.Instance.All.OfType<Offer>().FirstOrDefault(o => object.Equals(o.Id, saleId));
+
+                if (saleOffer != null)
+
+                {
+
+                    isSaleOffer = true;
+
+                    offer = saleOffer;
+                }
             }
 
             data = offer;
