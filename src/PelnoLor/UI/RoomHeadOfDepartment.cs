@@ -82,6 +82,9 @@ namespace PelnoLor.UI
         {
             CabinetMedicines.Opened -= Deactivate;
             CabinetMedicines.Closed -= Activate;
+            Hospital.HospitalRoom.Assign.Enabled -= OnAssignEnabled;
+            Hospital.HospitalRoom.Assign.Disabled -= OnAssignDisabled;
+            Hospital.HospitalRoom.Assign.Aborted -= OnAssignDisabled;
         }
     }
 }
