@@ -82,6 +82,14 @@ namespace PelnoLor.UI
                     break;
             }
 
+            if (!fading)
+            {
+                if (blend == blendTop)
+                    blendFadingTop = false;
+                else if (blend == blendBottom)
+                    blendFadingBottom = false;
+            }
+
         }
 
         private void Update()
