@@ -26,7 +26,7 @@ namespace PelnoLor.UI {
                 throw new System.ArgumentNullException("source");
             }
 
-            GameObject go = new GameObject("SparkleItem_" + (SparkleItem.counter));
+            GameObject go = new GameObject("SparkleItem_" + (SparkleItem.counter++));
             go.transform.SetParent(parent);
             Image image = go.AddComponent<Image>();
             image.sprite = SpriteResources.Instance.Get(Sprites.Sparkle);
