@@ -25,10 +25,10 @@ namespace PelnoLor.UI
                         var aspect = fitter.aspectRatio;
 
                         if (fitter.aspectMode == AspectRatioFitter.AspectMode.WidthControlsHeight)
-                            height = Width/aspect;
+                            height = Transform.rect.width/aspect;
                         else
                             if (fitter.aspectMode == AspectRatioFitter.AspectMode.HeightControlsWidth)
-                                height = Width*aspect;
+                                height = Transform.rect.width/aspect;
                     }
                 }
 
@@ -51,10 +51,10 @@ namespace PelnoLor.UI
                         var aspect = fitter.aspectRatio;
 
                         if (fitter.aspectMode == AspectRatioFitter.AspectMode.WidthControlsHeight)
-                            width = Height/aspect;
+                            width = Transform.rect.height*aspect;
                         else
                             if (fitter.aspectMode == AspectRatioFitter.AspectMode.HeightControlsWidth)
-                                width = Height*aspect;
+                                width = Transform.rect.height*aspect;
                     }
                 }
 
