@@ -13,6 +13,7 @@ public class Price : IComparable<Price>
 	[SerializeField]
 	private bool inverted;
 
+	[SerializeField]
 	private bool collected;
 
 	private static Player player { get { return GameController.Instance.Player; } }

@@ -50,6 +50,13 @@ namespace Game.Tests
 				quest.Reward.Collect(1.0f);
 			}
 			Assert.Equal(soft + goal.Prototype.RewardAmount + quest.Prototype.RewardAmount, player.Get(Currencies.SoftCurrency));
+
+			// The panel marks the quests unsaved after paying; after the next save, a reload the same day pays nothing again.
+			QuestController.Instance.IsSaved = false;
+			QuestController.Instance.Save();
+			QuestController.Instance.Unload();
+			QuestController.Instance.Load();
+			Assert.Equal(soft + goal.Prototype.RewardAmount + quest.Prototype.RewardAmount, player.Get(Currencies.SoftCurrency));
 		}
 
 		[Fact]

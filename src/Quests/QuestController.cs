@@ -55,7 +55,7 @@ namespace Quests
         public bool IsSaved
         {
             get;
-            private set;
+            set;
         }
 
         public bool NeedsRefresh

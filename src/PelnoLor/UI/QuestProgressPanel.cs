@@ -215,6 +215,7 @@ namespace PelnoLor.UI
                     else
                     {
                         this.current.Quest.Reward.Collect(1.0f);
+                        Progress.QuestController.Instance.IsSaved = false;
                         EffectLayer.Instance.Generate(this.current.Quest.Prototype.RewardAmount, this.current.Quest.Prototype.RewardType, this.Transform);
                     }
 
