@@ -86,6 +86,7 @@ namespace Quests
                 quest.Check( condition, amount );
             }
 
+            IsSaved = false;
             Save();
         }
 
@@ -172,6 +173,7 @@ namespace Quests
                 {
                     RefreshQuests();
                 }
+                lastReset = GetCurrentDayLocal().ToString();
             }
             else
             {
@@ -190,6 +192,8 @@ namespace Quests
                 RefreshQuests();
             }
 
+            QuestData.QuestCompleted -= OnChange;
+            QuestData.Changed        -= OnChange;
             QuestData.QuestCompleted += OnChange;
             QuestData.Changed        += OnChange;
 
