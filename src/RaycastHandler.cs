@@ -96,14 +96,11 @@ public class RaycastHandler : MonoBehaviour
 
 	private void OnDragEnd(Vector3 pos)
 	{
-		if (this.HasHitUserInterface())
-		{
-			return;
-		}
 		foreach (IDragEnd drag in this.dragged)
 		{
 			drag.OnDragEnd(pos);
 		}
+		this.dragged.Clear();
 	}
 
 	private void OnClick(Vector3 pos)
