@@ -240,10 +240,7 @@ public class SoundManager : MonoBehaviour
             SaveHandler.Module.Set("IsSoundEnabled", value);
             if (!value)
             {
-                Sound music = sounds.Where(s => s.Name.Equals("Music")).FirstOrDefault();
-                if (music == null)
-                    return;
-                foreach (AudioSource aSource in currentSounds.Where(aSource => !aSource.clip.Equals(music.Clip)))
+                foreach (AudioSource aSource in currentSounds.Where(aSource => !aSource.clip.name.Contains("BGM")))
                     Destroy(aSource);
                 CleanUp();
             }
@@ -373,7 +370,8 @@ public class SoundManager : MonoBehaviour
                     new Sound(Sounds.OnRoomReady, "Sounds/fx/OnRoomReady")
                 });
 
-        InvokeSound(Sounds.BGM_Intro);
+        if (IsMusicEnabled)
+            InvokeSound(Sounds.BGM_Intro);
         currentBGM = Sounds.BGM_1;
         GameController.Instance.Player.LeveledUp += OnPlayerLeveledUp;
 
@@ -589,6 +587,11 @@ public class SoundManager : MonoBehaviour
         currentSounds.ForEach(se => Destroy(se));
         currentSounds.Clear();
         CleanUp();
+    }
+
+    private void OnDestroy()
+    {
+        SoundEntry.ShallPlay -= OnShallPlay;
     }
 
     private void OnShallPlay(SoundEntry entry)
