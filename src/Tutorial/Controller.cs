@@ -230,7 +230,7 @@ namespace Tutorial
                 return;
             }
 
-            if (Current == Tutorials.BuildRooms)
+            if (Current == Tutorials.BuildRooms && this.current != null)
             {
                 this.current.Deactivate();
             }
@@ -581,7 +581,13 @@ namespace Tutorial
         }
         public void SetPlayed(Tutorials tutorial)
         {
+            if (this.playedTutorials.Contains(tutorial + "Tutorial"))
+            {
+                return;
+            }
+
             this.playedTutorials.Add(tutorial + "Tutorial");
+            this.IsSaved = false;
         }
 
         private void FindGuide()
@@ -627,7 +633,7 @@ namespace Tutorial
             }
             else if (Tutorial.Controller.Instance.Current == Tutorials.TransferPatients)
             {
-                if (this.current.Name.Equals("OpenTransferDialog"))
+                if (this.current != null && this.current.Name.Equals("OpenTransferDialog"))
                 {
                     var hospitalController = HospitalController.Instance;
                     var spital = hospitalController.Active;
