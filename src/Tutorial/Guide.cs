@@ -134,6 +134,7 @@ namespace Tutorial
             }
         }
         private bool movedIn;
+        private ActivityProcess refreshedProcess;
         private Vector2 _size;
         #endregion
 
@@ -182,6 +183,10 @@ namespace Tutorial
             Controller.Instance.GuideMoveOut -= OnGuideMoveOut;
             Controller.Instance.StepRefreshed -= OnRefresh;
             ProcessMediator.RegisterdEvent -= this.OnProcessEvent;
+            if (this.refreshedProcess != null)
+            {
+                this.refreshedProcess.Refreshed -= this.OnProcessRefreshed;
+            }
 
             this.interpolater.Started -= this.OnInterpolatorStarted;
             this.interpolater.Finished -= this.OnInterpolatorFinished;
@@ -270,6 +275,11 @@ namespace Tutorial
                 return;
             }
 
+            if (command.ToLower().Equals("endprocess"))
+            {
+                (sender as ActivityProcess).Refreshed -= this.OnProcessRefreshed;
+            }
+
             if (this.currentStep == null)
             {
                 return;
@@ -282,6 +292,7 @@ namespace Tutorial
                 {
                     this.GetComponentInAnchestorsByName<RectTransform>("panel_Timer").gameObject.SetActive(true);
                     process.Refreshed += this.OnProcessRefreshed;
+                    this.refreshedProcess = process;
                 }
                 else if (command.ToLower().Equals("endprocess"))
                 {
