@@ -88,6 +88,7 @@ namespace Tutorial
             source = new LogicalParent(transform.parent as RectTransform, root, offset);
             rectTransform.anchoredPosition = source;
 
+            GameController.TutorialTick -= TickTab;
             GameController.TutorialTick += TickTab;
             SetAnimationTrigger("Tab");
         }
@@ -99,6 +100,7 @@ namespace Tutorial
 
         public void PerformDrag(Transform src, Vector3 srcOffset, Transform dst, Vector3 dstOffset)
         {
+            GameController.TutorialTick -= TickDrag;
             GameController.TutorialTick += TickDrag;
 
             var parent = transform.parent as RectTransform;
@@ -149,10 +151,8 @@ namespace Tutorial
 
         private void OnDestroy()
         {
-            if (drag == null)
-                GameController.TutorialTick -= TickTab;
-            else
-                GameController.TutorialTick -= TickDrag;
+            GameController.TutorialTick -= TickTab;
+            GameController.TutorialTick -= TickDrag;
         }
 
         public void OnPathEnded(NonPlayerCharacter.NPC npc)
