@@ -125,6 +125,8 @@ namespace Tutorial {
             GameController.Instance.RaycastHandler.SetEnabled<NPCRaycaster>(true);
             GameController.Instance.RaycastHandler.SetEnabled<CabinetRaycaster>(true);
             GameController.Instance.RaycastHandler.SetEnabled<RoomRaycaster>(true);
+
+            StopListeningToButtons();
         }
 
         private void OnTutorialStepActivated(Step step) {
@@ -191,6 +193,7 @@ namespace Tutorial {
                 PlayerInputEvent.Instance.RemoveClickListener(PointerEventData.InputButton.Left, OnClick);
                 PinHandler.Clicked -= OnPinClicked;
                 HospitalRoom.Clicked -= OnRoomClicked;
+                StopListeningToButtons();
 
                 if (log) {
                     Interaction -= OnInteraction;
@@ -290,6 +293,16 @@ namespace Tutorial {
                 actions.Add(b, onClick);
                 button.onClick.AddListener(onClick);
             }
+        }
+
+        private void StopListeningToButtons() {
+            foreach (var pair in actions) {
+                Button button = pair.Key as Button;
+                if (button != null) {
+                    button.onClick.RemoveListener((UnityAction)pair.Value);
+                }
+            }
+            actions.Clear();
         }
 
         private void PressButton(Behaviour b) {
