@@ -211,7 +211,7 @@ namespace Tutorial {
 
             bool result = true;
             foreach (Requirement r in activeRequirements) {
-                result &= !r.IsNecessary || r.CurrentAmount + (useAdd ? amount : 0) >= r.Amount;
+                result &= !r.IsNecessary || (useAdd ? r.CurrentAmount + amount : amount) >= r.Amount;
             }
             return result;
         }
