@@ -198,12 +198,19 @@ namespace Tutorial
         /// </summary>
         private TutorialEventMediator()
         {
-            this.EnableEventListening(true);
         }
 
         #endregion
 
         #region Unity Methods
+
+        /// <summary>
+        /// Registers this component on the events it listens to.
+        /// </summary>
+        private void Awake()
+        {
+            this.EnableEventListening(true);
+        }
         
         /// <summary>
         /// Handles the destruction of this component on registered events, such as scene restarts.
