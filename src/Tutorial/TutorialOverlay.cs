@@ -14,6 +14,7 @@ namespace Tutorial
         private Step currentStep;
         private bool creationSucceeded;
         private bool retriedCreation;
+        private Coroutine handRoutine;
 
         public Guide Guide { get; private set; }
         public Hand Hand { get; private set; }
@@ -34,7 +35,8 @@ namespace Tutorial
             }
             else if (StepShowsHand(step))
             {
-                StartCoroutine(InvokeAgain(step));
+                if (handRoutine != null) StopCoroutine(handRoutine);
+                handRoutine = StartCoroutine(InvokeAgain(step));
             }
         }
 
@@ -54,6 +56,8 @@ namespace Tutorial
 
         private void OnStepDeactivated(Step step)
         {
+            if (handRoutine != null) StopCoroutine(handRoutine);
+            handRoutine = null;
             DestroyHand();
         }
 
@@ -64,6 +68,7 @@ namespace Tutorial
         private void RetryCreation()
         {
             retriedCreation = true;
+            creationSucceeded = false;
             OnStepActivated(currentStep);
             if (creationSucceeded) 
                 Debug.Log("Sucessfully recreated! " + currentStep.Name + "\nTriggers = \n{" + string.Join("\n ", currentStep.Requirements.Select(r => r.Trigger).ToArray()) + "\n}");
