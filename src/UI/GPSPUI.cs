@@ -27,6 +27,12 @@ namespace UI
             loadingState = this.GetComponentInAnchestorsByName<Text>("txt_Loading");
         }
 
+        private void Update()
+        {
+            shine?.Rotate();
+            loading?.Rotate();
+        }
+
         public void SetLoadingState(string str)
         {
             loadingState.text = str;
