@@ -6,14 +6,14 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// J31, camera navigation, on the started game: once the hospital is built, the camera drives in from its start
+	/// Camera navigation on the started game: once the hospital is built, the camera drives in from its start
 	/// position and takes the player's input, which the mouse control that GameController installs turns into zoom and drag.
 	/// </summary>
 	[Collection("Engine")]
 	public class CameraJobTests
 	{
 		[Fact]
-		public void J31_AfterTheStartTheCameraDrivesInAndTheMouseWheelZoomsIt()
+		public void AfterTheStartTheCameraDrivesInAndTheMouseWheelZoomsIt()
 		{
 			Assert.True(GameBoot.Game.IsRunning);
 			Transform camera = CameraControl.Instance.transform;

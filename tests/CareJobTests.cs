@@ -19,8 +19,8 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The care jobs on the booted game: treatment (J7), medicine (J8), observation (J9), pins (J10),
-	/// training (J21) and recovery (J22). The Patient and Doctor components come from prefabs that are
+	/// The care jobs on the booted game: treatment, medicine, observation, pins,
+	/// training and recovery. The Patient and Doctor components come from prefabs that are
 	/// not here, so the tests run the logic calls that those components make; the patient's pin handler
 	/// is built and clicked. Treatment end and medicine shortening: ProcessTests.
 	/// </summary>

@@ -12,7 +12,7 @@ using Attribute = NonPlayerCharacter.Doctors.Attribute;
 namespace Game.Tests
 {
     /// <summary>
-    /// A doctor's level up (training, J5's shop doctors): the data picks the offered specifications
+    /// A doctor's level up (training, the shop's doctors): the data picks the offered specifications
     /// and attribute and applies the chosen upgrade.
     /// </summary>
     [Collection("Engine")]

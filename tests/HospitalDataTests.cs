@@ -9,7 +9,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The hospital's data: building rooms on its levels (J2), swapping them (J4), and the JSON
+    /// The hospital's data: building rooms on its levels, swapping them, and the JSON
     /// Hospital.Save writes and Hospital.AsyncLoad reads back with FromJsonOverwrite.
     /// </summary>
     [Collection("Engine")]

@@ -15,7 +15,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The hospital's jobs J1-J6 (and the build time skip, J24) through the calls their handlers make. The hospital
+	/// The hospital's jobs (and the build time skip) through the calls their handlers make. The hospital
 	/// itself is engine content (the Hospital prefab), so room objects are not built; the room data, prices and
 	/// holders that HospitalRoom/NPCController hand the work to are.
 	/// </summary>
@@ -40,7 +40,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J1_ArrivingPatientGetsADiseaseItsLevelAllowsAndAQuality()
+		public void ArrivingPatientGetsADiseaseItsLevelAllowsAndAQuality()
 		{
 			// A first-level player (other tests level the shared player up). NPCController.Create → Prototypes.PickDisease(level) picks among these.
 			int level = 1;
@@ -57,7 +57,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J2_J3_BuildingARoomTakesItsPriceAndRunsATimerThatAPaidSkipOrTheEndFinishes()
+		public void BuildingARoomTakesItsPriceAndRunsATimerThatAPaidSkipOrTheEndFinishes()
 		{
 			Room room = Prototypes.Instance.GetCurrentlyBuildableRoom("general_medical_practice", 1);
 			Have(Currencies.SoftCurrency, (int)room.Price.Value + 5);
@@ -115,7 +115,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J4_SwapPriceRisesWithTheNumberOfSwaps()
+		public void SwapPriceRisesWithTheNumberOfSwaps()
 		{
 			var panel = new GameObject("panel_SwapMode");
 			foreach (string name in new[] { "btn_SwapModeEnd", "btn_SC", "btn_HC" })
@@ -160,7 +160,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J5_HiringAnOfferedDoctorPaysItsOfferOnlyWhenItCanBePaid()
+		public void HiringAnOfferedDoctorPaysItsOfferOnlyWhenItCanBePaid()
 		{
 			int level = Player.Level; // the start first: OfferController hooks on to it
 			IOffer offer = OfferController.Instance.GetCurrentDoctorOffers(level).First(o => o.Currency == Currencies.SoftCurrency);
@@ -206,7 +206,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J6_AssigningTakesAFreeSpotOfTheRoomAndAFullRoomRefuses()
+		public void AssigningTakesAFreeSpotOfTheRoomAndAFullRoomRefuses()
 		{
 			HospitalDataLevel level = NewLevel();
 			level.SetLeft("general_medical_practice");

@@ -9,8 +9,8 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The pharmacy and inventory jobs on the booted game: renting slots and upgrading a pharmacy (J12),
-	/// expanding the inventory (J13). Producing medicine (J11) needs the built hospital (MedicineData.ProductionTime
+	/// The pharmacy and inventory jobs on the booted game: renting slots and upgrading a pharmacy,
+	/// expanding the inventory. Producing medicine needs the built hospital (MedicineData.ProductionTime
 	/// reads the pharmacy from HospitalController.Active): ProcessTests.StackedProductionIsProducedAndCollectedIntoStock. PharmacyDialog, ProdSlot and InventoryDialog
 	/// are laid out by their prefabs (not here), so the tests run the logic their handlers call on the data of
 	/// a pharmacy room.

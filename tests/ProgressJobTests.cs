@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The progress jobs (J18-J20, J23) through the logic calls their handlers make: their dialogs and the events that
+	// The progress jobs through the logic calls their handlers make: their dialogs and the events that
 	// feed them need the built hospital and the HUD (scene content that is not here).
 	[Collection("Engine")]
 	public class ProgressJobTests

@@ -21,7 +21,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The service jobs of the game (J26-J35) on the booted game: from the dialog's handler where the test can build
+	/// The service jobs of the game on the booted game: from the dialog's handler where the test can build
 	/// the dialog's named children, else from the logic call the handler makes.
 	/// </summary>
 	[Collection("Engine")]
@@ -57,7 +57,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J26_TheMusicAndSoundSwitchesAreSavedAndDecideWhatTheSoundManagerPlays()
+		public void TheMusicAndSoundSwitchesAreSavedAndDecideWhatTheSoundManagerPlays()
 		{
 			_ = GameBoot.Game;
 			SoundManager sound = SoundManager.Instance;
@@ -93,7 +93,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J26_TheSoundButtonSwitchesTheSoundOffAndOnAndShowsItsOffIconWhileOff()
+		public void TheSoundButtonSwitchesTheSoundOffAndOnAndShowsItsOffIconWhileOff()
 		{
 			_ = GameBoot.Game;
 			var root = new GameObject("btn_Sound", typeof(RectTransform), typeof(Button));
@@ -118,7 +118,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J27_ARatingOfThreeStarsOrMoreIsStoredAsRated()
+		public void ARatingOfThreeStarsOrMoreIsStoredAsRated()
 		{
 			_ = GameBoot.Game;
 			var dialog = Dialog<RateUsDialog>("btn_RateUs:Button", "panel_Star:Button:Image", "panel_Star:Button:Image", "panel_Star:Button:Image",
@@ -144,7 +144,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J28_ARedeemedCouponCreditsItsPackageToThePlayer()
+		public void ARedeemedCouponCreditsItsPackageToThePlayer()
 		{
 			Player player = GameBoot.Game.Player;
 			using (new ServerScope())
@@ -181,7 +181,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J28_AfterARedeemedCouponASecondWindowClosedWithoutACodeShowsNoReceivedItems()
+		public void AfterARedeemedCouponASecondWindowClosedWithoutACodeShowsNoReceivedItems()
 		{
 			_ = GameBoot.Game;
 			var item = new GameObject("btn_RedeemCoupon", typeof(Button)).AddComponent<CouponRedeemItem>();
@@ -210,7 +210,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J29_TheDailyLoginRewardIsPaidOnceADay()
+		public void TheDailyLoginRewardIsPaidOnceADay()
 		{
 			GameController game = GameBoot.Game;
 			Player player = game.Player;
@@ -248,7 +248,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J32_TheItemDescriptionShowsTheMedicineFromItsData()
+		public void TheItemDescriptionShowsTheMedicineFromItsData()
 		{
 			_ = GameBoot.Game;
 			var dialog = Dialog<ItemDescriptionDialog>("txt_ItemTitle:Text", "txt_ItemTime:Text");
@@ -270,7 +270,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J33_ANurseIsSetUpInHerRoomWithANurseSkin()
+		public void ANurseIsSetUpInHerRoomWithANurseSkin()
 		{
 			_ = GameBoot.Game;
 			// The Staff/Nurse prefab (not here) that NPCController.CreateNurse instantiates: the script over its Spine
@@ -294,7 +294,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J34_LosingFocusWritesTheSaveGame()
+		public void LosingFocusWritesTheSaveGame()
 		{
 			GameController game = GameBoot.Game;
 			int saves = 0;
@@ -319,7 +319,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J35_SpendingHardCurrencyIsTracked()
+		public void SpendingHardCurrencyIsTracked()
 		{
 			Player player = GameBoot.Game.Player;
 			player.Add(Currencies.HardCurrency, 5);

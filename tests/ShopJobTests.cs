@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The shop jobs (J14-J17) through the shop items' click handlers where the test can build the item's named
+	// The shop jobs through the shop items' click handlers where the test can build the item's named
 	// children, else through the logic the handler calls.
 	[Collection("Engine")]
 	public class ShopJobTests

@@ -20,7 +20,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The plain slips of the first commit (issue 9), each through the UI handler that had it.
+	/// The plain slips of the first commit, each through the UI handler that had it.
 	/// </summary>
 	[Collection("Engine")]
 	public class SlipTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The tutorials (J25) on the booted game. The steps' own actions address the hospital and the guide overlay
+	/// The tutorials on the booted game. The steps' own actions address the hospital and the guide overlay
 	/// (engine content that is not here), so the steps are driven with the interactions the Listener hands them.
 	/// </summary>
 	[Collection("Engine")]
