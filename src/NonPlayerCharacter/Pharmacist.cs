@@ -73,7 +73,7 @@ namespace NonPlayerCharacter
 
         private void CreateCanvas()
         {
-            this.canvas = UnityEngine.Object.Instantiate(PrefabResources.Instance.Get("Prefabs/IngameUI/Staff/canvas_PharmacistUI")) as GameObject;
+            this.canvas = UnityEngine.Object.Instantiate(PrefabResources.Instance.Get("Prefabs/IngameUI/Staff/canvas_PharmacistUI"));
             this.canvas.transform.SetParent(this.transform, false);
 
             this.SetRoomIcon();

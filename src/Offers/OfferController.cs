@@ -78,7 +78,7 @@ namespace Offers
         {
             foreach (var item in offers.All.Where(o => o.Contents.Select(c => c.Value).Contains(reward)))
             {
-                offers.Remove(item as Offer);
+                offers.Remove(item);
             }
         }
 

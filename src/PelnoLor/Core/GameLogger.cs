@@ -66,7 +66,7 @@ namespace PelnoLor.Core {
 
             public List<GameLogger.LogEntry> Entries {
                 get {
-                    if ((object)this._entries == null) {
+                    if (this._entries == null) {
                         this._entries =
                             new List<GameLogger.LogEntry>();
                     }
@@ -79,7 +79,7 @@ namespace PelnoLor.Core {
                 key = key.ToLower();
 
                 if (
-                    this.Entries.Select<GameLogger.LogEntry, string>((Func<GameLogger.LogEntry, string>)
+                    this.Entries.Select<GameLogger.LogEntry, string>(
                         (e => e.Key.ToLower())).Contains<string>(key)) {
                 }
                 else {
@@ -94,7 +94,7 @@ namespace PelnoLor.Core {
 
             public void Increment(string key, float amount) {
                 GameLogger.LogEntry logEntry =
-                    this.Entries.Where<GameLogger.LogEntry>((Func<GameLogger.LogEntry, bool>)
+                    this.Entries.Where<GameLogger.LogEntry>(
                         (e => e.Key.ToLower().Equals(key.ToLower()))).FirstOrDefault<GameLogger.LogEntry>();
 
                 if (logEntry == null) {
@@ -112,7 +112,7 @@ namespace PelnoLor.Core {
 
             public float Get(string key) {
                 GameLogger.LogEntry logEntry =
-                    this.Entries.Where<GameLogger.LogEntry>((Func<GameLogger.LogEntry, bool>)
+                    this.Entries.Where<GameLogger.LogEntry>(
                         (e => e.Key.ToLower().Equals(key.ToLower()))).FirstOrDefault<GameLogger.LogEntry>();
 
                 return logEntry == null ? 0.0f : logEntry.Amount;
@@ -224,10 +224,10 @@ namespace PelnoLor.Core {
                 amount = medicine.Amount;
             }
 
-            GameLogger.Book.Increment(key, (float) amount);
+            GameLogger.Book.Increment(key, amount);
             
             if (medicine != null) {
-                GameLogger.Book.Increment(key + "_" + medicine.Prototype.Id, (float) amount);
+                GameLogger.Book.Increment(key + "_" + medicine.Prototype.Id, amount);
             }
 
             if (GameLogger.Logged == null) {

@@ -109,7 +109,7 @@ namespace PelnoLor.Payment
 
             this.module = module;
 
-            UnityEngine.Object.DontDestroyOnLoad(module as PaymentModule);
+            UnityEngine.Object.DontDestroyOnLoad(module);
 
             ModuleManager.RegisterModule<IPaymentModule>(module);
 

@@ -418,7 +418,7 @@ namespace PelnoLor.Prototype
 					medicines.Add (medicine);
 				}
 			}
-			toReturn.AddRange ((BasePrototype[])medicines.ToArray ());
+			toReturn.AddRange (medicines.ToArray ());
 			return toReturn.Distinct ();
 		}
 

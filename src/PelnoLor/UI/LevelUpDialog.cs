@@ -335,7 +335,7 @@ namespace PelnoLor.UI
                 } else if (pair.Key is Prototype.LevelDefinition.CurrencyReward) {
                     var currencyReward = pair.Key as Prototype.LevelDefinition.CurrencyReward;
 
-                    EffectLayer.Instance.Generate((int)5 + (int)Mathf.Log(currencyReward.Value), currencyReward.Currency.ToString(), pair.Value);
+                    EffectLayer.Instance.Generate(5 + (int)Mathf.Log(currencyReward.Value), currencyReward.Currency.ToString(), pair.Value);
 
                     new Price(currencyReward.Currency, currencyReward.Value, true).Collect();
                 }

@@ -41,7 +41,7 @@ namespace Alvario.Modules.Payment.Example
             var paymentModule = FindObjectOfType<PaymentModule>() ?? new GameObject().AddComponent<PaymentModule>();
 
             // Don't destroy payment module object
-            DontDestroyOnLoad(paymentModule as PaymentModule);
+            DontDestroyOnLoad(paymentModule);
 
             // Register module
             ModuleManager.RegisterModule<IPaymentModule>(paymentModule);
