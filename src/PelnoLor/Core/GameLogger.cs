@@ -271,31 +271,31 @@ namespace PelnoLor.Core {
 
                 while (enumerator.MoveNext()) {
 
-                    string current = enumerator.Current;
+                    string condition = enumerator.Current;
                     
                     IEnumerable<Prototype.Achievement> achievementsForCondition = 
-                        Prototype.Prototypes.Instance.GetAchievementsForCondition(current);
+                        Prototype.Prototypes.Instance.GetAchievementsForCondition(condition);
 
-                    float num = GameLogger.Get(current);
-                    bool flag = false;
+                    float num = GameLogger.Get(condition);
+                    bool foundUncollected = false;
 
-                    using (IEnumerator<Prototype.Achievement> enumerator2 = 
+                    using (IEnumerator<Prototype.Achievement> achievementEnumerator = 
                         achievementsForCondition.GetEnumerator()) {
 
-                        while (enumerator2.MoveNext()) {
+                        while (achievementEnumerator.MoveNext()) {
                             
-                            Prototype.Achievement current2 = enumerator2.Current;
-                            if (GameLogger.CollectedAchievement(current2)) {
+                            Prototype.Achievement achievement = achievementEnumerator.Current;
+                            if (GameLogger.CollectedAchievement(achievement)) {
                                 continue;
                             }
 
-                            flag = true;
-                            list.Add(current2);
+                            foundUncollected = true;
+                            list.Add(achievement);
                             break;
                         }
                     }
 
-                    if (!flag) {
+                    if (!foundUncollected) {
                         list.Add(achievementsForCondition.LastOrDefault<Prototype.Achievement>());
                     }
                 }
@@ -318,20 +318,20 @@ namespace PelnoLor.Core {
         }
 
         public static void CheckAchievements() {
-            bool flag = false;
+            bool collectable = false;
             using (IEnumerator<Prototype.Achievement> enumerator =
                 GameLogger.GetCurrentlyActiveAchievements().GetEnumerator()) {
 
                 while (enumerator.MoveNext()) {
-                    Prototype.Achievement current = enumerator.Current;
-                    if (!GameLogger.CollectedAchievement(current) && 
-                        (double) current.Amount <= (double) GameLogger.Get(current.Condition)) {
-                        flag = true;
+                    Prototype.Achievement achievement = enumerator.Current;
+                    if (!GameLogger.CollectedAchievement(achievement) && 
+                        (double) achievement.Amount <= (double) GameLogger.Get(achievement.Condition)) {
+                        collectable = true;
                     }
                 }
             }
 
-            if (!flag || AchievementCanBeCollected == null) {
+            if (!collectable || AchievementCanBeCollected == null) {
                 return;
             }
 
@@ -340,19 +340,19 @@ namespace PelnoLor.Core {
 
         public static bool IsAchievementCollectable {
             get {
-                bool flag = false;
+                bool collectable = false;
                 using (IEnumerator<Prototype.Achievement> enumerator = 
                     GetCurrentlyActiveAchievements().GetEnumerator()) {
                     
                     while (enumerator.MoveNext()) {
-                        Prototype.Achievement current = enumerator.Current;
-                        if (!GameLogger.CollectedAchievement(current) && 
-                            (double) current.Amount <= (double) GameLogger.Get(current.Condition)) {
-                            flag = true;
+                        Prototype.Achievement achievement = enumerator.Current;
+                        if (!GameLogger.CollectedAchievement(achievement) && 
+                            (double) achievement.Amount <= (double) GameLogger.Get(achievement.Condition)) {
+                            collectable = true;
                         }
                     }
                 }
-                return flag;
+                return collectable;
             }
         }
 

@@ -155,23 +155,23 @@ namespace PelnoLor.Language {
             if (this.translations.ContainsKey(languageId)) {
                 string translation = this.translations[languageId];
                 if (translation.Contains("<Constant:")) {
-                    string[] array = LanguageLoader.replacementRegex.Split(translation);
-                    string[] array2 = array.Distinct<string>().ToArray<string>();
-                    for (int i = 0; i < array2.Length; i++) {
-                        string text2 = array2[i];
-                        if (LanguageLoader.replacementRegex.IsMatch(text2)) {
-                            string text3 = text2.Replace("<", string.Empty).Replace(">", string.Empty);
-                            string[] array3 = text3.Split(LanguageLoader.constantsSeperator, StringSplitOptions.RemoveEmptyEntries);
+                    string[] pieces = LanguageLoader.replacementRegex.Split(translation);
+                    string[] distinctPieces = pieces.Distinct<string>().ToArray<string>();
+                    for (int i = 0; i < distinctPieces.Length; i++) {
+                        string piece = distinctPieces[i];
+                        if (LanguageLoader.replacementRegex.IsMatch(piece)) {
+                            string placeholder = piece.Replace("<", string.Empty).Replace(">", string.Empty);
+                            string[] placeholderParts = placeholder.Split(LanguageLoader.constantsSeperator, StringSplitOptions.RemoveEmptyEntries);
                             float num = -1f;
-                            if (array3[0].Equals("Constant")) {
-                                num = Constants.Instance.Get(array3[1]);
+                            if (placeholderParts[0].Equals("Constant")) {
+                                num = Constants.Instance.Get(placeholderParts[1]);
                             }
 
-                            if (IsGameTime(array3[1])) {
-                                translation = translation.Replace(text2, NumberExtension.ToGameTimeExtended(num));
+                            if (IsGameTime(placeholderParts[1])) {
+                                translation = translation.Replace(piece, NumberExtension.ToGameTimeExtended(num));
                             }
                             else {
-                                translation = translation.Replace(text2, num.ToString());
+                                translation = translation.Replace(piece, num.ToString());
                             }
                         }
                     }
@@ -189,23 +189,23 @@ namespace PelnoLor.Language {
             if (this.defaults.ContainsKey(languageId)) {
                 string defaultTranslation = this.defaults[languageId];
                 if (defaultTranslation.Contains("<Constant:")) {
-                    string[] array = LanguageLoader.replacementRegex.Split(defaultTranslation);
-                    string[] array2 = array.Distinct<string>().ToArray<string>();
-                    for (int i = 0; i < array2.Length; i++) {
-                        string text2 = array2[i];
-                        if (LanguageLoader.replacementRegex.IsMatch(text2)) {
-                            string text3 = text2.Replace("<", string.Empty).Replace(">", string.Empty);
-                            string[] array3 = text3.Split(LanguageLoader.constantsSeperator, StringSplitOptions.RemoveEmptyEntries);
+                    string[] pieces = LanguageLoader.replacementRegex.Split(defaultTranslation);
+                    string[] distinctPieces = pieces.Distinct<string>().ToArray<string>();
+                    for (int i = 0; i < distinctPieces.Length; i++) {
+                        string piece = distinctPieces[i];
+                        if (LanguageLoader.replacementRegex.IsMatch(piece)) {
+                            string placeholder = piece.Replace("<", string.Empty).Replace(">", string.Empty);
+                            string[] placeholderParts = placeholder.Split(LanguageLoader.constantsSeperator, StringSplitOptions.RemoveEmptyEntries);
                             float num = -1f;
-                            if (array3[0].Equals("Constant")) {
-                                num = Constants.Instance.Get(array3[1]);
+                            if (placeholderParts[0].Equals("Constant")) {
+                                num = Constants.Instance.Get(placeholderParts[1]);
                             }
 
-                            if (IsGameTime(array3[1])) {
-                                defaultTranslation = defaultTranslation.Replace(text2, NumberExtension.ToGameTimeExtended(num));
+                            if (IsGameTime(placeholderParts[1])) {
+                                defaultTranslation = defaultTranslation.Replace(piece, NumberExtension.ToGameTimeExtended(num));
                             }
                             else {
-                                defaultTranslation = defaultTranslation.Replace(text2, num.ToString());
+                                defaultTranslation = defaultTranslation.Replace(piece, num.ToString());
                             }
                         }
                     }

@@ -91,14 +91,14 @@ namespace PelnoLor.UI
         {
             // Takes the first entry matching the state and loads its prefab; a state with no entry
             // yields null here.
-            GameObject gameObject = DoctorActionButton.paths.Where<DoctorActionButton.LayoutPrefabEntry>((DoctorActionButton.LayoutPrefabEntry e) => e.State == state).Select<DoctorActionButton.LayoutPrefabEntry, GameObject>((DoctorActionButton.LayoutPrefabEntry e) => e.Prefab()).FirstOrDefault<GameObject>();
-            GameObject gameObject1 = UnityEngine.Object.Instantiate<GameObject>(gameObject);
+            GameObject prefab = DoctorActionButton.paths.Where<DoctorActionButton.LayoutPrefabEntry>((DoctorActionButton.LayoutPrefabEntry e) => e.State == state).Select<DoctorActionButton.LayoutPrefabEntry, GameObject>((DoctorActionButton.LayoutPrefabEntry e) => e.Prefab()).FirstOrDefault<GameObject>();
+            GameObject layout = UnityEngine.Object.Instantiate<GameObject>(prefab);
             // Strips Unity's clone suffix so the instance keeps the prefab's name.
-            gameObject1.name = gameObject1.name.Replace("(Clone)", string.Empty);
+            layout.name = layout.name.Replace("(Clone)", string.Empty);
             // Passing false keeps the prefab's local layout instead of preserving its world
             // position under the new parent.
-            gameObject1.transform.SetParent(base.transform, false);
-            return gameObject1;
+            layout.transform.SetParent(base.transform, false);
+            return layout;
         }
 
         private void Perform()

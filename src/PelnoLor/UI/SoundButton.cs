@@ -30,9 +30,7 @@ namespace PelnoLor.UI
             // the button unwired.
             try
             {
-                Button component = base.GetComponent<Button>();
-                UnityEngine.Events.UnityEvent unityEvent = component.onClick;
-                unityEvent.AddListener(new UnityEngine.Events.UnityAction(this.TurnOnOrOff));
+                base.GetComponent<Button>().onClick.AddListener(this.TurnOnOrOff);
                 this.icon = (
                     from img in base.GetComponentsInChildren<Image>()
                     where img.name == "img_IconOff"

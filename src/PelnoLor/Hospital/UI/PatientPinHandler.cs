@@ -456,12 +456,12 @@ namespace PelnoLor.Hospital.UI
                 float difference = patientY - camY + patientOffset;
                 float value = 1f + Mathf.Clamp(difference / possibleDifference, -1f, 0);
                 
-                var vector3 = new Vector3();
+                var offset = new Vector3();
 
-                vector3.y = Mathf.Lerp(defaultYOffset, maximumYOffset, value) * 1.75f;
-                vector3.z = vector3.y * 6.25f;
+                offset.y = Mathf.Lerp(defaultYOffset, maximumYOffset, value) * 1.75f;
+                offset.z = offset.y * 6.25f;
 
-                return vector3;
+                return offset;
             }
         }
     }
