@@ -25,8 +25,8 @@ public class ConfigAssetResources
 
     public string Get(string name)
     {
-        string obj;
-        if (!TextAssets.TryGetValue(name, out obj))
+        string json;
+        if (!TextAssets.TryGetValue(name, out json))
         {
             var configPath = Application.persistentDataPath + "/ConfigAssets/";
             var dataConfigPath = configPath + name + ".json";
@@ -35,22 +35,22 @@ public class ConfigAssetResources
             {
                 if (File.Exists(dataConfigPath))
                 {
-                    obj = "{\"Data\":" + File.ReadAllText(dataConfigPath) + "}";
+                    json = "{\"Data\":" + File.ReadAllText(dataConfigPath) + "}";
                 }
                 else
                 {
-                    obj = "{\"Data\":" + Resources.Load<TextAsset>(path + name).text + "}";
+                    json = "{\"Data\":" + Resources.Load<TextAsset>(path + name).text + "}";
                 }
             }
             else
             {
-                obj = "{\"Data\":" + Resources.Load<TextAsset>(path + name).text + "}";
+                json = "{\"Data\":" + Resources.Load<TextAsset>(path + name).text + "}";
             }
 
-            TextAssets.Add(name, obj);
+            TextAssets.Add(name, json);
         }
 
-        return obj;
+        return json;
     }
 
     public string Get(Tables table)

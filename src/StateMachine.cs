@@ -180,9 +180,9 @@ public class StateMachine<T1, T2>
         {
             if (obj != null && obj is Transition<U1, U2>)
             {
-                Transition<U1, U2> t1 = obj as Transition<U1, U2>;
+                Transition<U1, U2> other = obj as Transition<U1, U2>;
 
-                return t1.From.Equals(this.From) && t1.To.Equals(this.To) && t1.Key.Equals(this.Key);
+                return other.From.Equals(this.From) && other.To.Equals(this.To) && other.Key.Equals(this.Key);
             }
 
             return base.Equals(obj);

@@ -386,12 +386,12 @@ namespace NonPlayerCharacter
 			}
 			else if (t.Equals(typeof(Observation)) && CurrentRoom.Data.IsObservation)
 			{
-				PatientPinHandler patientPinHandler2 = GetPinHandler<PatientPinHandler>();
-				if (patientPinHandler2 == null)
+				PatientPinHandler patientPinHandler = GetPinHandler<PatientPinHandler>();
+				if (patientPinHandler == null)
 				{
 					return false;
 				}
-				processListenerList.Add(patientPinHandler2);
+				processListenerList.Add(patientPinHandler);
 				ObservationPanel observationPanel = GetProcessListener<ObservationPanel>();
 				if (observationPanel == null)
 				{

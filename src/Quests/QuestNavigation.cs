@@ -25,19 +25,19 @@ namespace Quests
 
         public static void NavigateTo(string condition)
         {
-            object obj = null;
-            if (!mapping.TryGetValue(condition, out obj))
+            object target = null;
+            if (!mapping.TryGetValue(condition, out target))
             {
                 throw new ArgumentException("Unable to find object for " + condition, "condition");
             }
 
-            if (obj is Focusable)
+            if (target is Focusable)
             {
-                Focus((Focusable)obj);
+                Focus((Focusable)target);
             }
-            else if (obj is Openable)
+            else if (target is Openable)
             {
-                Open((Openable)obj);
+                Open((Openable)target);
             }
         }
 

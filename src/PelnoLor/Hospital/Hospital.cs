@@ -669,13 +669,13 @@ namespace PelnoLor.Hospital
                 level.Right.SetBuildFinished();
                 if(i != 5)
                 {
-                    var d = NPCFactory.CreateDoctorData(NPCGenders.Male, "", false);
-                    d.SetExhausted();
-                    level.Left.Holder.Add(d);
+                    var leftDoctor = NPCFactory.CreateDoctorData(NPCGenders.Male, "", false);
+                    leftDoctor.SetExhausted();
+                    level.Left.Holder.Add(leftDoctor);
                 }
-                var d2 = NPCFactory.CreateDoctorData(NPCGenders.Male, "", false);
-                d2.SetExhausted();
-                level.Right.Holder.Add(d2);
+                var rightDoctor = NPCFactory.CreateDoctorData(NPCGenders.Male, "", false);
+                rightDoctor.SetExhausted();
+                level.Right.Holder.Add(rightDoctor);
             }
 
             return startData;
@@ -928,25 +928,25 @@ namespace PelnoLor.Hospital
                 string remainingLevels = string.Empty;
                 foreach(var level in emptyLevels)
                 {
-                    string emptyString = "left(";
+                    string leftText = "left(";
                     if(level.Left.IsEmpty)
                     {
-                        emptyString += "empty), ";
+                        leftText += "empty), ";
                     }
                     else
                     {
-                        emptyString += level.Left.RoomId + "), ";
+                        leftText += level.Left.RoomId + "), ";
                     }
-                    string emptyStringright = "right(";
+                    string rightText = "right(";
                     if(level.Right.IsEmpty)
                     {
-                        emptyStringright += "empty)";
+                        rightText += "empty)";
                     }
                     else
                     {
-                        emptyStringright += level.Right.RoomId + ")";
+                        rightText += level.Right.RoomId + ")";
                     }
-                    remainingLevels += level.Index + " : " + emptyString + emptyStringright + ";";
+                    remainingLevels += level.Index + " : " + leftText + rightText + ";";
                 }
                 throw new System.Exception("[Hospital is unable to build rooms(" + remainingIDs + ") in levels(" + remainingLevels + ").]");
             }

@@ -763,8 +763,8 @@ namespace PelnoLor.Hospital
 					// Standby panels go only to treatment and pharmacy rooms inside the level.
 					if (this.Data.IsTreatment || this.Data.IsPharmacy)
 					{
-						UnityEngine.GameObject inst = PrefabResources.Instance.Get("Prefabs/IngameUI/Room/panel_RoomStandby");
-						UnityEngine.GameObject instance = UnityEngine.Object.Instantiate(inst);
+						UnityEngine.GameObject prefab = PrefabResources.Instance.Get("Prefabs/IngameUI/Room/panel_RoomStandby");
+						UnityEngine.GameObject instance = UnityEngine.Object.Instantiate(prefab);
 						instance.name = instance.name.Replace("(Clone)", string.Empty);
 						instance.transform.SetParent(uiInstance.transform, false);
 						instance.GetComponent<PelnoLor.Hospital.UI.RoomStandby>().Setup(this);
@@ -772,15 +772,15 @@ namespace PelnoLor.Hospital
 				}
 				if (this.Data.IsObservation)
 				{
-					UnityEngine.GameObject inst = PrefabResources.Instance.Get("Prefabs/IngameUI/Room/panel_Observation");
-					UnityEngine.GameObject instance = UnityEngine.Object.Instantiate(inst);
+					UnityEngine.GameObject prefab = PrefabResources.Instance.Get("Prefabs/IngameUI/Room/panel_Observation");
+					UnityEngine.GameObject instance = UnityEngine.Object.Instantiate(prefab);
 					instance.transform.SetParent(uiInstance.transform, false);
 					instance.name = instance.name.Replace("(Clone)", string.Empty);
 				}
 				if (this.Data.IsSpecialTreatment)
 				{
-					UnityEngine.GameObject inst = PrefabResources.Instance.Get("Prefabs/IngameUI/Room/panel_HeadOfDepartment");
-					UnityEngine.GameObject instance = UnityEngine.Object.Instantiate(inst);
+					UnityEngine.GameObject prefab = PrefabResources.Instance.Get("Prefabs/IngameUI/Room/panel_HeadOfDepartment");
+					UnityEngine.GameObject instance = UnityEngine.Object.Instantiate(prefab);
 					instance.transform.SetParent(uiInstance.transform, false);
 					instance.name = instance.name.Replace("(Clone)", string.Empty);
 					instance.GetComponent<PelnoLor.UI.RoomHeadOfDepartment>().Setup(this);

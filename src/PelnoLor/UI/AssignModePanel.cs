@@ -176,7 +176,7 @@ namespace PelnoLor.UI
 
         private void OnAssignEnabled()
         {
-            bool wasEnabled                     = !isActiveAndEnabled;
+            bool wasHidden                      = !isActiveAndEnabled;
             SetAvatar();
             if(HospitalRoom.Assign.Selected is DoctorData)
             {
@@ -196,7 +196,7 @@ namespace PelnoLor.UI
                 gameObject.SetActive(true);
                 Setup(HospitalRoom.Assign.Selected as PatientData);
             }
-            if(wasEnabled)
+            if(wasHidden)
             {
                 SoundManager.Instance.InvokeSound(SoundManager.Sounds.NPCInfoPanelIn, 0f, false);
             }

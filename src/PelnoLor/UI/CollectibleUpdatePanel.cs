@@ -262,9 +262,9 @@ namespace PelnoLor.UI
         {
             if (queue.Count != 0)
             {
-                var test = new CallEntry();
+                var none = new CallEntry();
 
-                if (test.Equals(current) && !(wasDisplayed && move.IsMoving))
+                if (none.Equals(current) && !(wasDisplayed && move.IsMoving))
                 {
                     current = queue.Dequeue();
                     Setup(current.Data);

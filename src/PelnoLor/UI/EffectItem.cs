@@ -110,14 +110,14 @@ namespace PelnoLor.UI {
 
             GameObject go = new GameObject("EffectItem_" + (counter) + "(" + name + ")");
 			go.transform.SetParent (parent);
-            EffectItem tmp = go.AddComponent<EffectItem>();
-            tmp.gameObject.SetActive(false);
+            EffectItem effect = go.AddComponent<EffectItem>();
+            effect.gameObject.SetActive(false);
 
             Vector2 offset = new Vector2(EffectItem.GetOffset(), EffectItem.GetOffset());
-            tmp.source = new LogicalParent(parent, source, offset);
-            tmp.destination = new LogicalParent(parent, destination);
+            effect.source = new LogicalParent(parent, source, offset);
+            effect.destination = new LogicalParent(parent, destination);
 
-            tmp.SetSprite(name);
+            effect.SetSprite(name);
             int size;
             // Medicine icons are a fixed 90 units; other icons are 50 scaled by 0.75 to 1.25,
             // which rounds to roughly 38 to 62.
@@ -126,11 +126,11 @@ namespace PelnoLor.UI {
             } else {
                 size = Mathf.RoundToInt(50 * UnityEngine.Random.Range(0.75f, 1.25f));
             }
-            tmp.SetSize(size);
-            tmp.SetLifeTime(lifetime);
-            tmp.transform.AsRectTransform().position = tmp.source;
+            effect.SetSize(size);
+            effect.SetLifeTime(lifetime);
+            effect.transform.AsRectTransform().position = effect.source;
 
-            return tmp;
+            return effect;
         }
 
         /// <summary>

@@ -49,8 +49,8 @@ namespace PelnoLor.UI
 
         private void SetName()
         {
-            var name = this.GetComponentInAnchestorsByName<Text>("txt_Name");
-            name.text = patient.Data.Name;
+            var nameText = this.GetComponentInAnchestorsByName<Text>("txt_Name");
+            nameText.text = patient.Data.Name;
         }
 
         private void SetPortrait()
@@ -87,8 +87,8 @@ namespace PelnoLor.UI
             var textHC = this.GetComponentInAnchestorsByName<Text>("txt_HC");
             textHC.text = string.Format("+{0}", value.ToString());
 
-            var hcText = this.GetComponentInAnchestorsByName<Text>("txt_XP");
-            hcText.text = string.Format("+{0}", prices.Where(r => r.Currency == Currencies.Experience).FirstOrDefault().Value.ToString());
+            var xpText = this.GetComponentInAnchestorsByName<Text>("txt_XP");
+            xpText.text = string.Format("+{0}", prices.Where(r => r.Currency == Currencies.Experience).FirstOrDefault().Value.ToString());
         }
 
         private void SetTreatmenttime(int duration, DoctorData doctorData)

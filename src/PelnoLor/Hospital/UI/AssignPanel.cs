@@ -113,14 +113,14 @@ namespace PelnoLor.Hospital.UI
             var background = this.GetComponentInAnchestorsByName<RectTransform>("img_Background");
             for (var i = 0; i < background.childCount; ++i)
             {
-                var transform = background.GetChild(i);
-                if (transform.GetComponent<Image>() != null)
+                var child = background.GetChild(i);
+                if (child.GetComponent<Image>() != null)
                 {
-                    transform.localRotation = notFlippedRotation;
+                    child.localRotation = notFlippedRotation;
                 }
                 else
                 {
-                    transform.localRotation = flippedRotation;
+                    child.localRotation = flippedRotation;
                 }
             }
 
@@ -145,21 +145,21 @@ namespace PelnoLor.Hospital.UI
                 rewardValueSoft += (int)(rewardValueSoft * Constants.Instance.Get("ChiefDoctorBonusReward"));
             }
 
-            float f = 0f;
+            float skillBonus = 0f;
             if (d != null)
             {
-                f = d.GetAttributeValue(NonPlayerCharacter.Doctors.Attributes.Skill) - 1;
+                skillBonus = d.GetAttributeValue(NonPlayerCharacter.Doctors.Attributes.Skill) - 1;
             }
 
-            int valueBonus = (int)((float)rewardValueSoft * f);
-            int i = rewardValueSoft + valueBonus;
+            int valueBonus = (int)((float)rewardValueSoft * skillBonus);
+            int totalReward = rewardValueSoft + valueBonus;
 
 
             var panel = this.GetComponentInAnchestorsByName<RectTransform>("panel_Reward");
-            panel.gameObject.SetActive(i != 0);
+            panel.gameObject.SetActive(totalReward != 0);
 
             var reward = this.GetComponentInAnchestorsByName<Text>("txt_Bonus");
-            reward.text = "+" + i.ToString();
+            reward.text = "+" + totalReward.ToString();
 
             var rewardxp = this.GetComponentInAnchestorsByName<Text>("txt_XPBonus");
             rewardxp.text = "+" + prices.Where(r => r.Currency == Currencies.Experience).FirstOrDefault().Value.ToString();
