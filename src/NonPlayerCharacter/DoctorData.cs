@@ -333,7 +333,7 @@ namespace NonPlayerCharacter
                     tempResult = true;
                 }
 
-                if (this.Specifications.Count < 3)
+                if (this.Specifications.Count < SpecificationsData.MaximumCount)
                 {
                     tempResult = true;
                 }
@@ -802,14 +802,14 @@ namespace NonPlayerCharacter
 
         private static int PickStrength(float[] heuristic)
         {
-            float d = UnityEngine.Random.Range(0f, 1f);
+            float roll = UnityEngine.Random.Range(0f, 1f);
 
             for (int i = 0; i < heuristic.Length; i++)
             {
                 // Remove from heuristic
-                d -= heuristic[i];
+                roll -= heuristic[i];
 
-                if (d <= 0)
+                if (roll <= 0)
                 {
                     return i;
                 }

@@ -484,7 +484,7 @@ namespace PelnoLor.Core
 		private void LevelUp()
 		{
 			//Do not go over the maximum
-			if (this.Level == 170)
+			if (this.Level == GlobalConstants.CurrentMaxLevel)
 				return;
 
 			//Nothing to do without enough experience
@@ -495,7 +495,7 @@ namespace PelnoLor.Core
 			{
 				this.Level++;
 				current = next;
-				if (this.Level + 1 > 170)
+				if (this.Level + 1 > GlobalConstants.CurrentMaxLevel)
 				{
 					next = Prototypes.Instance.GetLevel(this.Level);
 					break;

@@ -177,7 +177,7 @@ namespace PelnoLor.Hospital.UI
 
                             SaveHandler.Module.Set("AdCounter", SaveHandler.Module.Get<int>("AdCounter", 0) + 1);
 
-                            if (SaveHandler.Module.Get<int>("AdCounter", 0) >= 10)
+                            if (SaveHandler.Module.Get<int>("AdCounter", 0) >= GlobalConstants.AdCounter)
                             {
                                 GameController.Instance.ShowAds();
                             }
