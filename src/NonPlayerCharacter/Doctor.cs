@@ -205,9 +205,7 @@ namespace NonPlayerCharacter
       if (!(data is DoctorData))
         throw new ArgumentException("Expects DoctorData", "data");
 
-      var d = (data as DoctorData);
-
-      d.RecoveryInvoked += OnRecoveryInvoked;
+      (data as DoctorData).RecoveryInvoked += OnRecoveryInvoked;
       DoctorData.TrainingInvoked += OnTrainingInvoked;
 
       Animation.initialSkinName = Data.Skin;
@@ -1326,7 +1324,7 @@ namespace NonPlayerCharacter
       string currentName = CurrentRoom == null  ? "null" : CurrentRoom.name;
       string currentProcessName = Data.Processor.Current == null ? "null" : Data.Processor.Current.ToString();
 
-      string str = "Doctor(Name = " + data.Name + ", CurrentRoom = " + currentName
+      return "Doctor(Name = " + data.Name + ", CurrentRoom = " + currentName
         + ", CurrentProcess = " + currentProcessName + ", OldTreatmentRoom = " + data.OldTreatmentRoom + ", IsAssignable = "
         + data.IsAssignable + ", NeedsRecovery = " + data.NeedsRecovery + ", IsInRecovery = " + data.IsInRecovery
         + ", IsRecovered = " + data.IsRecovered + ", IsInTraining = " + data.IsInTraining + ", IsInTreatment = "
@@ -1334,8 +1332,6 @@ namespace NonPlayerCharacter
         + ", Level = " + data.Level + ", IsAtMaximumLevel = " + data.IsAtMaximumLevel + ", IsFullyTrained = "
         + data.IsFullyTrained + ", CurrentStamina = " + data.CurrentStamina + ", MaxStamina = " + data.MaxStamina
         + ", Position = " + data.Position + ")";
-
-      return str;
     }
 
     /// <summary>

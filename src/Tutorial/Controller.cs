@@ -635,9 +635,8 @@ namespace Tutorial
             {
                 if (this.current != null && this.current.Name.Equals("OpenTransferDialog"))
                 {
-                    var hospitalController = HospitalController.Instance;
-                    var spital = hospitalController.Active;
-                    var button = spital.gameObject.GetComponentInAnchestorsByName<TransferButton>("btn_Transfer(Clone)");
+                    var hospital = HospitalController.Instance.Active;
+                    var button = hospital.gameObject.GetComponentInAnchestorsByName<TransferButton>("btn_Transfer(Clone)");
                     button.Focus();
                 }
             }

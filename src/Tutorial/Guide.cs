@@ -174,8 +174,8 @@ namespace Tutorial
 
             this.interpolater.Started += this.OnInterpolatorStarted;
             this.interpolater.Finished += this.OnInterpolatorFinished;
-            GameController.Tick += new GameController.GameTickDelegate(Tick);
-            GameController.TutorialTick += new GameController.GameTickDelegate(Tick);
+            GameController.Tick += this.Tick;
+            GameController.TutorialTick += this.Tick;
         }
         private void OnDestroy()
         {
@@ -190,8 +190,8 @@ namespace Tutorial
 
             this.interpolater.Started -= this.OnInterpolatorStarted;
             this.interpolater.Finished -= this.OnInterpolatorFinished;
-            GameController.Tick -= new GameController.GameTickDelegate(Tick);
-            GameController.TutorialTick -= new GameController.GameTickDelegate(Tick);
+            GameController.Tick -= this.Tick;
+            GameController.TutorialTick -= this.Tick;
         }
         private void Start()
         {

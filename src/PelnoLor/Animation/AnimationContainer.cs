@@ -120,8 +120,7 @@ namespace PelnoLor.Animation {
         }
 
         public AnimationPath[] GetIdlePaths() {
-            AnimationPath[] idleAnimations = animationPaths.Where(p => p.IsIdle).ToArray();
-            return idleAnimations;
+            return animationPaths.Where(p => p.IsIdle).ToArray();
         }
     }
 }

@@ -16,22 +16,19 @@ namespace PelnoLor.UI {
 			}
 		}
 
-		private Hospital.Data.HospitalDataLevel GetCurrentLevel() {
-			HospitalData data = HospitalController.Instance.Active.Data;
-			Hospital.Data.HospitalDataLevel level = data.GenerateLevel();
-
-			return level;
+		private Hospital.Data.HospitalDataLevel GenerateLevel() {
+			return HospitalController.Instance.Active.Data.GenerateLevel();
 		}
 
 		public void Left() {
-			GetCurrentLevel().SetLeft(Prototypes.Instance.GetSelectedRoom().Id);
+			GenerateLevel().SetLeft(Prototypes.Instance.GetSelectedRoom().Id);
 			Prototypes.Instance.SelectRoom(null);
 
 			HospitalController.Instance.ActivateDefaultMode();
 		}
 
 		public void Right() {
-			GetCurrentLevel().SetRight(Prototypes.Instance.GetSelectedRoom().Id);
+			GenerateLevel().SetRight(Prototypes.Instance.GetSelectedRoom().Id);
 			Prototypes.Instance.SelectRoom(null);
 
 			HospitalController.Instance.ActivateDefaultMode();

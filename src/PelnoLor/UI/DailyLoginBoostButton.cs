@@ -39,16 +39,16 @@ namespace PelnoLor.UI
         private void Check()
         {
             this.isAvailable = false;
-            DateTime value = DateTime.Parse(SaveHandler.Module.Get<string>("LastDailyLoginBoostCollected", new DateTime().ToString()));
-            if (DateTime.Today.CompareTo(value.Date) != 0)
+            DateTime lastCollected = DateTime.Parse(SaveHandler.Module.Get<string>("LastDailyLoginBoostCollected", new DateTime().ToString()));
+            if (DateTime.Today.CompareTo(lastCollected.Date) != 0)
             {
                 this.isAvailable = true;
             }
-            DateTime dateTime = DateTime.Parse(SaveHandler.Module.Get<string>("LastDailyLoginBoostCreated", new DateTime().ToString()));
+            DateTime lastCreated = DateTime.Parse(SaveHandler.Module.Get<string>("LastDailyLoginBoostCreated", new DateTime().ToString()));
             // A new type is rolled only when none was created today, so closing dialogs during one
             // day keeps the same boost; e.g. created yesterday and not collected today gives a
             // fresh random pick.
-            if (this.isAvailable && DateTime.Today.CompareTo(dateTime.Date) != 0)
+            if (this.isAvailable && DateTime.Today.CompareTo(lastCreated.Date) != 0)
             {
                 Array values = Enum.GetValues(typeof(Boosts));
                 System.Random random = new System.Random();
@@ -85,11 +85,10 @@ namespace PelnoLor.UI
                 if (Controller.Instance.HasPlayed(Tutorials.Booster))
                 {
                     DateTime today = DateTime.Today;
-                    var dateTime = new DateTime();
-                    DateTime dateTime1 = DateTime.Parse(SaveHandler.Module.Get<string>("DailyBoostUnlockTime", dateTime.ToString()));
+                    DateTime unlockTime = DateTime.Parse(SaveHandler.Module.Get<string>("DailyBoostUnlockTime", new DateTime().ToString()));
                     // Unlocked once today is on or after the saved unlock time; with no saved
                     // value the default date lies before any today.
-                    if (today.CompareTo(dateTime1) >= 0)
+                    if (today.CompareTo(unlockTime) >= 0)
                     {
                         this.isActive = true;
                     }
@@ -101,7 +100,7 @@ namespace PelnoLor.UI
             {
                 return;
             }
-            base.GetComponent<Button>().onClick.AddListener(new UnityEngine.Events.UnityAction(this.OnClick));
+            base.GetComponent<Button>().onClick.AddListener(this.OnClick);
             this.images.Add(this.GetComponentInAnchestorsByName<Image>("img_BoostActive"));
             this.images.Add(this.GetComponentInAnchestorsByName<Image>("img_BoostIcon"));
             this.text = this.GetComponentInAnchestorsByName<Text>("panel_Timer");
@@ -127,8 +126,8 @@ namespace PelnoLor.UI
             }
             // Seconds left until the next quest reset, rounded; 90.4 s left gives 90 before
             // formatting.
-            int num = (int)Math.Round((QuestController.Instance.NextReset - DateTime.UtcNow.ToLocalTime()).TotalSeconds);
-            this.text.text = num.ToGameTimeShortened();
+            int secondsLeft = (int)Math.Round((QuestController.Instance.NextReset - DateTime.UtcNow.ToLocalTime()).TotalSeconds);
+            this.text.text = secondsLeft.ToGameTimeShortened();
         }
     }
 }

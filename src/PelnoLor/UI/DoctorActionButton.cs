@@ -84,7 +84,7 @@ namespace PelnoLor.UI
         protected override void Awake()
         {
             base.Awake();
-            base.onClick.AddListener(new UnityEngine.Events.UnityAction(this.Perform));
+            base.onClick.AddListener(this.Perform);
         }
 
         public GameObject CreateLayout(DoctorActionButton.States state)
@@ -229,23 +229,23 @@ namespace PelnoLor.UI
                     {
                         NPCData data = this.ParentItem.Data;
                         // A doctor NPC is created from the offer's data before it is placed.
-                        NonPlayerCharacter.NPC nPC = NPCController.Instance.CreateDoctor(data);
+                        NonPlayerCharacter.NPC npc = NPCController.Instance.CreateDoctor(data);
                         // Without direct assignment or a selected room, the new doctor is parked
                         // in NPCController.Buffer and assignment mode starts, so the player picks
                         // the room next.
                         if (!doctorsDialog.DirectAssignAvailable || HospitalRoom.Assign.SelectedRoom == null)
                         {
-                            NPCController.Instance.Buffer = nPC;
+                            NPCController.Instance.Buffer = npc;
                             HospitalRoom.Assign.Enable(data);
                             (NPCController.Instance.Buffer as Doctor).FireAssignStart();
                             break;
                         }
                         else
                         {
-                            (nPC as Doctor).AttachToRoom(HospitalRoom.Assign.SelectedRoom);
+                            (npc as Doctor).AttachToRoom(HospitalRoom.Assign.SelectedRoom);
                             // With a room already selected, the doctor is attached there and hired
                             // at once.
-                            NPCController.Instance.Hire(nPC);
+                            NPCController.Instance.Hire(npc);
                             doctorsDialog.Close();
                             break;
                         }

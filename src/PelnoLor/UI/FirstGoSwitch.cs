@@ -28,9 +28,9 @@ namespace PelnoLor.UI
             // shown; off restores white, full opacity and shadows.
             base.GetComponent<Image>().color = (this.switchedOn ? FirstGoSwitch.switchActive : Color.white);
             base.GetComponentInChildren<CanvasGroup>(true).alpha = this.switchedOn ? 0.5f : 1f;
-            foreach (Shadow list in base.GetComponentsInChildren<Shadow>().ToList<Shadow>())
+            foreach (Shadow shadow in base.GetComponentsInChildren<Shadow>().ToList<Shadow>())
             {
-                list.enabled = !this.switchedOn;
+                shadow.enabled = !this.switchedOn;
             }
             this.GetComponentInAnchestorsByName<LanguageRefresher>("panel_Overlay").gameObject.SetActive(this.switchedOn);
         }
@@ -44,7 +44,7 @@ namespace PelnoLor.UI
         protected override void Awake()
         {
             base.Awake();
-            base.GetComponent<Button>().onClick.AddListener(new UnityEngine.Events.UnityAction(this.OnClick));
+            base.GetComponent<Button>().onClick.AddListener(this.OnClick);
         }
     }
 }

@@ -59,10 +59,10 @@ namespace PelnoLor.UI
             base.gameObject.SetActive(this.isVisible);
             if (!this.isVisible)
             {
-                GameController.Instance.Player.LeveledUp += new Player.PlayerEvent(this.OnPlayerLeveledUp);
+                GameController.Instance.Player.LeveledUp += this.OnPlayerLeveledUp;
             }
             // Unhooks itself, so visibility is decided only on the first build event.
-            HospitalController.Instance.BuildedHospital -= new HospitalController.HospitalControlEvent(this.OnIsInitialized);
+            HospitalController.Instance.BuildedHospital -= this.OnIsInitialized;
         }
 
         private void OnPlayerLeveledUp(Player player)
@@ -71,7 +71,7 @@ namespace PelnoLor.UI
             if (this.isVisible)
             {
                 // Stops listening once visible, since nothing here hides the button again.
-                GameController.Instance.Player.LeveledUp -= new Player.PlayerEvent(this.OnPlayerLeveledUp);
+                GameController.Instance.Player.LeveledUp -= this.OnPlayerLeveledUp;
             }
             base.gameObject.SetActive(this.isVisible);
         }
@@ -79,8 +79,8 @@ namespace PelnoLor.UI
         protected override void Awake()
         {
             base.Awake();
-            HospitalController.Instance.BuildedHospital += new HospitalController.HospitalControlEvent(this.OnIsInitialized);
-            base.GetComponent<Button>().onClick.AddListener(new UnityEngine.Events.UnityAction(this.OnClicked));
+            HospitalController.Instance.BuildedHospital += this.OnIsInitialized;
+            base.GetComponent<Button>().onClick.AddListener(this.OnClicked);
             // isVisible is still false here, so the button stays hidden until the build event.
             base.gameObject.SetActive(this.isVisible);
         }

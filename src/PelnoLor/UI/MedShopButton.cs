@@ -27,7 +27,7 @@ namespace PelnoLor.UI
                 throw new UIException("Unable to get Button component!");
             }
 
-            this.GetComponent<Button>().onClick.AddListener(() => this.OnClick());
+            this.GetComponent<Button>().onClick.AddListener(this.OnClick);
         }
 
         /// <summary>

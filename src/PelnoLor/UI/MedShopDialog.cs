@@ -165,7 +165,7 @@ namespace PelnoLor.UI
 
             Tab tabComponent = tab.GetComponent<Tab>();
             tabComponent.Index = this.tabs.Count;
-            tabComponent.OnStateChanged += new Tab.StateDelegate(this.OnTabChanged);
+            tabComponent.OnStateChanged += this.OnTabChanged;
             medicines[tabComponent.Index] = medicine;
 
             tabComponent.IsActive = tabComponent.Index == 0;

@@ -46,7 +46,7 @@ namespace PelnoLor.UI
         {
             base.Awake();
             this.isMoving = false;
-            this.Animation.AnimationState.Complete += new Spine.AnimationState.TrackEntryDelegate(this.RefreshGameObject);
+            this.Animation.AnimationState.Complete += this.RefreshGameObject;
         }
 
         /// <summary>
@@ -91,8 +91,8 @@ namespace PelnoLor.UI
         private void Add(string name, bool loop, float delay = 0)
         {
             this.Animation.AnimationState.AddAnimation(0, name, loop, delay);
-            this.Animation.AnimationState.Start -= new Spine.AnimationState.TrackEntryDelegate(this.InvokeSound);
-            this.Animation.AnimationState.Start += new Spine.AnimationState.TrackEntryDelegate(this.InvokeSound);
+            this.Animation.AnimationState.Start -= this.InvokeSound;
+            this.Animation.AnimationState.Start += this.InvokeSound;
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace PelnoLor.UI
         protected override void Awake()
         {
             base.Awake();
-            base.GetComponent<Button>().onClick.AddListener(new UnityEngine.Events.UnityAction(this.OnClick));
+            base.GetComponent<Button>().onClick.AddListener(this.OnClick);
             if (this.timer == null)
             {
                 this.timer = this.GetComponentInAnchestorsByName<Text>("panel_Timer");
@@ -45,7 +45,7 @@ namespace PelnoLor.UI
             this.Check();
             // Reacts to sale changes; Unity stops calling Update on an inactive object, so a
             // hidden button is shown again through this event.
-            SaleController.Instance.HasChanged += new SaleController.BoosterCallback(this.Check);
+            SaleController.Instance.HasChanged += this.Check;
         }
 
         private void Update()

@@ -118,18 +118,14 @@ namespace PelnoLor.UI
 
         private void OnDisablePanelsChanged(bool value)
         {
-            var val = value;
-
-            SaveHandler.Module.Set("EnabledPanelDisabling", val);
+            SaveHandler.Module.Set("EnabledPanelDisabling", value);
             SaveHandler.Module.Save();
             RefreshButton();
         }
 
         private void OnDisableCameraChanged(bool value)
         {
-            var val = value;
-
-            SaveHandler.Module.Set("DisabledCamera", val);
+            SaveHandler.Module.Set("DisabledCamera", value);
             SaveHandler.Module.Save();
             RefreshButton();
         }

@@ -80,9 +80,7 @@ namespace PelnoLor.UI
 
                 // The cast drops the fraction before rounding, so 124.9 becomes 124 and then
                 // rounds to 120.
-                int ret = RoundNum((int)calculated);
-
-                return ret;
+                return RoundNum((int)calculated);
             }
         }
 
@@ -95,9 +93,9 @@ namespace PelnoLor.UI
         {
             // For example, 125 leaves 5 and rounds up to 130, while 123 leaves 3 and rounds down
             // to 120.
-            int tmp = num % 10;
+            int remainder = num % 10;
 
-            return tmp >= 5 ? num - tmp + 10 : num - tmp;
+            return remainder >= 5 ? num - remainder + 10 : num - remainder;
         }
 
         /// <summary>

@@ -65,10 +65,10 @@ namespace PelnoLor.UI
             base.gameObject.SetActive(this.isVisible);
             if (!this.isVisible)
             {
-                GameController.Instance.Player.LeveledUp += new Player.PlayerEvent(this.OnPlayerLeveledUp);
+                GameController.Instance.Player.LeveledUp += this.OnPlayerLeveledUp;
             }
             // Removed after the first build event, so later builds do not run this again.
-            HospitalController.Instance.BuildedHospital -= new HospitalController.HospitalControlEvent(this.OnIsInitialized);
+            HospitalController.Instance.BuildedHospital -= this.OnIsInitialized;
         }
 
         private void OnPlayerLeveledUp(Player player)
@@ -78,7 +78,7 @@ namespace PelnoLor.UI
             {
                 // Unsubscribes once the level reaches 5, since the button stays visible
                 // afterwards.
-                GameController.Instance.Player.LeveledUp -= new Player.PlayerEvent(this.OnPlayerLeveledUp);
+                GameController.Instance.Player.LeveledUp -= this.OnPlayerLeveledUp;
             }
             base.gameObject.SetActive(this.isVisible);
         }
@@ -86,8 +86,8 @@ namespace PelnoLor.UI
         protected override void Awake()
         {
             base.Awake();
-            HospitalController.Instance.BuildedHospital += new HospitalController.HospitalControlEvent(this.OnIsInitialized);
-            base.GetComponent<Button>().onClick.AddListener(new UnityEngine.Events.UnityAction(this.OnClicked));
+            HospitalController.Instance.BuildedHospital += this.OnIsInitialized;
+            base.GetComponent<Button>().onClick.AddListener(this.OnClicked);
             // Hidden from Awake until OnIsInitialized runs, because isVisible starts false.
             base.gameObject.SetActive(this.isVisible);
         }

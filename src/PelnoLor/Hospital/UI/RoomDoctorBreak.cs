@@ -78,9 +78,9 @@ namespace PelnoLor.Hospital.UI
             room.Swapped += OnSwapped;
 
             this.gameObject.SetActive(false);
-            room.Data.RestStarted += new HospitalRoomEvent(OnStarted);
-            room.Data.RestChanged += new HospitalRoomEvent(OnChanged);
-            room.Data.RestEnded += new HospitalRoomEvent(OnEnded);
+            room.Data.RestStarted += OnStarted;
+            room.Data.RestChanged += OnChanged;
+            room.Data.RestEnded += OnEnded;
 
             ListenToCabinet();
             HospitalRoom.Swap.Enabled += Deactivate;
