@@ -377,21 +377,7 @@ namespace NonPlayerCharacter
             // Hook into the processor
             this.Processor.Added += (sender, process) =>
             {
-                if (process is ICollectable)
-                {
-                    (process as ICollectable).Collected += OnCollectableEvent;
-                }
-
-                if (process is ActivityProcess)
-                {
-                    var tempAddedActivityProcess = process as ActivityProcess;
-
-                    tempAddedActivityProcess.ActivityEnded += OnActivityEvent;
-                    tempAddedActivityProcess.ActivityCollected += OnActivityEvent;
-                }
-
-                process.Started += this.OnProcessEvent;
-                process.Ended += this.OnProcessEvent;
+                this.ListenTo(process);
                 this.FireChanged();
             };
 
@@ -404,24 +390,29 @@ namespace NonPlayerCharacter
 
             foreach (var process in this.Processor)
             {
-                if (process is ICollectable)
-                {
-                    (process as ICollectable).Collected += OnCollectableEvent;
-                }
-
-                if (process is ActivityProcess)
-                {
-                    var tempActivityProcess = process as ActivityProcess;
-
-                    tempActivityProcess.ActivityEnded += OnActivityEvent;
-                    tempActivityProcess.ActivityCollected += OnActivityEvent;
-                }
-
-                process.Started += this.OnProcessEvent;
-                process.Ended += this.OnProcessEvent;
+                this.ListenTo(process);
             }
             
             this.initializedListening = true;
+        }
+
+        private void ListenTo(Process process)
+        {
+            if (process is ICollectable)
+            {
+                (process as ICollectable).Collected += OnCollectableEvent;
+            }
+
+            if (process is ActivityProcess)
+            {
+                var tempActivityProcess = process as ActivityProcess;
+
+                tempActivityProcess.ActivityEnded += OnActivityEvent;
+                tempActivityProcess.ActivityCollected += OnActivityEvent;
+            }
+
+            process.Started += this.OnProcessEvent;
+            process.Ended += this.OnProcessEvent;
         }
 
         /// <summary>
