@@ -348,7 +348,7 @@ public class PharmacyDialog : Dialog
                 if (createItems)
                     producibleItems.Add(CreateProducibleItem(producibleItems.Count));
 
-                item = producibleItems[index * producibles.Length + amount];
+                item = producibleItems[index * 2 + amount];
                 item.SetupForPharmacy(data.Identifier, medicine.Room, amount, data.ProductionAmount);
             }
         }
@@ -382,7 +382,7 @@ public class PharmacyDialog : Dialog
         {
             if (medicine.Current.CanBeCollected)
             {
-                return;
+                continue;
             }
             #region if statement
             if (log)

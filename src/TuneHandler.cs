@@ -84,7 +84,7 @@ public class TuneHandler
         isInitialized = true;
     }
 
-    void OnApplicationPause(bool pauseStatus)
+    public void OnApplicationPause(bool pauseStatus)
     {
         if (pauseStatus == false)
         {

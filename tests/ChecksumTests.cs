@@ -18,6 +18,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AFileChecksIntactAgainstItsAddedHashAndAChangedCopyDoesNot()
+        {
+            string file = System.IO.Path.GetTempFileName(), copy = System.IO.Path.GetTempFileName();
+            try
+            {
+                System.IO.File.WriteAllText(file, "saved game");
+                System.IO.File.WriteAllText(copy, "saved game!");
+                var checker = new ChecksumCheckerModule();
+                checker.AddHashForFile("save", file, "SHA256");
+
+                Assert.True(checker.CheckFile(file, file));
+                Assert.False(checker.CheckFile(file, copy));
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+                System.IO.File.Delete(copy);
+            }
+        }
+
+        [Fact]
         public void ChecksumsSurviveAJsonRoundTrip()
         {
             var checker = new ChecksumCheckerModule();

@@ -115,6 +115,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheHelpButtonShowsOnTheBuildWhileAnObservationRoomCanStillBeBuilt()
+		{
+			Assert.Equal(0, HospitalController.Instance.Active.Data.Count("observation"));
+			var button = new GameObject("btn_Help", typeof(RectTransform), typeof(Button)).AddComponent<HelpButton>();
+			try
+			{
+				// What HospitalController.InitializeHospital's BuildedHospital event calls.
+				typeof(HelpButton).GetMethod("OnIsInitialized", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(button, null);
+				Assert.True(button.gameObject.activeSelf);
+			}
+			finally
+			{
+				Object.DestroyImmediate(button.gameObject);
+			}
+		}
+
+		[Fact]
 		public void SwapPriceRisesWithTheNumberOfSwaps()
 		{
 			var panel = new GameObject("panel_SwapMode");
@@ -157,6 +174,28 @@ namespace Game.Tests
 				SaveHandler.Module.Set("DisabledCamera", disabledCamera);
 				Object.DestroyImmediate(panel);
 			}
+		}
+
+		[Fact]
+		public void APatientPanelDestroyedAfterItsRoomNoLongerHearsTheSwapMode()
+		{
+			var roomData = new HospitalDataRoom();
+			roomData.SetId("general_medical_practice", "right", 1);
+			var roomObject = new GameObject("room_general_medical_practice");
+			roomObject.SetActive(false);
+			HospitalRoom room = roomObject.AddComponent<HospitalRoom>();
+			typeof(HospitalRoom).GetProperty("Data").SetValue(room, roomData);
+			var panelObject = new GameObject("panel_RoomPatient", typeof(RectTransform));
+			new GameObject("btn_AddPatient", typeof(RectTransform), typeof(Image), typeof(Button)).transform.SetParent(panelObject.transform, false);
+			PelnoLor.Hospital.UI.RoomPatient panel = panelObject.AddComponent<PelnoLor.Hospital.UI.RoomPatient>();
+			panel.Setup(room);
+
+			// A scene unload that takes the room first.
+			Object.DestroyImmediate(roomObject);
+			Object.DestroyImmediate(panelObject);
+
+			var enabled = (System.Delegate)typeof(HospitalRoom.Swap).GetField("Enabled", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			Assert.DoesNotContain(panel, (enabled?.GetInvocationList() ?? new System.Delegate[0]).Select(d => d.Target));
 		}
 
 		[Fact]

@@ -4,6 +4,10 @@ using PelnoLor.Core;
 using PelnoLor.Hospital.Data;
 using PelnoLor.Medicine;
 using PelnoLor.Prototype;
+using PelnoLor.UI;
+using Quests;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -77,6 +81,42 @@ namespace Game.Tests
 			finally
 			{
 				player.InventoryLevel = level;
+			}
+		}
+
+		[Fact]
+		public void TheInventoryPanelCountsEachAddedMedicineOnce()
+		{
+			_ = GameBoot.Game;
+			var panelObject = new GameObject("panel_CollectibleUpdate", typeof(RectTransform));
+			foreach (var child in new[] { ("img_TypeIcon", typeof(Image)), ("slider_Statusbar", typeof(Slider)), ("txt_Progress", typeof(Text)) })
+				new GameObject(child.Item1, typeof(RectTransform), child.Item2).transform.SetParent(panelObject.transform, false);
+			CollectibleUpdatePanel panel = panelObject.AddComponent<CollectibleUpdatePanel>();
+			MedicineQuality quality = Prototypes.Instance.All.OfType<MedicineQuality>().First();
+			PelnoLor.Prototype.Medicine medicine = Prototypes.Instance.All.OfType<PelnoLor.Prototype.Medicine>()
+				.First(m => Medicines.Instance.CountStored(m.Room, quality.Value) == 0);
+			var added = new[] { new MedicineData(0, medicine, quality, 1), new MedicineData(0, medicine, quality, 2) };
+			try
+			{
+				// The first medicine moves the panel in; the second, while it shows, refreshes its count.
+				Medicines.Instance.AddMedicineAsReward(added[0]);
+				FrameLoop.Step();
+				Medicines.Instance.AddMedicineAsReward(added[1]);
+
+				int capacity = Prototypes.Instance.GetInventoryUpgradeForLevel(GameBoot.Game.Player.InventoryLevel).Capacity;
+				Assert.Equal(Medicines.Instance.CollectedCount + "/" + capacity, panelObject.transform.Find("txt_Progress").GetComponent<Text>().text);
+			}
+			finally
+			{
+				Medicines.Instance.Collect -= panel.OnCollectMedicine;
+				Medicines.Instance.Added -= panel.OnCollectMedicine;
+				foreach (var handler in new[] { (typeof(QuestData), "GoalCompleted", "OnGoalCompleted"), (typeof(QuestData), "QuestCompleted", "OnQuestCompleted"), (typeof(ShopItem), "Bought", "OnOfferBought") })
+				{
+					System.Reflection.EventInfo info = handler.Item1.GetEvent(handler.Item2);
+					info.RemoveEventHandler(null, System.Delegate.CreateDelegate(info.EventHandlerType, panel, handler.Item3));
+				}
+				Object.DestroyImmediate(panelObject);
+				Medicines.Instance.RemoveWithoutUsage(Medicines.Instance.GetStored(medicine.Room, quality.Value), Medicines.Instance.CountStored(medicine.Room, quality.Value));
 			}
 		}
 

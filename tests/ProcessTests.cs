@@ -13,6 +13,7 @@ using PelnoLor.Medicine.Data;
 using PelnoLor.Processes;
 using PelnoLor.Prototype;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -101,6 +102,7 @@ namespace Game.Tests
             MedicineDataCallback onProduced = m => produced = m;
             Medicines.Instance.Produced += onProduced;
             var data = new MedicineData(room.Identifier, Prototypes.Instance.All.OfType<PelnoLor.Prototype.Medicine>().First(m => m.ProductionRoom == room.RoomId), Prototypes.Instance.All.OfType<MedicineQuality>().First(), 0);
+            var next = new MedicineData(room.Identifier, data.Prototype, data.Quality, 0);
             try
             {
                 // MedicineItem.ProduceMedicine: the price can be bought and a slot is free.
@@ -112,11 +114,27 @@ namespace Game.Tests
                 Assert.True(data.Current.IsRunning);
                 Assert.Equal(money - (int)data.Price.Value, player.Get(data.Price.Currency));
                 Assert.Single(Medicines.Instance.GetInProductionByRoom(room.Identifier));
+                player.Add(next.Price.Currency, (int)next.Price.Value);
+                Medicines.Instance.Stack(next);
 
                 // ProdSlot.OnSubmitFinish, then ProdSlot.OnClick collects within the inventory's capacity.
                 Medicines.Instance.SkipTime(data);
                 Assert.Same(data, produced);
                 Assert.True(data.Current.CanBeCollected);
+                // The open PharmacyDialog ticks the next batch while the first waits to be collected.
+                int ticked = 0;
+                next.Current.Refreshed += p => ticked++;
+                var dialogObject = new GameObject("PharmacyDialog", typeof(RectTransform));
+                foreach (string name in new[] { "btn_PharmaUpgrade", "btn_InfoButton", "panel_Locked" })
+                    new GameObject(name, typeof(RectTransform), typeof(Button)).transform.SetParent(dialogObject.transform, false);
+                for (int i = 1; i <= 3; i++)
+                    new GameObject("txt_TimeBonus_" + i, typeof(RectTransform), typeof(Text)).transform.SetParent(dialogObject.transform, false);
+                PharmacyDialog dialog = dialogObject.AddComponent<PharmacyDialog>();
+                typeof(PharmacyDialog).GetField("currentRoom", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dialog, pharmacy);
+                typeof(PharmacyDialog).GetField("isSetup", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dialog, true);
+                typeof(PharmacyDialog).GetMethod("Update", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, null);
+                UnityEngine.Object.Destroy(dialogObject);
+                Assert.Equal(1, ticked);
                 int capacity = Prototypes.Instance.GetSlotCapacityUpgrade(room.RoomId, room.ProductionLevel).Capacity;
                 Assert.True(Prototypes.Instance.GetInventoryUpgradeForLevel(player.InventoryLevel).Capacity >= Medicines.Instance.CollectedCount + capacity);
                 data.Current.Collect();
@@ -127,7 +145,8 @@ namespace Game.Tests
             {
                 Medicines.Instance.Produced -= onProduced;
                 Medicines.Instance.DetachFrom(data.Current);
-                ((System.Collections.Generic.List<MedicineData>)typeof(Medicines).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Medicines.Instance)).Remove(data);
+                Medicines.Instance.DetachFrom(next.Current);
+                ((System.Collections.Generic.List<MedicineData>)typeof(Medicines).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Medicines.Instance)).RemoveAll(m => m == data || m == next);
                 Medicines.Instance.Save();
                 active.SetValue(HospitalController.Instance, booted);
                 hospitals.Remove(hospital);

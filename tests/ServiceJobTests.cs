@@ -319,6 +319,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ResumingTheAppMeasuresANewSession()
+		{
+			GameController game = GameBoot.Game;
+			MethodInfo pause = typeof(GameController).GetMethod("OnApplicationPause", BindingFlags.NonPublic | BindingFlags.Instance);
+			int recorded = TuneSDK.Tune.Recorded.Count;
+
+			// What the player sends when the app goes to the background and comes back.
+			pause.Invoke(game, new object[] { true });
+			pause.Invoke(game, new object[] { false });
+
+			Assert.Single(TuneSDK.Tune.Recorded.Skip(recorded), "MeasureSession()");
+		}
+
+		[Fact]
 		public void SpendingHardCurrencyIsTracked()
 		{
 			Player player = GameBoot.Game.Player;

@@ -598,6 +598,7 @@ namespace PelnoLor
 
         private void OnApplicationPause(bool paused)
         {
+            TuneHandler.Instance.OnApplicationPause(paused);
             if (!GameStarted)
             {
                 return;

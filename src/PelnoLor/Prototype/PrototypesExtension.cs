@@ -509,9 +509,9 @@ namespace PelnoLor.Prototype
 				throw new PrototypesException ("Unable to find group for room identifier! " + identifier);
 			}
 			if (list.Count > builtTimes) {				
-				return false;
+				return true;
 			}
-			return true;
+			return false;
 		}
 
 		public static bool GetIsCurrentlyBuildableForLevel(this Prototypes prototypes, string identifier, int builtTimes) {

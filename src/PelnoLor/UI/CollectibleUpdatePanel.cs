@@ -191,7 +191,7 @@ namespace PelnoLor.UI
                 
                 if (current.Data.Type == "Inventory" && !wasDisplayed)
                 {
-                    Refresh(Medicines.Instance.CollectedCount + data.Amount);
+                    Refresh(Medicines.Instance.CollectedCount);
                     return;
                 }
             }

@@ -126,15 +126,18 @@ namespace PelnoLor.UI
         /// </summary>
         private IEnumerator Clear()
         {
+            var rewardObjects = this.rewards.Values.ToArray();
+            this.rewards.Clear();
             //* Give the user time to leave the dialog, because the destroy animation could overlap further animations
             yield return new WaitForSeconds(1);
 
-            foreach (var rewardObject in this.rewards.Values) {
+            foreach (var rewardObject in rewardObjects) {
                 GameObject.Destroy(rewardObject.gameObject);
             }
 
 
-            this.rewards.Clear();
+            // A level-up meanwhile has opened the dialog again.
+            if (!this.isClosing) { yield break; }
             this.gameObject.SetActive(false);
             this.isClosing = false;
         }

@@ -149,17 +149,16 @@ namespace PelnoLor.Hospital.UI
             HospitalRoom.Assign.Enabled -= OnAssignEnabled;
 			HospitalRoom.Assign.Disabled -= OnAssignDisabled;
 			HospitalRoom.Assign.Aborted -= OnAssignDisabled;
+            CabinetMedicines.Opened -= this.Deactivate;
+            CabinetMedicines.Closed -= this.Activate;
+            HospitalRoom.Swap.Enabled -= this.Deactivate;
+            HospitalRoom.Swap.Disabled -= this.Activate;
 
             if (this.room == null) return;
             if (this.room.Holder == null) return;
 			this.room.Holder.HasChanged -= this.RefreshPanel;
 			this.room.Data.BuildFinished -= this.RefreshPanel;
 			this.room.Swapped -= this.OnSwapped;
-
-            CabinetMedicines.Opened -= this.Deactivate;
-            CabinetMedicines.Closed -= this.Activate;
-            HospitalRoom.Swap.Enabled -= this.Deactivate;
-            HospitalRoom.Swap.Disabled -= this.Activate;
         }
 	}
 }
