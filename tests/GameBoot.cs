@@ -110,6 +110,32 @@ namespace Game.Tests
 			return npc;
 		}
 
+		internal static GameObject Child(GameObject parent, string name, params System.Type[] components)
+		{
+			var child = new GameObject(name);
+			child.transform.SetParent(parent.transform);
+			foreach (System.Type type in components)
+			{
+				child.AddComponent(type);
+			}
+			return child;
+		}
+
+		/// <summary>A dialog as the scene holds it: its named children first, then the component (Awake looks them up).</summary>
+		internal static T Dialog<T>(string name, params (string, System.Type[])[] children) where T : PelnoLor.UI.Dialog
+		{
+			if (PelnoLor.UI.DialogContainer.Instance == null)
+			{
+				new GameObject("UI").AddComponent<PelnoLor.UI.DialogContainer>();
+			}
+			var dialog = new GameObject(name);
+			foreach ((string child, System.Type[] components) in children)
+			{
+				Child(dialog, child, components);
+			}
+			return dialog.AddComponent<T>();
+		}
+
 		/// <summary>Takes the doctor of DoctorInRoom out of NPCController and destroys him and his room.</summary>
 		public static void RemoveDoctor(Doctor npc)
 		{

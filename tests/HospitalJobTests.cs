@@ -186,7 +186,7 @@ namespace Game.Tests
 			HospitalRoom room = roomObject.AddComponent<HospitalRoom>();
 			typeof(HospitalRoom).GetProperty("Data").SetValue(room, roomData);
 			var panelObject = new GameObject("panel_RoomPatient", typeof(RectTransform));
-			new GameObject("btn_AddPatient", typeof(RectTransform), typeof(Image), typeof(Button)).transform.SetParent(panelObject.transform, false);
+			GameBoot.Child(panelObject, "btn_AddPatient", typeof(Image), typeof(Button));
 			PelnoLor.Hospital.UI.RoomPatient panel = panelObject.AddComponent<PelnoLor.Hospital.UI.RoomPatient>();
 			panel.Setup(room);
 

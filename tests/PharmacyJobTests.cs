@@ -89,8 +89,9 @@ namespace Game.Tests
 		{
 			_ = GameBoot.Game;
 			var panelObject = new GameObject("panel_CollectibleUpdate", typeof(RectTransform));
-			foreach (var child in new[] { ("img_TypeIcon", typeof(Image)), ("slider_Statusbar", typeof(Slider)), ("txt_Progress", typeof(Text)) })
-				new GameObject(child.Item1, typeof(RectTransform), child.Item2).transform.SetParent(panelObject.transform, false);
+			GameBoot.Child(panelObject, "img_TypeIcon", typeof(Image));
+			GameBoot.Child(panelObject, "slider_Statusbar", typeof(Slider));
+			GameBoot.Child(panelObject, "txt_Progress", typeof(Text));
 			CollectibleUpdatePanel panel = panelObject.AddComponent<CollectibleUpdatePanel>();
 			MedicineQuality quality = Prototypes.Instance.All.OfType<MedicineQuality>().First();
 			PelnoLor.Prototype.Medicine medicine = Prototypes.Instance.All.OfType<PelnoLor.Prototype.Medicine>()

@@ -124,16 +124,13 @@ namespace Game.Tests
                 // The open PharmacyDialog ticks the next batch while the first waits to be collected.
                 int ticked = 0;
                 next.Current.Refreshed += p => ticked++;
-                var dialogObject = new GameObject("PharmacyDialog", typeof(RectTransform));
-                foreach (string name in new[] { "btn_PharmaUpgrade", "btn_InfoButton", "panel_Locked" })
-                    new GameObject(name, typeof(RectTransform), typeof(Button)).transform.SetParent(dialogObject.transform, false);
-                for (int i = 1; i <= 3; i++)
-                    new GameObject("txt_TimeBonus_" + i, typeof(RectTransform), typeof(Text)).transform.SetParent(dialogObject.transform, false);
-                PharmacyDialog dialog = dialogObject.AddComponent<PharmacyDialog>();
+                PharmacyDialog dialog = GameBoot.Dialog<PharmacyDialog>("dialog_Pharmacy", ("btn_PharmaUpgrade", new[] { typeof(Button) }),
+                    ("btn_InfoButton", new[] { typeof(Button) }), ("panel_Locked", new[] { typeof(Button) }), ("txt_TimeBonus_1", new[] { typeof(Text) }),
+                    ("txt_TimeBonus_2", new[] { typeof(Text) }), ("txt_TimeBonus_3", new[] { typeof(Text) }));
                 typeof(PharmacyDialog).GetField("currentRoom", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dialog, pharmacy);
                 typeof(PharmacyDialog).GetField("isSetup", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dialog, true);
                 typeof(PharmacyDialog).GetMethod("Update", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, null);
-                UnityEngine.Object.Destroy(dialogObject);
+                UnityEngine.Object.Destroy(dialog.gameObject);
                 Assert.Equal(1, ticked);
                 int capacity = Prototypes.Instance.GetSlotCapacityUpgrade(room.RoomId, room.ProductionLevel).Capacity;
                 Assert.True(Prototypes.Instance.GetInventoryUpgradeForLevel(player.InventoryLevel).Capacity >= Medicines.Instance.CollectedCount + capacity);

@@ -32,36 +32,10 @@ namespace Game.Tests
 			Player.Add(currency, amount - Player.Get(currency));
 		}
 
-		private static GameObject Child(GameObject parent, string name, params System.Type[] components)
-		{
-			var child = new GameObject(name);
-			child.transform.SetParent(parent.transform);
-			foreach (System.Type type in components)
-			{
-				child.AddComponent(type);
-			}
-			return child;
-		}
-
-		/// <summary>A dialog as the scene holds it: its named children first, then the component (Awake looks them up).</summary>
-		private static T Dialog<T>(string name, params (string, System.Type[])[] children) where T : Dialog
-		{
-			if (DialogContainer.Instance == null)
-			{
-				new GameObject("UI").AddComponent<DialogContainer>();
-			}
-			var dialog = new GameObject(name);
-			foreach ((string child, System.Type[] components) in children)
-			{
-				Child(dialog, child, components);
-			}
-			return dialog.AddComponent<T>();
-		}
-
 		[Fact]
 		public void TimeSkipThatCantBePaidIsNotGranted()
 		{
-			var information = DialogContainer.Instance?.Get<InformationDialog>() ?? Dialog<InformationDialog>("dialog_Information",
+			var information = DialogContainer.Instance?.Get<InformationDialog>() ?? GameBoot.Dialog<InformationDialog>("dialog_Information",
 				("btn_Action", new[] { typeof(Button) }), ("btn_Buy", new[] { typeof(Button) }),
 				("txt_Message", new[] { typeof(Text), typeof(LanguageRefresher) }), ("txt_ButtonCommand", new[] { typeof(Text), typeof(LanguageRefresher) }),
 				("panel_Currency", new[] { typeof(RectTransform) }), ("txt_Currency", new[] { typeof(Text) }), ("img_Currency", new[] { typeof(Image) }));
@@ -69,7 +43,7 @@ namespace Game.Tests
 			{
 				information.transform.Find("img_Currency").SetParent(information.transform.Find("panel_Currency"));
 			}
-			var dialog = Dialog<TimeSkipDialog>("dialog_TimeSkip",
+			var dialog = GameBoot.Dialog<TimeSkipDialog>("dialog_TimeSkip",
 				("btn_Skip", new[] { typeof(Button) }), ("txt_Info", new[] { typeof(Text), typeof(LanguageRefresher) }),
 				("txt_Price", new[] { typeof(Text) }), ("img_CurrencyIcon", new[] { typeof(Image) }));
 			Button skip = dialog.transform.Find("btn_Skip").GetComponent<Button>();
@@ -108,16 +82,16 @@ namespace Game.Tests
 			roomObject.AddComponent<BoxCollider>();
 			HospitalRoom room = roomObject.AddComponent<HospitalRoom>();
 			typeof(HospitalRoom).GetProperty("Data").SetValue(room, data);
-			var pharmacy = Dialog<PharmacyDialog>("dialog_Pharmacy", ("btn_PharmaUpgrade", new[] { typeof(Button) }),
+			var pharmacy = GameBoot.Dialog<PharmacyDialog>("dialog_Pharmacy", ("btn_PharmaUpgrade", new[] { typeof(Button) }),
 				("btn_InfoButton", new[] { typeof(Button) }), ("panel_Locked", new[] { typeof(Button) }), ("txt_TimeBonus_1", new[] { typeof(Text) }),
 				("txt_TimeBonus_2", new[] { typeof(Text) }), ("txt_TimeBonus_3", new[] { typeof(Text) }));
 			typeof(PharmacyDialog).GetField("currentRoom", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(pharmacy, room);
 			var slotObject = new GameObject("panel_ProductionSlot", typeof(RectTransform), typeof(Image), typeof(CanvasGroup));
 			foreach (string child in new[] { "panel_Medicine", "panel_SlotRentPrice", "panel_ProdStatus", "panel_UpgradeState", "effect_Sparkle", "panel_SlotRentTime" })
 			{
-				Child(slotObject, child, typeof(RectTransform));
+				GameBoot.Child(slotObject, child, typeof(RectTransform));
 			}
-			Child(slotObject, "txt_SlotRentTime", typeof(Text));
+			GameBoot.Child(slotObject, "txt_SlotRentTime", typeof(Text));
 			ProdSlot prodSlot = slotObject.AddComponent<ProdSlot>();
 			prodSlot.Setup(slot.Index, slot, null);
 			try
@@ -152,12 +126,12 @@ namespace Game.Tests
 			var itemObject = new GameObject("MedicineItem", typeof(RectTransform), typeof(Image), typeof(Button));
 			foreach (string child in new[] { "img_IconLevel", "img_IconMedicine", "img_Counter" })
 			{
-				Child(itemObject, child, typeof(Image));
+				GameBoot.Child(itemObject, child, typeof(Image));
 			}
-			Child(itemObject, "txt_MedicineAmount", typeof(Text));
+			GameBoot.Child(itemObject, "txt_MedicineAmount", typeof(Text));
 			MedicineItem item = itemObject.AddComponent<MedicineItem>();
 			item.SetupForInventory(medicine.Room, quality.Value);
-			var dialog = Dialog<RemoveFromInventoryDialog>("dialog_RemoveFromInventory", ("btn_RemoveFromInventory", new[] { typeof(Button), typeof(RectTransform) }),
+			var dialog = GameBoot.Dialog<RemoveFromInventoryDialog>("dialog_RemoveFromInventory", ("btn_RemoveFromInventory", new[] { typeof(Button), typeof(RectTransform) }),
 				("btn_More", new[] { typeof(Button) }), ("btn_Less", new[] { typeof(Button) }), ("txt_Amount", new[] { typeof(Text) }), ("txt_ExchangeReward", new[] { typeof(Text) }));
 			try
 			{
